@@ -1,0 +1,10 @@
+// Stand-in for the LibNbt library: how an NBT file stream is compressed.
+namespace LibNbt
+{
+    public enum NbtCompression
+    {
+        None,
+        GZip,
+        ZLib
+    }
+}
