@@ -1,0 +1,8 @@
+// Stand-in for HOTween's Core.TweenDelegate: the callback type of TweenParms.OnUpdate.
+namespace Holoville.HOTween.Core
+{
+    public class TweenDelegate
+    {
+        public delegate void TweenCallback();
+    }
+}
