@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MC.Notchian;
 using System;
-using Assets.Scripts.Tools.Tools;
+using static Assets.Scripts.Tools.Tools;
 using Assets.Scripts.Map.Map;
 
 /// <summary>
@@ -47,7 +47,7 @@ public class MapGenerator
 	}
 
 	public MapGenerator(GeneratorType type, int seed, bool setChangedFlag)
-		: this(type, seed, setChangedFlag, Globals.GameType == GameType.SinglePlayer ? new MobGenerator() : null)
+		: this(type, seed, setChangedFlag, !Globals.IsMultiplayerMode ? new MobGenerator() : null)
 	{
 	}
 

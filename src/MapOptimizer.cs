@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Tools.Singleton;
-using Assets.Scripts.Tools.Tools;
+using static Assets.Scripts.Tools.Tools;
 using UnityEngine;
 using ThreadPriority = ThreadProcessor.Priority;
 

@@ -1,0 +1,8 @@
+/// <summary>
+/// Game mode, saved in level.dat as an int.
+/// </summary>
+public enum GameType
+{
+    Creative,
+    Survival
+}
