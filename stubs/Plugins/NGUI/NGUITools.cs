@@ -22,7 +22,7 @@ public static class NGUITools
     // The enabled components of type T on active objects in the scene.
     public static T[] FindActive<T>() where T : Component
     {
-        return Object.FindObjectsOfType<T>().Where(c => c.gameObject.activeInHierarchy && (!(c is Behaviour) || ((Behaviour)(Component)c).enabled)).ToArray();
+        return Object.FindObjectsOfType<T>().Where(c => c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled)).ToArray();
     }
 
     public static T FindInParents<T>(GameObject go) where T : Component
