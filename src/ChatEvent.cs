@@ -19,7 +19,7 @@ public class ChatEvent : ClientGameEvent
 		var playerName = IOUtils.getString(dis, playerNameBytes);
 
 		var chatMsgBytes = dis.ReadInt16();
-		message = IOUtils.getString(dis, chatMsgBytes);
+		var message = IOUtils.getString(dis, chatMsgBytes);
 
 		switch (messageType)
 		{

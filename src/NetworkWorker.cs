@@ -377,6 +377,13 @@ public class NetworkWorker : MonoBehaviour
                                     switch (ev.EventType)
                                     {
                                         case (int)Messages.ADD_PLAYER_IN_MAP:
+                                        {
+                                            var joined = ((PlayerJoinedRoomEvent)ev).Player;
+                                            if (PlayerInfos == null)
+                                                PlayerInfos = new Dictionary<int, PlayerInfo>();
+                                            PlayerInfos[joined.Id] = joined;
+                                        }
+                                            break;
                                         case (int)Messages.PLAYER_DISCONNECTED:
                                         {
                                             int playerDisconnected = ((PlayerDisconnectedEvent)ev).getEnemyId();
@@ -481,14 +488,14 @@ public class NetworkWorker : MonoBehaviour
                 if (writeLength > 512)
                     Logger.LogError(Logger.LogComponents.NetworkWorker, "PACKET IS TOO BIG!!!");
 
-                int startTime = Environment.TickCount;
+                int startTime = System.Environment.TickCount;
                 while (nbytes != writeLength && IsConnected)
                 {
                     try
                     {
                         // A send stuck longer than _timeout milliseconds closes the socket and is
                         // treated as a lost link.
-                        if (Environment.TickCount - startTime > _timeout)
+                        if (System.Environment.TickCount - startTime > _timeout)
                         {
                             _socket.Close();
                             throw new TimeoutException();

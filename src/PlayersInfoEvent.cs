@@ -8,7 +8,7 @@ public class PlayersInfoEvent : ClientGameEvent
 		PlayersInfo = new List<PlayerInfo>();
 	}
 
-	public PlayersInfoEvent(List<PlayerInfo> playerInfos)
+	public PlayersInfoEvent(List<PlayerInfo> playerInfos) : this()
 	{
 		PlayersInfo = playerInfos;
 	}

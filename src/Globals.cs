@@ -1,0 +1,10 @@
+/// <summary>
+/// Game-wide state flags.
+/// </summary>
+public static class Globals
+{
+    /// <summary>
+    /// True while a world is being played (the game scene), false in the menus.
+    /// </summary>
+    public static bool IsGameMode;
+}

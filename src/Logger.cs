@@ -1,0 +1,44 @@
+using UnityEngine;
+
+/// <summary>
+/// Game log: joins the parts of a message and writes it to the engine log, tagged with the
+/// component when one is given.
+/// </summary>
+public static class Logger
+{
+    public enum LogComponents
+    {
+        NetworkWorker,
+        Network,
+    }
+
+    public static void Log(params string[] message)
+    {
+        Debug.Log(string.Concat(message));
+    }
+
+    public static void Log(LogComponents component, params string[] message)
+    {
+        Debug.Log(Tagged(component, message));
+    }
+
+    public static void LogWarning(params string[] message)
+    {
+        Debug.LogWarning(string.Concat(message));
+    }
+
+    public static void LogError(params string[] message)
+    {
+        Debug.LogError(string.Concat(message));
+    }
+
+    public static void LogError(LogComponents component, params string[] message)
+    {
+        Debug.LogError(Tagged(component, message));
+    }
+
+    private static string Tagged(LogComponents component, string[] message)
+    {
+        return "[" + component + "] " + string.Concat(message);
+    }
+}

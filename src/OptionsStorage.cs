@@ -1,0 +1,24 @@
+using UnityEngine;
+
+/// <summary>
+/// Player settings, kept in PlayerPrefs.
+/// </summary>
+public static class OptionsStorage
+{
+    private const string PlayerNameKey = "PlayerName";
+
+    public static string PlayerName
+    {
+        get { return PlayerPrefs.GetString(PlayerNameKey, string.Empty); }
+        set { PlayerPrefs.SetString(PlayerNameKey, value); }
+    }
+
+    /// <summary>
+    /// Sets the name and saves the settings at once (the server may rename the player at login).
+    /// </summary>
+    public static void SetPlayerName(string name)
+    {
+        PlayerName = name;
+        PlayerPrefs.Save();
+    }
+}

@@ -1,0 +1,453 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+// The multiplayer jobs through Multiplayer.Instance on the engine's frame loop, against the game
+// server stand-in started on free ports; the second player is a bare TCP client.
+public class MultiplayerTests : IDisposable
+{
+    private const string Host = "game-server.example";
+    private static readonly byte[] World = { 31, 139, 8, 0, 1, 2, 3, 4, 5 };
+    private static NetworkWorker _worker;
+    private readonly Server _server;
+    private readonly string _worlds = Path.Combine(Path.GetTempPath(), "mp-tests-" + Guid.NewGuid().ToString("N"));
+    private readonly List<Peer> _peers = new List<Peer>();
+
+    private static Multiplayer M
+    {
+        get { return Multiplayer.Instance; }
+    }
+
+    public MultiplayerTests()
+    {
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "mp-tests-data");
+        if (_worker == null)
+            _worker = new GameObject("NetworkWorker").AddComponent<NetworkWorker>();
+        _server = new Server(0, 0, _worlds);
+        _server.Start();
+    }
+
+    public void Dispose()
+    {
+        if (M.IsConnected)
+            M.HardDisconnect();
+        foreach (var peer in _peers)
+            peer.Dispose();
+        _server.Stop();
+        Directory.Delete(_worlds, true);
+    }
+
+    private static bool Until(Func<bool> condition, int milliseconds = 5000)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (watch.ElapsedMilliseconds > milliseconds)
+                return false;
+            EngineLoop.Step();
+            Thread.Sleep(1);
+        }
+        return true;
+    }
+
+    private static void Frames(float seconds)
+    {
+        Until(() => false, (int)(seconds * 1000));
+    }
+
+    private int LogIn(string name)
+    {
+        bool versionOk = false;
+        int id = -1;
+        M.CheckVersionOk += () => versionOk = true;
+        M.LoginOk += i => id = i;
+        Assert.True(M.Connect(Host, _server.Port));
+        M.ProcessEvents = true;
+        M.CheckVersion("GooglePlay", 8);
+        Assert.True(Until(() => versionOk));
+        M.Login(name, 0, "4.5", "device-" + name);
+        Assert.True(Until(() => id > 0));
+        return id;
+    }
+
+    // Joins as the menu and the game scene do: events held while the map loads.
+    private void JoinAndPlay(string room, string password)
+    {
+        bool joined = false;
+        M.RoomJoined += () => joined = true;
+        M.JoinRoom(room, password);
+        Assert.True(Until(() => joined));
+        M.ProcessEvents = false;
+        M.GraphicsInitialized(Vector3.one, new Vector3(8, 70, 8), Vector3.up);
+        M.ProcessEvents = true;
+    }
+
+    private Peer NewPeer(string name)
+    {
+        var peer = new Peer(_server.Port, name);
+        _peers.Add(peer);
+        return peer;
+    }
+
+    // A peer's room with its world uploaded, the peer playing in it.
+    private Peer PeerInRoom(string name, string room, string password = null, bool readOnly = false)
+    {
+        var peer = NewPeer(name);
+        Upload(peer.CreateRoom(room, password, readOnly));
+        peer.Send(EventFactory.GraphicsInited(peer.Id, Vector3.one, Vector3.zero, Vector3.up));
+        peer.Next<GraphicsInitedResponseEvent>();
+        return peer;
+    }
+
+    private Uri Url(string constant, string path = "")
+    {
+        return new UriBuilder(constant + path) { Port = _server.Worlds.Port }.Uri;
+    }
+
+    // The world upload with the body FileHelper.UploadMapfile writes: form field uploadToken, then
+    // the file part "file" of type gzip.
+    private void Upload(string token)
+    {
+        var boundary = "---------------------------" + DateTime.Now.Ticks.ToString("x");
+        var head = string.Format("--{0}\r\nContent-Disposition: form-data; name=\"uploadToken\"\r\n\r\n{1}\r\n\r\n--{0}\r\n" +
+            "Content-Disposition: form-data; name=\"file\"; filename=\"world.tar.gz\"\r\nContent-Type: gzip\r\n\r\n", boundary, token);
+        var body = Encoding.UTF8.GetBytes(head).Concat(World).Concat(Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n")).ToArray();
+        var content = new ByteArrayContent(body);
+        content.Headers.TryAddWithoutValidation("Content-Type", "multipart/form-data; boundary=" + boundary);
+        using (var http = new HttpClient())
+            Assert.True(http.PostAsync(Url(Constants.WorldUploadURL), content).Result.IsSuccessStatusCode);
+    }
+
+    private List<RoomPack> Search(string text)
+    {
+        List<RoomPack> found = null;
+        Action<List<RoomPack>> handler = rooms => found = rooms.ToList();
+        M.SearchRoomListed += handler;
+        M.RoomSearch(text, 0);
+        Assert.True(Until(() => found != null));
+        M.SearchRoomListed -= handler;
+        return found;
+    }
+
+    [Fact]
+    public void ConnectsChecksVersionAndLogsIn()
+    {
+        NewPeer("Alice");
+        sbyte error = 0;
+        M.LoginFail += (e, m) => error = e;
+        M.Connect(Host, _server.Port);
+        M.Login("", 0, "4.5", "device");
+        Assert.True(Until(() => error != 0));
+        Assert.Equal(-8, error);
+        M.HardDisconnect();
+        OptionsStorage.PlayerName = "Alice";
+        LogIn("Alice");
+        Assert.Equal("Alice2", OptionsStorage.PlayerName);
+    }
+
+    [Fact]
+    public void ListsRoomsOfEachKindAndPages()
+    {
+        var peer = NewPeer("Bob");
+        foreach (var room in new[] { "Alpha", "Beta" })
+            Upload(peer.CreateRoom(room, null, false));
+        Upload(peer.CreateRoom("Gamma", null, true));
+        LogIn("Alice");
+        _server.PageSize = 1;
+        var lists = new Dictionary<RoomType, List<string>>();
+        M.RoomListed += (type, rooms) => lists[type] = rooms.Select(r => r.Name).ToList();
+        M.ListRooms(RoomType.RoomsByPlayerNumber, 0);
+        M.ListRooms(RoomType.RoomsReadOnly, 0);
+        M.ListRooms(RoomType.RoomsByRating, 1);
+        Assert.True(Until(() => lists.Count == 3));
+        Assert.Equal(new[] { "Alpha" }, lists[RoomType.RoomsByPlayerNumber]);
+        Assert.Equal(new[] { "Gamma" }, lists[RoomType.RoomsReadOnly]);
+        Assert.Equal(new[] { "Beta" }, lists[RoomType.RoomsByRating]);
+    }
+
+    [Fact]
+    public void SearchesRoomsByName()
+    {
+        var peer = NewPeer("Bob");
+        foreach (var room in new[] { "Stone castle", "Farm", "Sand Castle" })
+            Upload(peer.CreateRoom(room, null, false));
+        LogIn("Alice");
+        Assert.Equal(new[] { "Sand Castle", "Stone castle" }, Search("castle").Select(r => r.Name));
+    }
+
+    [Fact]
+    public void CreatesRoomAndUploadsWorld()
+    {
+        string token = null;
+        sbyte error = 0;
+        M.CreateRoomOk += t => token = t;
+        M.CreateRoomFailed += e => error = e;
+        LogIn("Alice");
+        M.CreateRoom("Home", "pw", false);
+        Assert.True(Until(() => token != null));
+        Assert.Empty(Search("Home"));
+        Upload(token);
+        Assert.Equal("Home", Search("Home").Single().Name);
+        M.CreateRoom("home", null, false);
+        Assert.True(Until(() => error != 0));
+        Assert.Equal(-3, error);
+    }
+
+    [Fact]
+    public void JoinsRoomWithPasswordAndDownloadsWorld()
+    {
+        PeerInRoom("Bob", "Secret", "pw", true);
+        sbyte error = 0;
+        M.RoomJoinFailed += (e, m) => error = e;
+        LogIn("Alice");
+        M.JoinRoom("Secret", "bad");
+        Assert.True(Until(() => error != 0));
+        Assert.Equal(-3, error);
+        JoinAndPlay("Secret", "pw");
+        Assert.False(M.IsOwner);
+        Assert.True(M.IsReadOnly);
+        var id = Search("Secret").Single().Id;
+        using (var http = new HttpClient())
+            Assert.Equal(World, http.GetByteArrayAsync(Url(Constants.WorldDownloadURL, id + "/" + Constants.CompressedWorldName)).Result);
+    }
+
+    [Fact]
+    public void MapReadyGivesPlayersAndBlockBacklog()
+    {
+        var bob = PeerInRoom("Bob", "Castle");
+        bob.Send(EventFactory.BlockType(bob.Id, 1, 64, 2, 3, 4, 5, 0, 0, 0));
+        bob.Next<BlockTypeResponseEvent>();
+        var lists = new List<List<string>>();
+        List<BlockInfo> blocks = null;
+        bool response = false;
+        M.PlayersListReceived += p => lists.Add(p.Select(x => x.Name).OrderBy(n => n).ToList());
+        M.ModifiedBlocks += b => blocks = b.ToList();
+        M.GraphicsInitializedResponse += () => response = true;
+        LogIn("Alice");
+        bool joined = false;
+        M.RoomJoined += () => joined = true;
+        M.JoinRoom("Castle", null);
+        Assert.True(Until(() => joined));
+        M.ProcessEvents = false;
+        // Carol comes in while Alice's map loads.
+        var carol = NewPeer("Carol");
+        carol.Send(EventFactory.JoinRoom(carol.Id, "Castle", null));
+        carol.Next<JoinRoomResponseEvent>();
+        carol.Send(EventFactory.GraphicsInited(carol.Id, Vector3.one, Vector3.zero, Vector3.up));
+        Frames(0.5f);
+        M.GraphicsInitialized(Vector3.one, new Vector3(8, 70, 8), Vector3.up);
+        M.ProcessEvents = true;
+        Assert.True(Until(() => response && blocks != null && lists.Count == 2));
+        Assert.Equal(new[] { "Carol" }, lists[0]);
+        Assert.Equal(new[] { "Bob", "Carol" }, lists[1]);
+        Assert.Equal(new[] { bob.Id, carol.Id }, M.Enemies.Keys.OrderBy(k => k));
+        Assert.Equal(5, blocks.Single().blockType);
+    }
+
+    [Fact]
+    public void PlayersInRoomSeeMovesActionsBlocksAndChat()
+    {
+        var bob = PeerInRoom("Bob", "Castle");
+        int alice = LogIn("Alice");
+        JoinAndPlay("Castle", null);
+        bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Id == alice);
+        MultiplayerCamera moved = null;
+        PlayerAction action = null;
+        BlockInfo block = null;
+        var chat = new List<string>();
+        bool moveAnswered = false;
+        M.EnemyMoved += c => moved = c;
+        M.EnemyActioned += a => action = a;
+        M.ModifiedBlock += b => block = b;
+        M.ChatMsgReceived += chat.Add;
+        M.PlayerMovedResponse += () => moveAnswered = true;
+
+        M.MyLocationChanged(new Vector3(10, 64, 20), Vector3.forward);
+        Assert.Equal(new Vector3(-9.5f, 64, 19.5f), bob.Next<PlayerMoveEvent>().getCamera().at);
+        bob.Send(EventFactory.Move(bob.Id, new Vector3(3, 65, 4), Vector3.forward, Vector3.up));
+        Assert.True(Until(() => moved != null && moveAnswered));
+        Assert.Equal(new Vector3(-2.5f, 65, 3.5f), M.Enemies[bob.Id].Camera.at);
+
+        M.ActionPerform(ActionType.HoldStart);
+        var sent = bob.Next<PlayerActionEvent>().getPlayerAction();
+        Assert.Equal(new[] { alice, (int)ActionType.HoldStart }, new[] { sent.playerId, sent.action });
+        bob.Send(EventFactory.Action(bob.Id, (byte)ActionType.Click));
+        Assert.True(Until(() => action != null));
+        Assert.Equal(bob.Id, action.playerId);
+
+        M.SetBlock(new Vector3i(20, 64, 35), 5, 0, 0, 0);
+        var set = bob.Next<SetBlockTypeEvent>().BlockInfo;
+        Assert.Equal(new[] { 4, 64, 3, 1, 2, 5 }, new int[] { set.x, set.y, set.z, set.chunkX, set.chunkZ, set.blockType });
+        bob.Send(EventFactory.BlockType(bob.Id, 1, 2, 3, 0, 0, 7, 0, 0, 0));
+        Assert.True(Until(() => block != null));
+        Assert.Equal(7, block.blockType);
+
+        M.SendChatMessage("hello");
+        Assert.Equal("Alice: hello", bob.Next<ChatEvent>(e => e.getChatMessage().Contains("hello")).getChatMessage());
+        Assert.True(Until(() => chat.Contains("Alice: hello")));
+    }
+
+    [Fact]
+    public void LikeAndDislikeRateTheRoom()
+    {
+        PeerInRoom("Bob", "Castle");
+        LogIn("Alice");
+        JoinAndPlay("Castle", null);
+        var ratings = new List<int>();
+        M.RoomListed += (type, rooms) => ratings.Add(rooms.Single().Rating);
+        M.Like();
+        M.ListRooms(RoomType.RoomsByRating, 0);
+        Assert.True(Until(() => ratings.Count == 1));
+        M.Dislike();
+        M.ListRooms(RoomType.RoomsByRating, 0);
+        Assert.True(Until(() => ratings.Count == 2));
+        Assert.Equal(new[] { 1, -1 }, ratings);
+    }
+
+    [Fact]
+    public void ReportedAbuseIsAnswered()
+    {
+        var bob = PeerInRoom("Bob", "Castle");
+        LogIn("Alice");
+        JoinAndPlay("Castle", null);
+        var popups = new List<string>();
+        M.PopupMessage += popups.Add;
+        M.ReportAbuse(bob.Id, "griefing");
+        M.ReportAbuse(bob.Id, "griefing again");
+        Assert.True(Until(() => popups.Count == 2));
+        Assert.Equal(string.Format(Language.Get("PopupMessageType.REPORTED_ABUSE"), "griefing"), popups[0]);
+        Assert.Equal(Language.Get("PopupMessageType.ABUSE_TOO_OFTEN"), popups[1]);
+    }
+
+    [Fact]
+    public void PingsKeepTheLinkAlive()
+    {
+        Globals.IsGameMode = false;
+        bool lost = false;
+        M.ConnectionLost += () => lost = true;
+        LogIn("Alice");
+        NetworkWorker.PingTimeout = 1;
+        NetworkWorker.ConnectTimeout = 2;
+        try
+        {
+            Frames(1.5f);
+        }
+        finally
+        {
+            NetworkWorker.PingTimeout = 30;
+            NetworkWorker.ConnectTimeout = 40;
+        }
+        Assert.False(lost);
+        Assert.True(M.IsConnected);
+    }
+
+    [Fact]
+    public void ReconnectsAndRejoinsAfterTheServerDropsTheLink()
+    {
+        var bob = PeerInRoom("Bob", "Castle");
+        var player = new GameObject("Player").AddComponent<Player>();
+        Globals.IsGameMode = true;
+        try
+        {
+            int first = LogIn("Alice");
+            JoinAndPlay("Castle", null);
+            bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Id == first);
+            Assert.True(_server.Kick("Alice"));
+            bob.Next<PlayerDisconnectedEvent>(e => e.getEnemyId() == first);
+            M.SendChatMessage("anyone?");
+            M.SendChatMessage("hello?");
+            var again = bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Name == "Alice", 10000).Player.Id;
+            Assert.Equal(again, M.PlayerId);
+            Assert.True(M.IsConnected);
+        }
+        finally
+        {
+            Globals.IsGameMode = false;
+            UnityEngine.Object.Destroy(player.gameObject);
+        }
+    }
+
+    [Fact]
+    public void OthersSeeADisconnect()
+    {
+        var bob = PeerInRoom("Bob", "Castle");
+        int alice = LogIn("Alice");
+        JoinAndPlay("Castle", null);
+        bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Id == alice);
+        M.Disconnect();
+        bob.Next<PlayerDisconnectedEvent>(e => e.getEnemyId() == alice);
+        Assert.False(M.IsConnected);
+    }
+
+    // A second player: a bare TCP client framing the game's own events as NetworkWorker does.
+    private class Peer : IDisposable
+    {
+        private readonly TcpClient _tcp;
+        private readonly List<ClientGameEvent> _received = new List<ClientGameEvent>();
+
+        public Peer(int port, string name)
+        {
+            _tcp = new TcpClient(Host, port);
+            new Thread(Receive) { IsBackground = true }.Start();
+            Send(EventFactory.Login(name, 0, "4.5", "peer-" + name, "PC", "Linux", "Unity 8"));
+            Id = Next<LoginResponseEvent>().LoginId;
+        }
+
+        public int Id { get; private set; }
+
+        public void Send(ClientGameEvent ev)
+        {
+            var frame = Wire.Frame(ev, Wire.ClientTag);
+            _tcp.GetStream().Write(frame, 0, frame.Length);
+        }
+
+        public string CreateRoom(string room, string password, bool readOnly)
+        {
+            Send(EventFactory.CreateRoom(Id, room, password, readOnly));
+            return Next<CreateRoomResponseEvent>().getUploadToken();
+        }
+
+        // The first received event of type T (that matches), waited for while the game runs frames.
+        public T Next<T>(Func<T, bool> match = null, int milliseconds = 5000) where T : ClientGameEvent
+        {
+            T found = null;
+            Assert.True(Until(() =>
+            {
+                lock (_received)
+                    found = _received.OfType<T>().FirstOrDefault(e => match == null || match(e));
+                return found != null;
+            }, milliseconds), "no " + typeof(T).Name);
+            lock (_received)
+                _received.Remove(found);
+            return found;
+        }
+
+        private void Receive()
+        {
+            try
+            {
+                byte[] payload;
+                while ((payload = Wire.ReadPayload(_tcp.GetStream())) != null)
+                    lock (_received)
+                        _received.Add(EventParser.Parse(new BEBinaryReader(new MemoryStream(payload))));
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+            {
+            }
+        }
+
+        public void Dispose()
+        {
+            _tcp.Close();
+        }
+    }
+}
