@@ -77,4 +77,24 @@ public class BiomeGenBase
             }
         }
     }
+
+    private readonly SpawnList _creatures = new SpawnList
+    {
+        new SpawnListEntry("Sheep", 12, 2, 4), new SpawnListEntry("Pig", 10, 2, 4), new SpawnListEntry("Chicken", 10, 2, 4),
+        new SpawnListEntry("Cow", 8, 2, 4), new SpawnListEntry("Horse", 4, 2, 3), new SpawnListEntry("Turkey", 4, 2, 3),
+        new SpawnListEntry("Dog", 2, 1, 2), new SpawnListEntry("Wolf", 3, 1, 3), new SpawnListEntry("Spider", 3, 1, 2)
+    };
+
+    private readonly SpawnList _monsters = new SpawnList
+    {
+        new SpawnListEntry("Zombie", 10, 1, 3), new SpawnListEntry("PumpkinHead", 4, 1, 1)
+    };
+
+    /// <summary>
+    /// What spawns in the biome: farm animals and beasts, or the monsters of the dark.
+    /// </summary>
+    public SpawnList GetSpawnableList(CreatureType type)
+    {
+        return type == CreatureType.Monster ? _monsters : _creatures;
+    }
 }

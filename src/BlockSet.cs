@@ -67,4 +67,9 @@ public class BlockSet
         _byId[id] = block;
         _byName[name] = block;
     }
+
+    /// <summary>
+    /// Blocks shown in lists by the icon of another item: a burning furnace as a furnace.
+    /// </summary>
+    public static readonly Dictionary<short, byte> BlockToItemMap = new Dictionary<short, byte> {{62, 61}};
 }

@@ -83,7 +83,7 @@ public class Chicken : AnimalEntity
 
 	public override AgeableEntity CreateChild(AgeableEntity ageableEntity)
 	{
-		return MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Chick"), Position);
+		return (AgeableEntity)MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Chick"), Position);
 	}
 
 	public override void OnLivingUpdate()

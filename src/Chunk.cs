@@ -88,6 +88,11 @@ public class Chunk
     public void Dispose()
     {
         IsDisposed = true;
+        Entity[] entities;
+        lock (_entities)
+            entities = _entities.ToArray();
+        foreach (Entity entity in entities)
+            entity.Dispose();
     }
 
     /// <summary>
@@ -134,6 +139,152 @@ public class Chunk
         unchecked
         {
             return mapSeed * 1000003 ^ position.X * 73856093 ^ position.Z * 19349663;
+        }
+    }
+
+    private readonly List<Entity> _entities = new List<Entity>();
+    private readonly List<TileEntity> _tileEntities = new List<TileEntity>();
+
+    /// <summary>
+    /// The entities standing in the chunk; lock the list to read it off the main thread.
+    /// </summary>
+    public List<Entity> Entities
+    {
+        get { return _entities; }
+    }
+
+    public List<TileEntity> TileEntities
+    {
+        get { return _tileEntities; }
+    }
+
+    public void AddEntity(Entity entity)
+    {
+        lock (_entities)
+        {
+            if (!_entities.Contains(entity))
+                _entities.Add(entity);
+        }
+    }
+
+    public void RemoveEntity(Entity entity)
+    {
+        lock (_entities)
+            _entities.Remove(entity);
+    }
+
+    /// <summary>
+    /// Keeps the tile entity for the block at the world position, replacing one already there.
+    /// </summary>
+    public void OnAddTileEntity(TileEntity tileEntity, Vector3i worldPosition)
+    {
+        RemoveTileEntity(worldPosition);
+        Vector3i local = ToLocalPosition(worldPosition);
+        tileEntity.X = local.x;
+        tileEntity.Y = local.y;
+        tileEntity.Z = local.z;
+        lock (_tileEntities)
+            _tileEntities.Add(tileEntity);
+    }
+
+    /// <summary>
+    /// The tile entity of the block at the world position, made for the block when it has none
+    /// yet; null when the block keeps none or is of another kind.
+    /// </summary>
+    public T GetChunkBlockTileEntity<T>(Vector3i worldPosition) where T : TileEntity
+    {
+        TileEntity tileEntity = FindTileEntity(worldPosition);
+        if (tileEntity == null)
+        {
+            Vector3i local = ToLocalPosition(worldPosition);
+            BlockData data = GetBlock(local.x, local.y, local.z);
+            tileEntity = data.Block != null ? data.Block.CreateTileEntity(Map.Instance, data.Data) : null;
+            if (tileEntity != null)
+                OnAddTileEntity(tileEntity, worldPosition);
+        }
+        return tileEntity as T;
+    }
+
+    /// <summary>
+    /// Takes the tile entity of the block at the world position out of the chunk and returns it.
+    /// </summary>
+    public TileEntity RemoveTileEntity(Vector3i worldPosition)
+    {
+        TileEntity tileEntity = FindTileEntity(worldPosition);
+        if (tileEntity != null)
+        {
+            lock (_tileEntities)
+                _tileEntities.Remove(tileEntity);
+        }
+        return tileEntity;
+    }
+
+    private TileEntity FindTileEntity(Vector3i worldPosition)
+    {
+        Vector3i local = ToLocalPosition(worldPosition);
+        lock (_tileEntities)
+            return _tileEntities.Find(t => t.X == local.x && t.Y == local.y && t.Z == local.z);
+    }
+
+    private readonly List<InteractableItem> _needParticles = new List<InteractableItem>();
+
+    /// <summary>
+    /// Raised when a block of the chunk starts or stops needing particles; the handler keeps the
+    /// chunk's list with AddNeedParticlesBlock and RemoveNeedParticlesBlock.
+    /// </summary>
+    public static event Action<InteractableItem, Chunk> NotifyAddNeedParticlesBlock;
+
+    public static event Action<InteractableItem, Chunk> NotifyRemoveNeedParticlesBlock;
+
+    public void AddNeedParticlesBlock(InteractableItem item)
+    {
+        lock (_needParticles)
+        {
+            if (!_needParticles.Exists(i => i.Position == item.Position))
+                _needParticles.Add(item);
+        }
+    }
+
+    public void RemoveNeedParticlesBlock(InteractableItem item)
+    {
+        lock (_needParticles)
+            _needParticles.RemoveAll(i => i.Position == item.Position);
+    }
+
+    /// <summary>
+    /// Burning furnaces ask for flames and furnaces that went out give them up; the listed blocks
+    /// within 16 blocks of the player (a rounded Unity position) show their particles.
+    /// </summary>
+    public void GenerateParticles(Vector3i playerPosition)
+    {
+        var burning = new List<Vector3i>();
+        TileEntity[] tileEntities;
+        lock (_tileEntities)
+            tileEntities = _tileEntities.ToArray();
+        foreach (TileEntity tileEntity in tileEntities)
+        {
+            var furnace = tileEntity as FurnaceTileEntity;
+            if (furnace != null && furnace.IsBurning)
+                burning.Add(Vector3i.Map2UnityPosition(ToWorldPosition(Position, tileEntity.X, tileEntity.Y, tileEntity.Z)));
+        }
+        InteractableItem[] items;
+        lock (_needParticles)
+            items = _needParticles.ToArray();
+        foreach (Vector3i position in burning)
+            if (!Array.Exists(items, i => i.Position == position) && NotifyAddNeedParticlesBlock != null)
+                NotifyAddNeedParticlesBlock(new InteractableItem(position, ParticleType.EnumParticleType.FurnaceParticle), this);
+        foreach (InteractableItem item in items)
+        {
+            if (item.Type == ParticleType.EnumParticleType.FurnaceParticle && !burning.Contains(item.Position))
+            {
+                if (NotifyRemoveNeedParticlesBlock != null)
+                    NotifyRemoveNeedParticlesBlock(item, this);
+            }
+            else if (Vector3i.DistanceSquared(item.Position, playerPosition) <= 16 * 16)
+            {
+                ParticleGenerator generator = ParticleGenerator.Instance;
+                generator.GenerateParticle(item.Type == ParticleType.EnumParticleType.TorchParticle ? generator.TorchParticle : generator.FurnaceParticle, Map.Instance, item.Position);
+            }
         }
     }
 }

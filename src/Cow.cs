@@ -77,7 +77,7 @@ public class Cow : AnimalEntity
 	/// </summary>
 	public override AgeableEntity CreateChild(AgeableEntity ageableEntity)
 	{
-		return MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Calf"), Position);
+		return (AgeableEntity)MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Calf"), Position);
 	}
 
 	#endregion

@@ -69,7 +69,7 @@ public class Horse : AnimalEntity
 
 	public override AgeableEntity CreateChild(AgeableEntity ageableEntity)
 	{
-		return MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Foal"), Position);
+		return (AgeableEntity)MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Foal"), Position);
 	}
 
 	#endregion

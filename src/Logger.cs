@@ -41,4 +41,9 @@ public static class Logger
     {
         return "[" + component + "] " + string.Concat(message);
     }
+
+    public static void Log(System.Exception exception)
+    {
+        Debug.LogException(exception);
+    }
 }

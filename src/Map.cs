@@ -200,4 +200,36 @@ public class Map : MonoBehaviour, IEnumerable<Chunk>
 
         public List<Chunk> Old { get; private set; }
     }
+
+    private SurvivalController _survivalController;
+
+    public SurvivalController SurvivalController
+    {
+        get
+        {
+            if (_survivalController == null)
+                _survivalController = GetComponent<SurvivalController>() ?? gameObject.AddComponent<SurvivalController>();
+            return _survivalController;
+        }
+    }
+
+    /// <summary>
+    /// The boxes of the solid blocks and of the other entities that the box touches.
+    /// </summary>
+    public List<AABB> GetCollidingBoundingBoxes(Entity entity, AABB box)
+    {
+        List<AABB> boxes = Entity.GetBlockBoxes(box);
+        foreach (Entity other in GetEntitiesWithinAABBExcludingEntity(entity, box))
+            boxes.Add(other.BoundingBox);
+        return boxes;
+    }
+
+    public List<Entity> GetEntitiesWithinAABBExcludingEntity(Entity entity, AABB box)
+    {
+        var result = new List<Entity>();
+        foreach (Entity other in Entity.GetEntitiesInRange<Entity>(box.Center, box.Size.magnitude * 0.5f + 2f))
+            if (other != entity && other.BoundingBox.IntersectWith(box))
+                result.Add(other);
+        return result;
+    }
 }

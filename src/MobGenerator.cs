@@ -144,7 +144,7 @@ public class MobGenerator : IDisposable
 			{
 				for (int i = 1; i < standardHeight; i++)
 				{
-					if (_map.GetBlock(x, i, z) == null && _map.GetBlock(x, i + 1, z) == null)
+					if (_map.GetBlock(Chunk.ToWorldPosition(c.Position, x, i, z)) == null && _map.GetBlock(Chunk.ToWorldPosition(c.Position, x, i + 1, z)) == null)
 					{
 						return i;
 					}

@@ -21,4 +21,13 @@ public static class OptionsStorage
         PlayerName = name;
         PlayerPrefs.Save();
     }
+
+    /// <summary>
+    /// Chunks loaded and shown around the player in each direction (1..4).
+    /// </summary>
+    public static int ChunkletLookRadius
+    {
+        get { return PlayerPrefs.GetInt("ChunkletLookRadius", 2); }
+        set { PlayerPrefs.SetInt("ChunkletLookRadius", value); }
+    }
 }

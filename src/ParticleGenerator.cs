@@ -76,7 +76,8 @@ public class ParticleGenerator : MonoBehaviour
 				for (int z = -ShowParticleRadius; z <= ShowParticleRadius; z++)
 				{
 					_newChunkPos.Set(chunkPos.X + x, chunkPos.Z + z);
-					_map.GetChunk(_newChunkPos).GenerateParticles(playerPos);
+					Chunk chunk = _map.GetChunk(_newChunkPos);
+					if (chunk != null) chunk.GenerateParticles(playerPos);
 				}
 			}
 		}
@@ -191,7 +192,7 @@ public class ParticleGenerator : MonoBehaviour
 				_cacheParticles[particle.Type].Push(particle);
 				_particles.Remove(pos);
 				particle.IsPlaying = false;
-			});
+			}, ThreadProcessor.Priority.MainThread);
 		}
 	}
 }

@@ -58,6 +58,6 @@ public class Pig : AnimalEntity
     public override AgeableEntity CreateChild(AgeableEntity ageableEntity)
     {
         // The child is spawned as a separate Piglet prefab at the parent's position.
-        return MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Piglet"), Position);
+        return (AgeableEntity)MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Piglet"), Position);
     }
 }

@@ -1,72 +1,251 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The local first-person player.
+/// The player's entity: the one the creatures see, follow and attack. It carries the inventory and
+/// the potion effects; the yaw turns the body and the pitch turns the head.
 /// </summary>
-public class Player : MonoBehaviour
+public class Player : LivingEntity, IThreadSafeEntity
 {
-    /// <summary>
-    /// Walking speed in blocks a second.
-    /// </summary>
-    public float Speed = 4.3f;
+    private readonly object _lookLock = new object();
+    private readonly Dictionary<byte, PotionEffect> _activePotions = new Dictionary<byte, PotionEffect>();
+    private Quaternion _safeLook = Quaternion.identity;
+    private Vector3 _lastPosition;
+    private float _lastYaw;
+    private int _armorDamageRemainder;
 
-    private float _strafing;
-    private float _forward;
-    private Vector3 _reportedPosition;
-    private float _reportedRotation;
+    public Player()
+    {
+        SetSize(0.6f, 1.8f);
+        Inventory = new InventoryPlayer();
+    }
 
     public static Player Instance { get; private set; }
 
-    public Vector3 Position
+    public event Action DieAction;
+
+    public event Action NotifyPlayerDamaged;
+
+    public event Action<Potion> NotifyAddPotionEffect;
+
+    public event Action NotifyRemovePotionEffect;
+
+    public InventoryPlayer Inventory { get; private set; }
+
+    public Dictionary<byte, PotionEffect> ActivePotions
     {
-        get { return transform.position; }
+        get { return _activePotions; }
     }
 
-    private void Awake()
+    public override string Id
+    {
+        get { return "Player"; }
+    }
+
+    public override bool CanBeSaved
+    {
+        get { return false; }
+    }
+
+    /// <summary>
+    /// The loaded chunk the player stands in, also while the player does not update.
+    /// </summary>
+    public new Chunk Chunk
+    {
+        get { return Map != null ? Map.GetChunk(Chunk.ToChunkPosition(Position3i)) : null; }
+    }
+
+    public override float EyeHeight
+    {
+        get { return 1.62f; }
+    }
+
+    /// <summary>
+    /// Where the player looks: the body's yaw and the head's pitch.
+    /// </summary>
+    public new Quaternion Rotation
+    {
+        get { return Quaternion.Euler(Head != null ? Head.localEulerAngles.x : 0f, Transform.eulerAngles.y, 0f); }
+        set
+        {
+            Vector3 euler = value.eulerAngles;
+            base.Rotation = new Vector3(0f, euler.y, 0f);
+            if (Head != null)
+            {
+                Head.localRotation = Quaternion.Euler(euler.x, 0f, 0f);
+            }
+            UpdateSafeLook();
+        }
+    }
+
+    Quaternion IThreadSafeEntity.SafeRotation
+    {
+        get { lock (_lookLock) return _safeLook; }
+    }
+
+    /// <summary>
+    /// Puts the loaded stacks into the inventory; null arrays leave it empty.
+    /// </summary>
+    public void InitInventory(ItemStack[] main, ItemStack[] armor, ItemStack[] hotBar)
+    {
+        Inventory.Init(main, armor, hotBar);
+    }
+
+    /// <summary>
+    /// Movement input: forward and sideways (positive to the left), each -1..1.
+    /// </summary>
+    public void SetStrafingAndForward(float forward, float strafe)
+    {
+        MoveForward = forward;
+        MoveStrafing = strafe;
+    }
+
+    /// <summary>
+    /// The position and yaw, and whether either changed since the last call.
+    /// </summary>
+    public bool GetCurrentPositionAndRotation(out Vector3 position, out float rotation)
+    {
+        position = Position;
+        rotation = Transform.eulerAngles.y;
+        bool changed = position != _lastPosition || !Mathf.Approximately(rotation, _lastYaw);
+        _lastPosition = position;
+        _lastYaw = rotation;
+        return changed;
+    }
+
+    /// <summary>
+    /// Hits the entity with the current item: its damage against entities, or 1 bare-handed.
+    /// </summary>
+    public new void AttackTarget(Entity target)
+    {
+        if (target == null || IsDead)
+        {
+            return;
+        }
+        ItemStack current = Inventory.CurrentItem;
+        target.DamageEntity(current != null && current.Item != null ? current.Item.DamageVsEntity : 1, this);
+    }
+
+    /// <summary>
+    /// Armour takes away 4 % of the damage per point and wears by the damage; the rest lowers the
+    /// health and knocks the player back. At 0 health the player dies.
+    /// </summary>
+    public override void DamageEntity(int damage, Entity source = null)
+    {
+        if (IsDead || damage <= 0)
+        {
+            return;
+        }
+        int armor = Inventory.TotalArmorValue;
+        if (armor > 0)
+        {
+            Inventory.DamageArmor(damage);
+        }
+        int scaled = damage * (25 - armor) + _armorDamageRemainder;
+        _armorDamageRemainder = scaled % 25;
+        Health = Mathf.Max(0, Health - scaled / 25);
+        if (source != null && source != this)
+        {
+            Vector3 away = Position - source.Position;
+            away.y = 0f;
+            Motion += away.normalized * 0.4f + new Vector3(0f, 0.3f, 0f);
+            RevengeTarget = source as LivingEntity;
+        }
+        if (NotifyPlayerDamaged != null)
+        {
+            NotifyPlayerDamaged();
+        }
+        if (IsDead)
+        {
+            MoveForward = MoveStrafing = 0f;
+            if (DieAction != null)
+            {
+                DieAction();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Adds the effect, replacing one of the same potion, and tells the listeners.
+    /// </summary>
+    public void AddPotionEffect(PotionEffect effect)
+    {
+        _activePotions[effect.PotionId] = effect;
+        DoNotifyAddPotionEffect(Potion.GetPotion(effect.PotionId));
+    }
+
+    public void DoNotifyAddPotionEffect(Potion potion)
+    {
+        if (potion != null && NotifyAddPotionEffect != null)
+        {
+            NotifyAddPotionEffect(potion);
+        }
+    }
+
+    /// <summary>
+    /// Effects act once a tick and end when their duration runs out.
+    /// </summary>
+    public override void OnLivingUpdate()
+    {
+        base.OnLivingUpdate();
+        if (_activePotions.Count == 0)
+        {
+            return;
+        }
+        foreach (PotionEffect effect in new List<PotionEffect>(_activePotions.Values))
+        {
+            Potion potion = Potion.GetPotion(effect.PotionId);
+            if (potion != null && !IsDead)
+            {
+                Health = Mathf.Clamp(Health + potion.GetHealthChange(effect), 1, MaxHealth);
+            }
+            if (--effect.Duration <= 0)
+            {
+                _activePotions.Remove(effect.PotionId);
+                if (NotifyRemovePotionEffect != null)
+                {
+                    NotifyRemovePotionEffect();
+                }
+            }
+        }
+    }
+
+    protected override void AwakeInternal()
     {
         Instance = this;
+        base.AwakeInternal();
+        UpdateSafeLook();
     }
 
-    private void OnDestroy()
+    protected override void UpdateInternal()
+    {
+        base.UpdateInternal();
+        UpdateSafeLook();
+    }
+
+    protected override void DestroyInternal()
     {
         if (Instance == this)
         {
             Instance = null;
         }
+        base.DestroyInternal();
     }
 
-    private void Update()
+    /// <summary>
+    /// The player is not kept in the chunks' entity lists.
+    /// </summary>
+    protected override void SetChunk(Chunk chunk)
     {
-        if (_strafing == 0f && _forward == 0f)
+    }
+
+    private void UpdateSafeLook()
+    {
+        Quaternion look = Rotation;
+        lock (_lookLock)
         {
-            return;
+            _safeLook = look;
         }
-
-        // Walks on the ground plane, turned by the heading only.
-        var heading = Quaternion.Euler(0f, transform.rotation.eulerAngles.y, 0f);
-        transform.position += heading * new Vector3(_strafing, 0f, _forward) * (Speed * Time.deltaTime);
-    }
-
-    /// <summary>
-    /// Gives the position and the heading (degrees around the vertical); true when either changed
-    /// since the last call.
-    /// </summary>
-    public bool GetCurrentPositionAndRotation(out Vector3 position, out float rotation)
-    {
-        position = Position;
-        rotation = transform.rotation.eulerAngles.y;
-        bool changed = position != _reportedPosition || rotation != _reportedRotation;
-        _reportedPosition = position;
-        _reportedRotation = rotation;
-        return changed;
-    }
-
-    /// <summary>
-    /// Sets the walk input, -1..1 sideways and forwards; 0, 0 stops.
-    /// </summary>
-    public void SetStrafingAndForward(float strafing, float forward)
-    {
-        _strafing = Mathf.Clamp(strafing, -1f, 1f);
-        _forward = Mathf.Clamp(forward, -1f, 1f);
     }
 }

@@ -160,7 +160,7 @@ public class PumpkinHead : EntityMob, IRangedAttackMob
     {
         get
         {
-            return NeckPlace.position.y;
+            return NeckPlace.position.y - Position.y;
         }
     }
 

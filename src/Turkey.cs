@@ -52,6 +52,6 @@ public class Turkey : AnimalEntity
     public override AgeableEntity CreateChild(AgeableEntity ageableEntity)
     {
         // Spawns an adult of the same Id; turkeys have no child form.
-        return MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById(Id), Position);
+        return (AgeableEntity)MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById(Id), Position);
     }
 }

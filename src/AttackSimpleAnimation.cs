@@ -1,0 +1,9 @@
+/// <summary>
+/// A single blow.
+/// </summary>
+public class AttackSimpleAnimation : SimpleIdleAnimation
+{
+    public AttackSimpleAnimation() : base("Attack")
+    {
+    }
+}

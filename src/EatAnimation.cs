@@ -1,0 +1,9 @@
+/// <summary>
+/// Grazing.
+/// </summary>
+public class EatAnimation : SimpleIdleAnimation
+{
+    public EatAnimation() : base("Eat")
+    {
+    }
+}
