@@ -5,10 +5,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Assets.Scripts.Map.Generating;
 using Assets.Scripts.Tools;
 using Assets.Scripts.Tools.FileProcessing;
-using Assets.Scripts.Tools.Logger;
 using Assets.Scripts.Tools.PathFinding;
 using LibNbt;
 using LibNbt.Tags;
@@ -61,7 +59,7 @@ public class ChunkProcessor : FileBase
 		if (coords.Count == 0)
 			throw new ArgumentException("Must give coords");
 
-		lock (_loadFileContents)
+		lock (_nbtLoadFileProcessor)
 		{
 			var gegions = GroupCoordsByRegion(coords);
 			var tasks = new List<Chunk>(gegions.Count);
@@ -317,7 +315,7 @@ public class ChunkProcessor : FileBase
 		// Chunk coordinates are grouped by the region file that holds them, so each file is opened
 		// once per call.
 		return
-			(from s in coords group s by GetFileCoords(x: s) into g select new {Key = g.Key, Values = g.ToArray()}).ToDictionary
+			(from s in coords group s by GetFileCoords(s) into g select new {Key = g.Key, Values = g.ToArray()}).ToDictionary
 				(keyValuePair => keyValuePair.Key, keyValuePair => keyValuePair.Values);
 	}
 
@@ -413,7 +411,7 @@ public class ChunkProcessor : FileBase
 	{
 		if (chunks.Count == 0)
 			return;
-		lock (_saveFileContents)
+		lock (_nbtSaveFileProcessor)
 		{
 			Dictionary<Vector2i, Chunk[]> gegions = GroupChunksByRegion(chunks);
 			foreach (var regionCoords in gegions)
@@ -727,7 +725,7 @@ public class ChunkProcessor : FileBase
 	private Dictionary<Vector2i, Chunk[]> GroupChunksByRegion(IEnumerable<Chunk> chunks)
 	{
 		return
-			(from s in chunks group s by GetFileCoords(x: s.Position) into g select new {Key = g.Key, Values = g.ToArray()})
+			(from s in chunks group s by GetFileCoords(s.Position) into g select new {Key = g.Key, Values = g.ToArray()})
 				.ToDictionary(
 					keyValuePair => keyValuePair.Key,
 					keyValuePair => keyValuePair.Values);
@@ -738,7 +736,7 @@ public class ChunkProcessor : FileBase
 		// This makes sure the lock object exists before GetMapSize is called without Init.
 		if (_loadFileContents == null)
 			_loadFileContents = new FileContents();
-		lock (_loadFileContents)
+		lock (_nbtLoadFileProcessor)
 		{
 			// The map size is read from the region that holds chunk (0,0). The largest X and Z of
 			// the chunks it contains are taken as the world size.

@@ -67,4 +67,24 @@ public class Chunklet
         var min = new Vector3i(chunkletPosition.x << 4, chunkletPosition.y << 4, chunkletPosition.z << 4);
         return new Bounds3i(min, min + new Vector3i(15, 15, 15));
     }
+
+    /// <summary>
+    /// Runs or stops the entities of the chunk that stand in this chunklet.
+    /// </summary>
+    public void EnableEntities(bool enable)
+    {
+        System.Action action = () =>
+        {
+            Entity[] entities;
+            lock (Chunk.Entities)
+                entities = System.Linq.Enumerable.ToArray(Chunk.Entities);
+            foreach (Entity entity in entities)
+                if (entity != null && entity.Position3i.y >> 4 == Position.y)
+                    entity.Enabled = enable;
+        };
+        if (ThreadProcessor.IsMainThread)
+            action();
+        else
+            ThreadProcessor.AddTask(action, ThreadProcessor.Priority.MainThread);
+    }
 }

@@ -19,4 +19,19 @@ public static class Constants
     /// Folder of a saved world: {0} the persistent data path, {1} the world name.
     /// </summary>
     public const string SavePathMap = "{0}/Saved/Creative/{1}";
+
+    /// <summary>
+    /// The folder under the persistent data path that holds the SavePathMap folders.
+    /// </summary>
+    public const string SaveSubDirName = "Saved/Creative";
+
+    /// <summary>
+    /// Screenshot of a saved world, inside its folder: {0} the persistent data path, {1} the world name.
+    /// </summary>
+    public const string ScreenShotSavePathMap = SavePathMap + "/screenshot.png";
+
+    /// <summary>
+    /// Where a screenshot is taken before the world is saved: {0} the persistent data path.
+    /// </summary>
+    public const string ScreenShotSaveTempPathMap = "{0}/screenshot.tmp.png";
 }

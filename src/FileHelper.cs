@@ -84,7 +84,7 @@ public class FileHelper : MonoBehaviour
         string dirPath = uploadDir.FullName.Replace("\\", "/");
 
         FileInfo tar = new FileInfo(dirPath + ".tar");
-        using (TarArchive tarArchive = TarArchive.CreateOutputTarArchive(tar.OpenWrite()))
+        using (TarArchive tarArchive = TarArchive.CreateOutputTarArchive(tar.Create()))
         {
             string sourceDirectory = dirPath;
 
@@ -104,7 +104,7 @@ public class FileHelper : MonoBehaviour
 
         // The .tar file is left on disk next to the .gz; only the gzip is returned.
         FileInfo gzip = new FileInfo(tar.FullName + ".gz");
-        using (Stream s = new GZipOutputStream(gzip.OpenWrite()))
+        using (Stream s = new GZipOutputStream(gzip.Create()))
         using (FileStream fs = tar.OpenRead())
         {
             byte[] writeData = new byte[4096];

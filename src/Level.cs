@@ -547,12 +547,12 @@ public class Level : FileBase
 					}, NbtTagType.TAG_Double),
 					new NbtByte("OnGround", (byte)(IsGravity ? 1 : 0)),
 					new NbtShort("HurtTime", 0),
-					new NbtShort("Health", 20),
+					new NbtShort("Health", (short)Health),
 					
-					new NbtShort("foodLevel", 20),
-					new NbtFloat("foodSaturationLevel", 20.0f),
-					new NbtFloat("foodExhaustionLevel", 0f),
-					new NbtInt("foodTimer", 0),
+					new NbtShort("foodLevel", FoodLevel),
+					new NbtFloat("foodSaturationLevel", FoodSaturationLevel),
+					new NbtFloat("foodExhaustionLevel", FoodExhaustionLevel),
+					new NbtInt("foodTimer", FoodTimer),
 					
 					new NbtInt("Dimension", 0),
 					new NbtShort("Air", 300),

@@ -30,4 +30,27 @@ public static class OptionsStorage
         get { return PlayerPrefs.GetInt("ChunkletLookRadius", 2); }
         set { PlayerPrefs.SetInt("ChunkletLookRadius", value); }
     }
+
+    private const string CreativeGamesMovedKey = "CreativeGamesMoved";
+
+    /// <summary>
+    /// The folder of the saved, uploaded and downloaded worlds.
+    /// </summary>
+    public static string PersistentDataPath
+    {
+        get { return Application.persistentDataPath; }
+    }
+
+    /// <summary>
+    /// Set once the worlds of the old layout (straight under Saved) have been moved into Saved/Creative.
+    /// </summary>
+    public static bool CreativeGamesMoved
+    {
+        get { return PlayerPrefs.GetInt(CreativeGamesMovedKey, 0) == 1; }
+        set
+        {
+            PlayerPrefs.SetInt(CreativeGamesMovedKey, value ? 1 : 0);
+            PlayerPrefs.Save();
+        }
+    }
 }

@@ -248,4 +248,53 @@ public class Player : LivingEntity, IThreadSafeEntity
             _safeLook = look;
         }
     }
+    private bool _isGravity = true;
+
+    public bool IsGravity
+    {
+        get { return _isGravity; }
+        set
+        {
+            _isGravity = value;
+            Motion = Vector3.zero;
+            FallDistance = 0f;
+        }
+    }
+
+    /// <summary>
+    /// The world spawn and the bed the player slept in last, as map positions; (-1, -1, -1) for none.
+    /// </summary>
+    public Vector3i SpawnWorldPosition { get; set; }
+
+    public Vector3i SpawnBedPosition { get; set; }
+
+    public const short MaxFoodLevel = 20;
+
+    private short _foodLevel = MaxFoodLevel;
+    private float _foodSaturationLevel = 5f;
+
+    public short FoodLevel
+    {
+        get { return _foodLevel; }
+        set { _foodLevel = value; }
+    }
+
+    /// <summary>
+    /// Spent before the food level while the player works; never above the food level.
+    /// </summary>
+    public float FoodSaturationLevel
+    {
+        get { return _foodSaturationLevel; }
+        set { _foodSaturationLevel = value; }
+    }
+
+    /// <summary>
+    /// Work done since the last point of saturation or food was spent; 4 spend one.
+    /// </summary>
+    public float FoodExhaustionLevel { get; set; }
+
+    /// <summary>
+    /// Ticks towards the next point of health healed (well fed) or lost (starving), 80 a point.
+    /// </summary>
+    public int FoodTickTimer { get; set; }
 }
