@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Assets.Scripts.Tools.Singleton;
 using UnityEngine;
 
 /// <summary>
@@ -231,5 +232,64 @@ public class Map : MonoBehaviour, IEnumerable<Chunk>
             if (other != entity && other.BoundingBox.IntersectWith(box))
                 result.Add(other);
         return result;
+    }
+
+    /// <summary>
+    /// Terrain material (the block texture atlas) of the chunklet meshes.
+    /// </summary>
+    public Material ChunkletMaterial;
+
+    /// <summary>
+    /// The chunklet at a chunklet position; a ChunkletStub where no chunk is loaded.
+    /// </summary>
+    public Chunklet GetChunkletData(Vector3i chunkletPosition)
+    {
+        Chunk chunk = GetChunk((Vector2i)chunkletPosition);
+        if (chunk == null || chunk is StubChunk || chunkletPosition.y < 0 || chunkletPosition.y >= Chunk.SizeY / Chunklet.Height)
+            return new ChunkletStub(chunkletPosition);
+        return chunk.GetChunklet(chunkletPosition.y);
+    }
+
+    /// <summary>
+    /// Writes a block, then re-lights and rebuilds around it. A change that came from the network
+    /// (isRemote) is not raised again in SetBlockEvent.
+    /// </summary>
+    public void SetBlockAndRecompute(BlockData block, Vector3i position, bool isRemote)
+    {
+        BlockData previous = GetBlockData(position);
+        SetBlock(block, position.x, position.y, position.z);
+        Recompute(position);
+        if (!isRemote && SetBlockEvent != null)
+            SetBlockEvent(position, block.Id, previous.Id, block.Data, previous.Data);
+    }
+
+    /// <summary>
+    /// A block removed by another player.
+    /// </summary>
+    public void RemoveBlock(Vector3i position)
+    {
+        SetBlockAndRecompute(new BlockData(0), position, true);
+    }
+
+    /// <summary>
+    /// After a block was written with SetBlock (a block broken here): re-lights and rebuilds around
+    /// it and raises SetBlockEvent, with 0xFF for the previous block that is no longer known.
+    /// </summary>
+    public void NotifyBlockChange(Vector3i position)
+    {
+        Recompute(position);
+        BlockData block = GetBlockData(position);
+        if (SetBlockEvent != null)
+            SetBlockEvent(position, block.Id, 0xFF, block.Data, 0xFF);
+    }
+
+    /// <summary>
+    /// Light first, so the meshes of the block's chunklet and of the neighbours it touches are built
+    /// at once with the new light.
+    /// </summary>
+    private void Recompute(Vector3i position)
+    {
+        LightComputer.ComputeLightForBlock(position, Chunklet.DirtyStatus.LightDirty);
+        GetChunkletData(Chunklet.ToChunkletPosition(position)).BuildSync(Chunklet.GetBorderDirections(position));
     }
 }

@@ -53,4 +53,13 @@ public static class OptionsStorage
             PlayerPrefs.Save();
         }
     }
+
+    /// <summary>
+    /// Brightness (0..1) of places no light reaches.
+    /// </summary>
+    public static float DarkAreaBrightness
+    {
+        get { return PlayerPrefs.GetFloat("DarkAreaBrightness", 0.15f); }
+        set { PlayerPrefs.SetFloat("DarkAreaBrightness", value); }
+    }
 }

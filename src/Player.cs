@@ -297,4 +297,62 @@ public class Player : LivingEntity, IThreadSafeEntity
     /// Ticks towards the next point of health healed (well fed) or lost (starving), 80 a point.
     /// </summary>
     public int FoodTickTimer { get; set; }
+
+    // GAME's text (wt-game), copied to compile: SetPosition, RespawnAction.
+    public void SetPosition(Vector3 position)
+    {
+        Position = position;
+        Motion = Vector3.zero;
+        FallDistance = 0f;
+    }
+
+    public void SetPosition(Vector3i mapPosition)
+    {
+        SetPosition(Vector3i.Map2UnityPosition(mapPosition));
+    }
+
+    public event Action RespawnAction;
+
+    /// <summary>
+    /// Where to stand at a spawn point (map position) once its chunks are loaded: beside the bed
+    /// when it is a bed, else the first place upwards with two free blocks.
+    /// </summary>
+    public Vector3i GetRespawnPosition(Vector3i spawnPosition)
+    {
+        if (Map.GetBlockData(spawnPosition).Block == BlockSet.Instance["Bed"])
+        {
+            for (int i = 0; i < 4; i++)
+                if (HasRoom(spawnPosition + Vector3i.Directions[i]))
+                    return spawnPosition + Vector3i.Directions[i];
+        }
+        var position = spawnPosition;
+        while (!HasRoom(position) && position.y < Chunk.SizeY - 2)
+            position += Vector3i.Up;
+        return position;
+    }
+
+    /// <summary>
+    /// Puts the player, standing still, at the map position.
+    /// </summary>
+    public void RestorePlayerPosition(Vector3i position)
+    {
+        SetPosition(position);
+        MoveForward = MoveStrafing = 0f;
+        IsJumping = false;
+    }
+
+    /// <summary>
+    /// Back to full health at the respawn position; the listeners carry on the game.
+    /// </summary>
+    public void DoPlayerRespawn()
+    {
+        Health = MaxHealth;
+        if (RespawnAction != null)
+            RespawnAction();
+    }
+
+    private static bool HasRoom(Vector3i position)
+    {
+        return Map.GetBlockData(position).IsTransparent && Map.GetBlockData(position + Vector3i.Up).IsTransparent;
+    }
 }
