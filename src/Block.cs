@@ -131,4 +131,16 @@ public class Block
                 return false;
         }
     }
+
+    /// <summary>
+    /// Tiles of the 16 x 16 terrain texture atlas (row 0 at the top) shown on the faces.
+    /// </summary>
+    public int TopTexture { get; set; }
+    public int SideTexture { get; set; }
+    public int BottomTexture { get; set; }
+
+    /// <summary>
+    /// Block light (0..15) the block gives off.
+    /// </summary>
+    public byte LightEmission { get; set; }
 }

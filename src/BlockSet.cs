@@ -32,6 +32,7 @@ public class BlockSet
         Add(61, "Furnace", false, true);
         Add(62, "Burning Furnace", false, true);
         Add(65, "Ladder", true, false);
+        SetLooks();
     }
 
     public static BlockSet Instance
@@ -72,4 +73,40 @@ public class BlockSet
     /// Blocks shown in lists by the icon of another item: a burning furnace as a furnace.
     /// </summary>
     public static readonly Dictionary<short, byte> BlockToItemMap = new Dictionary<short, byte> {{62, 61}};
+
+    /// <summary>
+    /// Texture tiles (top, side, bottom) and the light of glowing blocks.
+    /// </summary>
+    private void SetLooks()
+    {
+        Look("Stone", 1, 1, 1);
+        Look("Grass", 0, 3, 2);
+        Look("Dirt", 2, 2, 2);
+        Look("Bedrock", 17, 17, 17);
+        Look("Gold Ore", 32, 32, 32);
+        Look("Iron Ore", 33, 33, 33);
+        Look("Coal Ore", 34, 34, 34);
+        Look("Wood", 21, 20, 21);
+        Look("Leaves", 52, 52, 52);
+        Look("Bed", 135, 151, 4);
+        Look("Tall Grass", 39, 39, 39);
+        Look("Flower", 13, 13, 13);
+        Look("Double Slab", 6, 5, 6);
+        Look("Slab", 6, 5, 6);
+        Look("Chest", 25, 26, 25);
+        Look("Diamond Ore", 50, 50, 50);
+        Look("Crafting Table", 43, 59, 4);
+        Look("Furnace", 62, 45, 62);
+        Look("Burning Furnace", 62, 45, 62).LightEmission = 13;
+        Look("Ladder", 83, 83, 83);
+    }
+
+    private Block Look(string name, int top, int side, int bottom)
+    {
+        Block block = _byName[name];
+        block.TopTexture = top;
+        block.SideTexture = side;
+        block.BottomTexture = bottom;
+        return block;
+    }
 }

@@ -93,6 +93,8 @@ public class Chunk
             entities = _entities.ToArray();
         foreach (Entity entity in entities)
             entity.Dispose();
+        foreach (Chunklet chunklet in _chunklets)
+            chunklet.Dispose();
     }
 
     /// <summary>
@@ -286,5 +288,18 @@ public class Chunk
                 generator.GenerateParticle(item.Type == ParticleType.EnumParticleType.TorchParticle ? generator.TorchParticle : generator.FurnaceParticle, Map.Instance, item.Position);
             }
         }
+    }
+
+    /// <summary>
+    /// Writes the packed light of a cell; light is not a change to save.
+    /// </summary>
+    public void SetLight(int x, int y, int z, byte light)
+    {
+        _content.Blocks[z + (y << 4) + (x << 11)].Light = light;
+    }
+
+    public Chunklet GetChunklet(int y)
+    {
+        return _chunklets[y];
     }
 }

@@ -7,6 +7,7 @@ using Assets.Scripts.Tools;
 using Assets.Scripts.Tools.FileProcessing;
 using Holoville.HOTween;
 using UnityEngine;
+using Material = Assets.Scripts.Enums.Material;
 
 /// <summary>
 /// Class operating in game loop.
@@ -149,7 +150,8 @@ public class Game : MonoBehaviour
                 Player.NotifyHungerStateChanged -= _hud.PlayerEntityHungerChanged;
                 Player.RespawnAction -= OnPlayerRespawn;
             }
-            _randomTicksController.UnSubscribeEvent();
+            if (_randomTicksController != null)
+                _randomTicksController.UnSubscribeEvent();
         }
 
         if (!Globals.IsMultiplayerMode)
@@ -252,7 +254,7 @@ public class Game : MonoBehaviour
                     ProgressBar.Instance.Enabled = false;
                     Multiplayer.Instance.HardDisconnect();
                     _hud.MessageWnd.Show(LangResources.Errors.Error, LangResources.Messages.WorldIsCorrupted);
-                    _hud.MessageWnd.Closed += a => LoadMenu();
+                    _hud.MessageWnd.Closed += a => { _allowLoadScene = true; LoadMenu(); };
                     return;
                 }
                 break;

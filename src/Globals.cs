@@ -32,4 +32,9 @@ public static class Globals
     {
         get { return GameType == GameType.Survival; }
     }
+
+    /// <summary>
+    /// How far, in blocks, the player reaches blocks and creatures.
+    /// </summary>
+    public const float InteractionDistance = 5f;
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Assets.Scripts.Tools.Singleton;
 using UnityEngine;
 
 /// <summary>
@@ -231,5 +232,103 @@ public class Map : MonoBehaviour, IEnumerable<Chunk>
             if (other != entity && other.BoundingBox.IntersectWith(box))
                 result.Add(other);
         return result;
+    }
+
+    /// <summary>
+    /// Terrain material (the block texture atlas) of the chunklet meshes.
+    /// </summary>
+    public Material ChunkletMaterial;
+
+    /// <summary>
+    /// The chunklet at a chunklet position; a ChunkletStub where no chunk is loaded.
+    /// </summary>
+    public Chunklet GetChunkletData(Vector3i chunkletPosition)
+    {
+        Chunk chunk = GetChunk((Vector2i)chunkletPosition);
+        if (chunk == null || chunk is StubChunk || chunkletPosition.y < 0 || chunkletPosition.y >= Chunk.SizeY / Chunklet.Height)
+            return new ChunkletStub(chunkletPosition);
+        return chunk.GetChunklet(chunkletPosition.y);
+    }
+
+    /// <summary>
+    /// Writes a block, then re-lights and rebuilds around it. A change that came from the network
+    /// (isRemote) is not raised again in SetBlockEvent.
+    /// </summary>
+    public void SetBlockAndRecompute(BlockData block, Vector3i position, bool isRemote)
+    {
+        BlockData previous = GetBlockData(position);
+        SetBlock(block, position.x, position.y, position.z);
+        Recompute(position);
+        if (!isRemote && SetBlockEvent != null)
+            SetBlockEvent(position, block.Id, previous.Id, block.Data, previous.Data);
+    }
+
+    /// <summary>
+    /// A block removed by another player.
+    /// </summary>
+    public void RemoveBlock(Vector3i position)
+    {
+        SetBlockAndRecompute(new BlockData(0), position, true);
+    }
+
+    /// <summary>
+    /// After a block was written with SetBlock (a block broken here): re-lights and rebuilds around
+    /// it and raises SetBlockEvent, with 0xFF for the previous block that is no longer known.
+    /// </summary>
+    public void NotifyBlockChange(Vector3i position)
+    {
+        Recompute(position);
+        BlockData block = GetBlockData(position);
+        if (SetBlockEvent != null)
+            SetBlockEvent(position, block.Id, 0xFF, block.Data, 0xFF);
+    }
+
+    /// <summary>
+    /// Light first, so the meshes of the block's chunklet and of the neighbours it touches are built
+    /// at once with the new light.
+    /// </summary>
+    private void Recompute(Vector3i position)
+    {
+        LightComputer.ComputeLightForBlock(position, Chunklet.DirtyStatus.LightDirty);
+        GetChunkletData(Chunklet.ToChunkletPosition(position)).BuildSync(Chunklet.GetBorderDirections(position));
+    }
+
+    /// <summary>
+    /// Uses the block the ray hits (a bed, crafting table, chest or furnace) in survival. Returns
+    /// whether the block took the action.
+    /// </summary>
+    public bool PerformActionOnBlock(Ray ray)
+    {
+        Vector3i? position = RayBoxCollision.Raycast(this, true, ray);
+        if (!Globals.IsSurvival || !position.HasValue)
+            return false;
+        BlockData data = GetBlockData(position.Value);
+        return data.Block != null && data.Block.Click(position.Value, data.Data);
+    }
+
+    /// <summary>
+    /// Puts the block in hand into the empty cell in front of the block the ray hits, unless a
+    /// creature or the player stands there; a bed points the way the player looks. Survival uses
+    /// up one item of the stack.
+    /// </summary>
+    public void UseItem(Ray ray, ItemStack itemStack)
+    {
+        Block block = BlockSet.Instance[itemStack.ItemId];
+        Vector3i? cell = RayBoxCollision.Raycast(this, false, ray);
+        if (block == null || itemStack.StackSize == 0 || !cell.HasValue || cell.Value.y < 0 || cell.Value.y >= Chunk.SizeY)
+            return;
+        Vector3i position = cell.Value;
+        BlockData old = GetBlockData(position);
+        var data = new BlockData(block, 0, old.SkyLight, old.BlockLight);
+        if (block.IsObstacle && GetEntitiesWithinAABBExcludingEntity(null, block.GetCollisionBoundingBox(data, position)).Exists(e => e is LivingEntity))
+            return;
+        if (block.Id == (byte)Assets.Scripts.Enums.Material.Bed)
+            data.Data = (byte)(Mathf.RoundToInt(Player.Instance.Rotation.eulerAngles.y / 90f) & 3);
+        SetBlockAndRecompute(data, position, false);
+        if (Globals.IsSurvival)
+        {
+            itemStack.StackSize--;
+            Player.Instance.Inventory.ClearEmptyStacks();
+        }
     }
 }

@@ -458,19 +458,15 @@ public class MapOptimizer : MonoBehaviour
 
     private IEnumerable<Vector3i> GetVisibleChunklets(PlayerTransform playerTransform, ChunkletsBounds3i lookBounds)
     {
-        for (int distance = -2; distance <= _lookDistance; distance++)
+        for (int distance = 0; distance <= _lookDistance; distance++)
         {
             if (IsPlayerTransformChanged(playerTransform))
                 yield break;
 
-            var surroundings = GetSurroundings(playerTransform.Position, distance);
+            var surroundings = GetSurroundings(Chunklet.ToChunkletPosition(playerTransform.Position), distance);
             foreach (var surrounding in surroundings)
             {
-                if (Chunklet.ToChunkletPosition(surrounding, surrounding.y / Chunklet.Height) != Chunklet.ToChunkletPosition(playerTransform.Position))
-                    continue;
-
-                var chunkPosition = (Vector2i)surrounding;
-                if (IsSurroundedByChunks(chunkPosition))
+                if (!lookBounds.Contains(surrounding))
                     continue;
 
                 var chuklet = _map.GetChunkletData(surrounding);
@@ -567,7 +563,7 @@ public class MapOptimizer : MonoBehaviour
                 return true;
         }
 
-        return false;
+        return GeometryUtility.TestPlanesAABB(_cameraPlanes, Bounds3i.MapToUnityBounds(bound));
     }
 
     /// <summary>

@@ -3,7 +3,6 @@ using System.Linq;
 using Assets.Scripts.Tools;
 using UnityEngine;
 using Assets.Scripts.Multiplayer;
-using Assets.Scripts.Multiplayer.Hints;
 
 
 public class OnScreenMessagesScrollableWnd : OnScreenMessagesWndBase

@@ -189,6 +189,7 @@ public class Player : LivingEntity, IThreadSafeEntity
     public override void OnLivingUpdate()
     {
         base.OnLivingUpdate();
+        UpdateFoodStats();
         if (_activePotions.Count == 0)
         {
             return;
@@ -297,4 +298,346 @@ public class Player : LivingEntity, IThreadSafeEntity
     /// Ticks towards the next point of health healed (well fed) or lost (starving), 80 a point.
     /// </summary>
     public int FoodTickTimer { get; set; }
+
+    private const float FlySpeed = 0.5f;
+
+    /// <summary>
+    /// Descending while flying.
+    /// </summary>
+    public bool IsMoveDown { get; set; }
+
+    public bool IsSneaking { get; private set; }
+
+    public new PlayerModel Model
+    {
+        get { return (PlayerModel)base.Model; }
+    }
+
+    protected override float LandMovementFactor
+    {
+        get { return IsSneaking ? 0.03f : base.LandMovementFactor; }
+    }
+
+    public void Look(Quaternion rotation)
+    {
+        Rotation = rotation;
+    }
+
+    /// <summary>
+    /// Sneaking walks slowly with the eyes a little lower, and does not step off edges.
+    /// </summary>
+    public void Crouch()
+    {
+        IsSneaking = true;
+        Head.localPosition = new Vector3(0f, EyeHeight - 0.08f, 0f);
+    }
+
+    public void CrouchReleased()
+    {
+        IsSneaking = false;
+        Head.localPosition = new Vector3(0f, EyeHeight, 0f);
+    }
+
+    public void SetPosition(Vector3 position)
+    {
+        Position = position;
+        Motion = Vector3.zero;
+        FallDistance = 0f;
+    }
+
+    public void SetPosition(Vector3i mapPosition)
+    {
+        SetPosition(Vector3i.Map2UnityPosition(mapPosition));
+    }
+
+    /// <summary>
+    /// Selects a hot bar slot (the first for -1, no saved choice) and takes its stack in hand.
+    /// </summary>
+    public void SetCurrentItem(int index)
+    {
+        Inventory.CurrentItemIndex = Mathf.Clamp(index, 0, Inventory.HotBar.Length - 1);
+        SetCurrentItem(Inventory.HotBar[Inventory.CurrentItemIndex]);
+    }
+
+    public void SetCurrentItem(ItemStack itemStack)
+    {
+        Inventory.CurrentItem = itemStack;
+        if (Model != null && Model.ItemGo != null)
+            Model.ItemGo.ItemStack = itemStack;
+    }
+
+    /// <summary>
+    /// One tick: walking under gravity, or flying (no gravity, up while jumping, down while moving
+    /// down). A jump request lasts one tick. Sneaking on the ground keeps the player on the edge.
+    /// </summary>
+    protected override void OnUpdate()
+    {
+        Vector3 start = Position;
+        bool grounded = IsGrounded;
+        if (_isGravity)
+            base.OnUpdate();
+        else
+            Fly();
+        IsJumping = false;
+        if (IsSneaking && _isGravity && grounded && !HasGroundUnder(Position))
+        {
+            Position = start;
+            Motion = Vector3.zero;
+            IsGrounded = true;
+        }
+    }
+
+    private void Fly()
+    {
+        Vector3 move = Quaternion.Euler(0f, Transform.eulerAngles.y, 0f) * new Vector3(-MoveStrafing, 0f, MoveForward);
+        if (move.sqrMagnitude > 1f)
+            move.Normalize();
+        move.y = (IsJumping ? 1f : 0f) - (IsMoveDown ? 1f : 0f);
+        Motion = move * FlySpeed;
+        MoveEntity(Motion);
+        FallDistance = 0f;
+        UpdateChunk();
+        ProcessEntityLighting();
+    }
+
+    private bool HasGroundUnder(Vector3 position)
+    {
+        float half = Width * 0.5f - 0.01f;
+        for (int i = 0; i < 4; i++)
+        {
+            var corner = new Vector3(position.x + (i < 2 ? -half : half), position.y - 0.01f, position.z + (i % 2 == 0 ? -half : half));
+            BlockData data = Map.GetBlockData(Vector3i.Unity2MapPosition(corner));
+            if (data.IsObstacle || data.IsStub)
+                return true;
+        }
+        return false;
+    }
+
+    public event Action RespawnAction;
+
+    /// <summary>
+    /// Where to stand at a spawn point (map position) once its chunks are loaded: beside the bed
+    /// when it is a bed, else the first place upwards with two free blocks.
+    /// </summary>
+    public Vector3i GetRespawnPosition(Vector3i spawnPosition)
+    {
+        if (Map.GetBlockData(spawnPosition).Block == BlockSet.Instance["Bed"])
+        {
+            for (int i = 0; i < 4; i++)
+                if (HasRoom(spawnPosition + Vector3i.Directions[i]))
+                    return spawnPosition + Vector3i.Directions[i];
+        }
+        var position = spawnPosition;
+        while (!HasRoom(position) && position.y < Chunk.SizeY - 2)
+            position += Vector3i.Up;
+        return position;
+    }
+
+    /// <summary>
+    /// Puts the player, standing still, at the map position.
+    /// </summary>
+    public void RestorePlayerPosition(Vector3i position)
+    {
+        SetPosition(position);
+        MoveForward = MoveStrafing = 0f;
+        IsJumping = false;
+    }
+
+    /// <summary>
+    /// Back to full health at the respawn position; the listeners carry on the game.
+    /// </summary>
+    public void DoPlayerRespawn()
+    {
+        Health = MaxHealth;
+        if (RespawnAction != null)
+            RespawnAction();
+    }
+
+    private static bool HasRoom(Vector3i position)
+    {
+        return Map.GetBlockData(position).IsTransparent && Map.GetBlockData(position + Vector3i.Up).IsTransparent;
+    }
+
+    /// <summary>
+    /// Rotten flesh and spider eyes poison the eater.
+    /// </summary>
+    private static readonly short[] PoisonousFood = { 70, 173 };
+
+    private int _shownHealth = -1, _shownFood = -1, _healthHighlight, _foodHighlight;
+    private bool _shownPoisoned;
+    private Vector3 _lastTickPosition;
+
+    /// <summary>
+    /// Health, and whether the bar flashes for a change.
+    /// </summary>
+    public event Action<int, bool> HealthsChanged;
+
+    /// <summary>
+    /// Food level, and whether the bar flashes for a change.
+    /// </summary>
+    public event Action<int, bool> NotifyHungerStateChanged;
+
+    public event Action<bool> NotifyPoisonStateChanged;
+
+    /// <summary>
+    /// Food is in hand and the player is hungry.
+    /// </summary>
+    public bool ReadyToEat
+    {
+        get
+        {
+            ItemStack current = Inventory.CurrentItem;
+            return !IsDead && FoodLevel < MaxFoodLevel && current != null && current.StackSize > 0 && current.Item != null && current.Item.FoodValue > 0;
+        }
+    }
+
+    /// <summary>
+    /// Eats one of the food in hand: its food points, and saturation of 1.2 a point.
+    /// </summary>
+    public void Eat()
+    {
+        if (!ReadyToEat)
+        {
+            return;
+        }
+        ItemStack food = Inventory.CurrentItem;
+        FoodLevel = (short)Mathf.Min(FoodLevel + food.Item.FoodValue, MaxFoodLevel);
+        FoodSaturationLevel = Mathf.Min(FoodSaturationLevel + food.Item.FoodValue * 1.2f, FoodLevel);
+        if (Array.IndexOf(PoisonousFood, food.ItemId) >= 0)
+        {
+            AddPotionEffect(new PotionEffect(Potion.Poison.Id, 100, 0));
+        }
+        food.StackSize--;
+        Inventory.ClearEmptyStacks();
+    }
+
+    /// <summary>
+    /// Sleeping is for the night, with no monster within 8 blocks.
+    /// </summary>
+    public bool CanSleep()
+    {
+        return !IsDead && TimeController.Instance != null && !TimeController.Instance.IsDaytime && !IsEnemyNearby();
+    }
+
+    public bool IsEnemyNearby()
+    {
+        return GetEntitiesInRange<EntityMob>(Position, 8f).Exists(mob => !mob.IsDead);
+    }
+
+    public void OnBlockDestroyed()
+    {
+        AddExhaustion(0.025f);
+    }
+
+    /// <summary>
+    /// Back to life well fed and without effects, at the bed slept in last or else the world spawn;
+    /// the map optimizer loads the chunks there and brings the player back with full health.
+    /// </summary>
+    public void Respawn()
+    {
+        FoodLevel = MaxFoodLevel;
+        FoodSaturationLevel = 5f;
+        FoodExhaustionLevel = 0f;
+        FoodTickTimer = 0;
+        _activePotions.Clear();
+        if (NotifyRemovePotionEffect != null)
+        {
+            NotifyRemovePotionEffect();
+        }
+        Motion = Vector3.zero;
+        FallDistance = 0f;
+        Vector3i spawn = SpawnBedPosition.y >= 0 ? SpawnBedPosition : SpawnWorldPosition;
+        ((MapOptimizer)FindObjectOfType(typeof(MapOptimizer))).LoadRespawnChunks(spawn);
+    }
+
+    public override void Jump()
+    {
+        base.Jump();
+        AddExhaustion(0.2f);
+    }
+
+    private void AddExhaustion(float amount)
+    {
+        FoodExhaustionLevel = Mathf.Min(FoodExhaustionLevel + amount, 40f);
+    }
+
+    /// <summary>
+    /// One tick of the food rules: walking and hurts tire the player; tiredness spends saturation,
+    /// then food; well fed (18+) heals a point every 80 ticks, starving hurts down to 1 health. Then
+    /// tells the bars what changed: a change flashes for 10 ticks.
+    /// </summary>
+    private void UpdateFoodStats()
+    {
+        Vector3 moved = Position - _lastTickPosition;
+        _lastTickPosition = Position;
+        if (!IsDead)
+        {
+            if (IsGrounded || IsInWater)
+            {
+                AddExhaustion(Mathf.Min(new Vector2(moved.x, moved.z).magnitude, 1f) * 0.01f);
+            }
+            if (_shownHealth > Health)
+            {
+                AddExhaustion(0.3f);
+            }
+            if (FoodExhaustionLevel > 4f)
+            {
+                FoodExhaustionLevel -= 4f;
+                if (FoodSaturationLevel > 0f)
+                {
+                    FoodSaturationLevel = Mathf.Max(FoodSaturationLevel - 1f, 0f);
+                }
+                else
+                {
+                    FoodLevel = (short)Mathf.Max(FoodLevel - 1, 0);
+                }
+            }
+            bool heal = FoodLevel >= 18 && Health < MaxHealth;
+            if ((heal || (FoodLevel <= 0 && Health > 1)) && ++FoodTickTimer >= 80)
+            {
+                FoodTickTimer = 0;
+                if (heal)
+                {
+                    Health++;
+                    AddExhaustion(3f);
+                }
+                else
+                {
+                    DamageEntity(1);
+                }
+            }
+            else if (!heal && FoodLevel > 0)
+            {
+                FoodTickTimer = 0;
+            }
+        }
+        Follow(Health, ref _shownHealth, ref _healthHighlight, HealthsChanged);
+        Follow(FoodLevel, ref _shownFood, ref _foodHighlight, NotifyHungerStateChanged);
+        bool poisoned = _activePotions.ContainsKey(Potion.Poison.Id);
+        if (poisoned != _shownPoisoned)
+        {
+            _shownPoisoned = poisoned;
+            if (NotifyPoisonStateChanged != null)
+            {
+                NotifyPoisonStateChanged(poisoned);
+            }
+        }
+    }
+
+    private static void Follow(int value, ref int shown, ref int highlight, Action<int, bool> handler)
+    {
+        if (value != shown)
+        {
+            highlight = shown < 0 ? 0 : 10;
+            shown = value;
+        }
+        else if (highlight == 0 || --highlight > 0)
+        {
+            return;
+        }
+        if (handler != null)
+        {
+            handler(value, highlight > 0);
+        }
+    }
 }

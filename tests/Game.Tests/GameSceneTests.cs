@@ -1,0 +1,106 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Assets.Scripts.Tools.FileProcessing;
+using UnityEngine;
+using Xunit;
+
+// The game jobs through the Game scene as the host builds it, in a creative world started as the
+// menu starts one, by the host's typed commands.
+public class GameSceneTests : IDisposable
+{
+    private readonly string _data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    public GameSceneTests()
+    {
+        Application.persistentDataPath = _data;
+        EngineLoop.Reset();
+        Host.RegisterScenes();
+        Host.Start();
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        Directory.Delete(_data, true);
+    }
+
+    // The menu's part: the world's globals and folder, then the loading scene; play begins when the
+    // player gets the input.
+    private static void Play(string world, bool isNew)
+    {
+        Globals.GameType = GameType.Creative;
+        Globals.MapType = isNew ? MapType.Flat : MapType.Saved;
+        Globals.WorldName = world;
+        Globals.IsMultiplayerMode = false;
+        Globals.SavedGame = new SavedGame(string.Format(Constants.SavePathMap, OptionsStorage.PersistentDataPath, world), world);
+        if (isNew)
+            Globals.SavedGame.RegionDirectory.Create();
+        Application.LoadLevelAsync("Empty");
+        Assert.True(WaitFor(() => Player.Instance != null && Player.Instance.Enabled && PlayerInput.Instance.Enabled));
+    }
+
+    // Frames until the condition holds, within a minute of real time (the world is built and
+    // saved on worker threads).
+    private static bool WaitFor(Func<bool> condition)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < 60)
+            EngineLoop.Step();
+        return condition();
+    }
+
+    private static void Run(params string[] commands)
+    {
+        foreach (string command in commands)
+            Host.Execute(command);
+    }
+
+    // The cell in front of the ground the view aims at.
+    private static Vector3i Aim(bool solid)
+    {
+        Transform eye = Camera.main.transform;
+        return RayBoxCollision.Raycast(Map.Instance, solid, new Ray(eye.position, eye.forward)).Value;
+    }
+
+    [Fact]
+    public void TheWorldBuildsAndPlayBeginsOnTheGround()
+    {
+        Play("World1", true);
+        Assert.True(ProgressBar.Instance == null);
+        Assert.False(HUD.Instance.Fade);
+        Vector3 start = Player.Instance.Position;
+        Run("hold W 1");
+        Assert.True(Player.Instance.Position.z - start.z > 2f);
+        Assert.Equal(49.5f, Player.Instance.Position.y, 2);
+    }
+
+    [Fact]
+    public void ClickPlacesTheHotBarBlockAndHoldDigsIt()
+    {
+        Play("World1", true);
+        Run("look 0 -15");
+        Vector3i cell = Aim(false);
+        Run("mouse left 0.1");
+        Assert.Equal(Player.Instance.Inventory.HotBar[0].ItemId, Map.Instance.GetBlockData(cell).Id);
+        Assert.Equal(cell, Aim(true));
+        Run("mouse left 1");
+        Assert.True(Map.Instance.GetBlockData(cell).IsEmpty);
+    }
+
+    [Fact]
+    public void QuitSavesTheWorldAndItLoadsAsLeft()
+    {
+        Play("World1", true);
+        Run("hold W 0.5", "look 30 -15");
+        Vector3i cell = Aim(false);
+        Run("mouse left 0.1", "key Escape", "wait 0.5");
+        Vector3 position = Player.Instance.Position;
+        Run("click QuitBtn");
+        Assert.True(WaitFor(() => EngineLoop.CurrentScene == "Menu"));
+        Assert.True(Globals.SavedGame.LevelFile.Exists);
+        Play("World1", false);
+        Assert.Equal(1, Map.Instance.GetBlockData(cell).Id);
+        Assert.True((Player.Instance.Position - position).magnitude < 0.01f);
+    }
+}
