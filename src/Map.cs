@@ -292,4 +292,43 @@ public class Map : MonoBehaviour, IEnumerable<Chunk>
         LightComputer.ComputeLightForBlock(position, Chunklet.DirtyStatus.LightDirty);
         GetChunkletData(Chunklet.ToChunkletPosition(position)).BuildSync(Chunklet.GetBorderDirections(position));
     }
+
+    /// <summary>
+    /// Uses the block the ray hits (a bed, crafting table, chest or furnace) in survival. Returns
+    /// whether the block took the action.
+    /// </summary>
+    public bool PerformActionOnBlock(Ray ray)
+    {
+        Vector3i? position = RayBoxCollision.Raycast(this, true, ray);
+        if (!Globals.IsSurvival || !position.HasValue)
+            return false;
+        BlockData data = GetBlockData(position.Value);
+        return data.Block != null && data.Block.Click(position.Value, data.Data);
+    }
+
+    /// <summary>
+    /// Puts the block in hand into the empty cell in front of the block the ray hits, unless a
+    /// creature or the player stands there; a bed points the way the player looks. Survival uses
+    /// up one item of the stack.
+    /// </summary>
+    public void UseItem(Ray ray, ItemStack itemStack)
+    {
+        Block block = BlockSet.Instance[itemStack.ItemId];
+        Vector3i? cell = RayBoxCollision.Raycast(this, false, ray);
+        if (block == null || itemStack.StackSize == 0 || !cell.HasValue || cell.Value.y < 0 || cell.Value.y >= Chunk.SizeY)
+            return;
+        Vector3i position = cell.Value;
+        BlockData old = GetBlockData(position);
+        var data = new BlockData(block, 0, old.SkyLight, old.BlockLight);
+        if (block.IsObstacle && GetEntitiesWithinAABBExcludingEntity(null, block.GetCollisionBoundingBox(data, position)).Exists(e => e is LivingEntity))
+            return;
+        if (block.Id == (byte)Assets.Scripts.Enums.Material.Bed)
+            data.Data = (byte)(Mathf.RoundToInt(Player.Instance.Rotation.eulerAngles.y / 90f) & 3);
+        SetBlockAndRecompute(data, position, false);
+        if (Globals.IsSurvival)
+        {
+            itemStack.StackSize--;
+            Player.Instance.Inventory.ClearEmptyStacks();
+        }
+    }
 }
