@@ -10,6 +10,7 @@ public static class Logger
     {
         NetworkWorker,
         Network,
+        Managers,
     }
 
     public static void Log(params string[] message)
@@ -45,5 +46,18 @@ public static class Logger
     public static void Log(System.Exception exception)
     {
         Debug.LogException(exception);
+    }
+
+    public static void LogWarning(LogComponents component, params string[] message)
+    {
+        Debug.LogWarning(Tagged(component, message));
+    }
+
+    /// <summary>
+    /// A message that must reach the log whatever is being logged (a choice the player made).
+    /// </summary>
+    public static void LogForcibly(string message)
+    {
+        Debug.Log(message);
     }
 }

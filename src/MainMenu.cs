@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Assets.Scripts.Enums.LangResources;
+using Assets.Scripts.Enums;
 using Assets.Scripts.Tools;
 using Assets.Scripts.Tools.FileProcessing;
 using Assets.Scripts.Tools.FileProcessing.Streams;
@@ -754,6 +754,7 @@ public class MainMenu : MonoBehaviour
     if (this._roomPack == null)
       return;
     Globals.WorldName = this._roomPack.Name;
+    this.SavedGame = (SavedGame) null;
     this.SetLoaderState(false, false, (Action) null, 0.4f);
     // The completion and progress handlers are attached after the download is requested, so they
     // rely on the download reporting after this method returns.

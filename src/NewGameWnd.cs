@@ -42,8 +42,8 @@ public class NewGameWnd : InputWnd
         }
         else
         {
-            // Survival leaves Map at its previous value.
             GameType = GameType.Survival;
+            Map = MapType.Random;
         }
         base.OnClosed(result);
     }

@@ -127,7 +127,7 @@ public class SearchWnd : InputWnd
 
 		// Left button with empty input returns before the bottom-reached handler is removed or the
 		// loader is turned on.
-		if (result == Result.LeftButton && string.IsNullOrEmpty(Input.value))
+		if (result == Result.LeftButton && string.IsNullOrEmpty(_lastSearchText))
 			return;
 
 		// Drop any pending page request from the previous search before a new search starts.

@@ -89,6 +89,15 @@ public static class Host
                     Input.HoldMouse(MouseButton(a[1]), FramesFor(a[2]));
                     EngineLoop.RunFrames(FramesFor(a[2]) + 1);
                     break;
+                case "click":
+                    Report(UICamera.SimulateClick(Find(a[1])), a[1]);
+                    break;
+                case "type":
+                    Report(UICamera.SimulateType(Find(a[1]), string.Join(" ", a.Skip(2))), a[1]);
+                    break;
+                case "select":
+                    Report(UICamera.SimulateSelect(Find(a[1]), string.Join(" ", a.Skip(2))), a[1]);
+                    break;
                 case "look":
                     Input.MoveMouse(float.Parse(a[1], CultureInfo.InvariantCulture), float.Parse(a[2], CultureInfo.InvariantCulture));
                     EngineLoop.RunFrames(1);
@@ -102,6 +111,28 @@ public static class Host
         {
             Output.WriteLine("Bad command '" + commandLine.Trim() + "': " + e.Message);
         }
+    }
+
+    // The UI commands run two frames after the event, as a tap lasts; a miss is reported.
+    private static void Report(bool done, string name)
+    {
+        if (!done)
+            Output.WriteLine("No active object '" + name + "' takes that");
+        EngineLoop.RunFrames(2);
+    }
+
+    // The active object of that name (or path end "Parent/Child"); the newest when there are several.
+    private static GameObject Find(string path)
+    {
+        string[] names = path.Split('/');
+        return UnityEngine.Object.FindObjectsOfType<GameObject>().LastOrDefault(g =>
+        {
+            Transform t = g.transform;
+            for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
+                if (t == null || t.name != names[i])
+                    return false;
+            return true;
+        });
     }
 
     private static KeyCode Key(string name)
@@ -149,7 +180,15 @@ public static class Host
         if (c is Behaviour b && !b.enabled)
             return null;
         if (c is UIInput input)
-            return "[input] \"" + input.value + "\"";
+            return "[input] \"" + (input.inputType == UIInput.InputType.Password ? new string('*', input.value.Length) : input.value) + "\"";
+        if (c is UIToggle toggle)
+            return toggle.value ? "[x]" : "[ ]";
+        if (c is UIPopupList popup)
+            return "[" + popup.value + "]";
+        if (c is PlayerIcon icon)
+            return "[" + icon.Sprite.spriteName + "]";
+        if (c is UISlider slider)
+            return "[" + slider.value.ToString("0.##", CultureInfo.InvariantCulture) + "]";
         return c is UILabel label ? "\"" + label.text + "\"" : null;
     }
 }

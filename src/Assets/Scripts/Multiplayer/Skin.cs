@@ -5,5 +5,11 @@ namespace Assets.Scripts.Multiplayer
     /// </summary>
     public enum Skin : byte
     {
+        Boy,
+        Girl,
+        Knight,
+        Pirate,
+        Robot,
+        Alien
     }
 }

@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Threading;
+using Assets.Scripts.Enums;
+using Assets.Scripts.Tools.FileProcessing;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+// The menu jobs through the Menu scene as the host builds it, by the host's typed commands.
+public class MenuTests : IDisposable
+{
+    private readonly string _data = Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N"));
+
+    public MenuTests()
+    {
+        Application.persistentDataPath = _data;
+        EngineLoop.Reset();
+        Host.RegisterScenes();
+        if (!EngineLoop.HasScene("Empty"))
+            EngineLoop.RegisterScene("Empty", () => { });
+        Language.SwitchLanguage(LanguageCode.EN);
+        Host.Start();
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        Directory.Delete(_data, true);
+    }
+
+    private static string Run(params string[] commands)
+    {
+        foreach (string command in commands)
+            Host.Execute(command);
+        return Host.ScreenText();
+    }
+
+    private string SavePath(string world)
+    {
+        return string.Format(Constants.SavePathMap, _data, world);
+    }
+
+    [Fact]
+    public void NewWorldWithABadNameShowsTheError()
+    {
+        string screen = Run("click SinglePlayerButton", "click NewGameButton", "wait 0.5", "type Input my/world", "wait 0.5");
+        Assert.Contains(LangResources.Messages.SpecialCharacter, screen);
+        Assert.Contains("NewGameWnd", Run("click OkButton", "wait 0.5"));
+        Assert.False(Directory.Exists(SavePath("my")));
+    }
+
+    [Fact]
+    public void NewWorldWithAGoodNameStartsTheGameScene()
+    {
+        Run("click SinglePlayerButton", "click NewGameButton", "wait 0.5", "click Creative", "select MapList Flat map", "type Input World1");
+        Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "Empty", 3f));
+        Assert.Equal(new object[] { "World1", MapType.Flat, GameType.Creative }, new object[] { Globals.WorldName, Globals.MapType, Globals.GameType });
+        Assert.True(Directory.Exists(Path.Combine(SavePath("World1"), "region")));
+        Assert.Equal(SavePath("World1"), Globals.SavedGame.Path.FullName);
+    }
+
+    [Fact]
+    public void DeleteRemovesTheWorldFolder()
+    {
+        new DirectoryInfo(Path.Combine(Application.streamingAssetsPath, "Maps", "1")).CopyTo(new DirectoryInfo(SavePath("Old")), new[] { ".mcr", ".dat" });
+        Assert.Contains("\"Old\"", Run("click SinglePlayerButton", "wait 0.5"));
+        Assert.Contains(string.Format(LangResources.Messages.DeleteRoomConfirm, "Old"), Run("click 00000/DeleteButton"));
+        string screen = Run("click OkButton", "wait 0.5");
+        Assert.False(Directory.Exists(SavePath("Old")));
+        Assert.Contains("SinglePlayerWnd", screen);
+        Assert.DoesNotContain("\"Old\"", screen);
+    }
+
+    [Fact]
+    public void OptionsPersist()
+    {
+        Run("click OptionsButton", "click Clouds", "select LookRadius 1", "click BackButton");
+        Application.persistentDataPath = _data + "-other";
+        PlayerPrefs.HasKey("EnableClouds");
+        Application.persistentDataPath = _data;
+        EngineLoop.LoadScene("Menu");
+        string screen = Run("wait 0.1", "click OptionsButton");
+        Assert.Contains("Clouds\n        Label: \"Clouds\"\n        Value: \"Off\"", screen.Replace("\r", ""));
+        Assert.Equal(new object[] { false, 4 }, new object[] { OptionsStorage.EnableClouds, OptionsStorage.ChunkletLookRadius });
+        Directory.Delete(_data + "-other", true);
+    }
+
+    [Fact]
+    public void LanguageSwitchRelabelsTheMenu()
+    {
+        Assert.Contains("Single player", Host.ScreenText());
+        string screen = Run("select LanguageList RU");
+        Assert.Contains("Одиночная игра", screen);
+        Assert.DoesNotContain("Single player", screen);
+    }
+
+    [Fact]
+    public void LogsInAndListsRooms()
+    {
+        var server = new Server(12530, new Uri(Constants.WorldUploadURL).Port, Path.Combine(_data, "server"));
+        server.Start();
+        try
+        {
+            Multiplayer m = Multiplayer.Instance;
+            // Room list handlers other tests left on the singleton (one throws on a long list) are dropped.
+            typeof(Multiplayer).GetField("RoomListed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(m, null);
+            string token = null;
+            Action<string> created = t => token = t;
+            m.CreateRoomOk += created;
+            Assert.True(m.Connect("game-server.example", server.Port));
+            m.ProcessEvents = true;
+            m.Login("Bob", 0, "4.5", "bob-device");
+            Assert.True(Until(() => m.PlayerId > 0));
+            for (int i = 0; i < 51; i++)
+            {
+                token = null;
+                m.CreateRoom("Room" + i.ToString("00"), null, false);
+                Assert.True(Until(() => token != null));
+                server.Uploaded(token);
+            }
+            m.CreateRoomOk -= created;
+            m.HardDisconnect();
+            OptionsStorage.PlayerName = "Alice";
+            Host.Execute("click MultiPlayerButton");
+            Assert.True(Until(() => Host.ScreenText().Contains("Room49")));
+            Assert.DoesNotContain("Room50", Host.ScreenText());
+            Host.Execute("select OnlineList/Scrollbar 1");
+            Assert.True(Until(() => Host.ScreenText().Contains("Room50")));
+            m.HardDisconnect();
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    private static bool Until(Func<bool> condition)
+    {
+        for (int i = 0; i < 2000 && !condition(); i++)
+        {
+            EngineLoop.Step();
+            Thread.Sleep(5);
+        }
+        return condition();
+    }
+}
