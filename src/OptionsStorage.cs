@@ -172,5 +172,4 @@ public static class OptionsStorage
     {
         PlayerPrefs.SetInt(key, value ? 1 : 0);
     }
-
 }

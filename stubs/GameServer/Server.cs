@@ -39,8 +39,9 @@ namespace GameServer
 
         public WorldStore Worlds { get; private set; }
 
-        // Rooms a list request gives at most, from its fromIndex on.
-        public int PageSize = 20;
+        // Rooms a list request gives at most, from its fromIndex on: the client's page (a full page of
+        // 50 makes its room lists and search ask for the next one).
+        public int PageSize = 50;
 
         public int Port
         {

@@ -303,13 +303,15 @@ public class MultiplayerTests : IDisposable
         LogIn("Alice");
         JoinAndPlay("Castle", null);
         var ratings = new List<int>();
-        M.RoomListed += (type, rooms) => ratings.Add(rooms.Single().Rating);
+        Action<RoomType, List<RoomPack>> handler = (type, rooms) => ratings.Add(rooms.Single().Rating);
+        M.RoomListed += handler;
         M.Like();
         M.ListRooms(RoomType.RoomsByRating, 0);
         Assert.True(Until(() => ratings.Count == 1));
         M.Dislike();
         M.ListRooms(RoomType.RoomsByRating, 0);
         Assert.True(Until(() => ratings.Count == 2));
+        M.RoomListed -= handler;
         Assert.Equal(new[] { 1, -1 }, ratings);
     }
 

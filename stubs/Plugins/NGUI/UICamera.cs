@@ -50,7 +50,7 @@ public class UICamera : MonoBehaviour
     }
 
     // Picks value in the UIPopupList on or under go (opened with a tap first), or sets the UIToggle
-    // there to value (true/false, on/off, 1/0) with a tap when it differs.
+    // there to value (true/false, on/off, 1/0) with a tap when it differs, or the UISlider to value.
     public static bool SimulateSelect(GameObject go, string value)
     {
         var popup = Find<UIPopupList>(go);
@@ -63,7 +63,15 @@ public class UICamera : MonoBehaviour
             return true;
         }
         var toggle = Find<UIToggle>(go);
-        if (toggle == null) return false;
+        if (toggle == null)
+        {
+            // A slider or scroll bar is dragged to the value (0..1).
+            var slider = Find<UISlider>(go);
+            float f;
+            if (slider == null || !float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f)) return false;
+            slider.value = f;
+            return true;
+        }
         var v = value.Trim().ToLowerInvariant();
         bool state = v == "true" || v == "on" || v == "1";
         if (!state && v != "false" && v != "off" && v != "0") return false;
