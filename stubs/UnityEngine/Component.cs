@@ -51,7 +51,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => enabledField && go != null && go.activeInHierarchy;
     }
 
     public enum SendMessageOptions

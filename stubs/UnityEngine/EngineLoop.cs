@@ -221,13 +221,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static void SendApplicationPause(bool pause)
-        {
-            foreach (MonoBehaviour mb in Behaviours.ToArray())
-                if (!mb.destroyed && IsLive(mb.go))
-                    Call(mb, "OnApplicationPause", pause, true);
-        }
-
         internal static void Wake(MonoBehaviour mb)
         {
             if (_building > 0)

@@ -10,8 +10,6 @@ namespace UnityEngine
         private static HashSet<KeyCode> _now = new HashSet<KeyCode>(), _prev = new HashSet<KeyCode>();
         private static float _pendingX, _pendingY, _mouseX, _mouseY;
 
-        public static Vector3 mousePosition { get; set; }
-
         public static void Hold(KeyCode key, int frames) => Held[key] = Math.Max(1, frames);
         public static void HoldMouse(int button, int frames) => Hold(KeyCode.Mouse0 + button, frames);
 
@@ -49,7 +47,6 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => !_now.Contains(key) && _prev.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
         public static float GetAxis(string axisName)
         {

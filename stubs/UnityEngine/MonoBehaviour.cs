@@ -26,7 +26,6 @@ namespace UnityEngine
 
         public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, methodName);
         public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, null);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction

@@ -63,18 +63,6 @@ namespace UnityEngine
                 return Values.ContainsKey(key);
         }
 
-        public static void DeleteKey(string key)
-        {
-            lock (Lock)
-                Values.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            lock (Lock)
-                Values.Clear();
-        }
-
         public static void Save()
         {
             lock (Lock)

@@ -47,13 +47,8 @@ namespace UnityEngine
             return Divide(Quaternion.Inverse(localRotationField) * (v - localPositionField), localScaleField);
         }
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
         private static Vector3 Divide(Vector3 v, Vector3 s) =>
             new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
-
-        public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
 
         public Transform parent { get { return parentField; } set { SetParent(value, true); } }
 
@@ -116,14 +111,6 @@ namespace UnityEngine
         }
 
         public Transform FindChild(string name) => Find(name);
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentField)
-                if (t == p)
-                    return true;
-            return false;
-        }
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }

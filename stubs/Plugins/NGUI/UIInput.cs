@@ -19,12 +19,6 @@ public class UIInput : MonoBehaviour
     string mDefaultText = "";
     bool mDoInit = true;
 
-    public string defaultText
-    {
-        get { Init(); return mDefaultText; }
-        set { Init(); mDefaultText = value ?? ""; UpdateLabel(); }
-    }
-
     public string value
     {
         get { return mValue; }
