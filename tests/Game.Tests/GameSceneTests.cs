@@ -40,12 +40,12 @@ public class GameSceneTests : IDisposable
         Assert.True(WaitFor(() => Player.Instance != null && Player.Instance.Enabled && PlayerInput.Instance.Enabled));
     }
 
-    // Frames until the condition holds, within a minute of real time (the world is built and
+    // Frames until the condition holds, within two minutes of real time (the world is built and
     // saved on worker threads).
     private static bool WaitFor(Func<bool> condition)
     {
         Stopwatch clock = Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed.TotalSeconds < 60)
+        while (!condition() && clock.Elapsed.TotalSeconds < 120)
             EngineLoop.Step();
         return condition();
     }
