@@ -37,8 +37,6 @@ public class Enemy : MonoBehaviour
     /// </summary>
     public void Move(bool animate)
     {
-        if (_info.Camera == null)
-            return;
         _target = _info.Camera.at;
         Vector3 look = _info.Camera.eye;
         if (look.x != 0f || look.z != 0f)

@@ -95,10 +95,10 @@ public class Game : MonoBehaviour
         var level = FileProcessor.Instance.Level;
         if (level.Exists)
         {
-            // Multiplayer always loads the received world as a saved survival map, whatever the
-            // level file says.
+            // Multiplayer always loads the received world as a saved map, whatever the level file
+            // says.
             Globals.MapType = Globals.IsMultiplayerMode ? MapType.Saved : level.MapType;
-            Globals.GameType = Globals.IsMultiplayerMode ? GameType.Survival : level.GameType;
+            Globals.GameType = level.GameType;
         }
 
         var savedChunks = NGUITools.FindActive<SavedChunks>().Single();

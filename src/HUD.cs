@@ -156,6 +156,12 @@ public class HUD : MonoBehaviour
             _chatInitialized = true;
             ChatWnd.Init(ChatWidth, ChatHeight, 50, 3, UIWidget.Pivot.TopLeft);
             SystemMessagesWnd.Init(ChatWidth, 5, 2, 5, UIWidget.Pivot.Top);
+            // Lines that arrived before the chat was set up.
+            foreach (string line in ChatHistory.Messages)
+                ChatWnd.Add(line);
+            // The chat's input window wakes once (finding its panel), hidden.
+            InputWnd.gameObject.SetActive(true);
+            InputWnd.Hide();
         }
         int rows = Globals.IsSurvival ? (ArmorUI.Enabled ? 3 : 2) : 0;
         Vector3 position = ChatWnd.transform.localPosition;

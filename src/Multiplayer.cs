@@ -649,7 +649,7 @@ public class Multiplayer : Client
         float rotation;
         Player.Instance.GetCurrentPositionAndRotation(out position, out rotation);
 
-        GraphicsInitialized(Vector3.one, position, Vector3.up);
+        GraphicsInitialized(position, Vector3.one, Vector3.up);
     }
 
     private void GetModifiedBlocks(ModifiedBlocksEvent ev)

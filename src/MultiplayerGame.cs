@@ -136,7 +136,7 @@ public class MultiplayerGame : MonoBehaviour
     Player.Instance.GetCurrentPositionAndRotation(out position, out rotationX);
 
     // graphics prepared
-    Multiplayer.Instance.GraphicsInitialized(Vector3.one, position, Vector3.up);
+    Multiplayer.Instance.GraphicsInitialized(position, Vector3.one, Vector3.up);
     // Server events are delivered only from here on, after the map exists; until then the network
     // layer buffers block changes and keeps a player table.
     Multiplayer.Instance.ProcessEvents = true;

@@ -583,6 +583,9 @@ public class NetworkWorker : MonoBehaviour
             _reconnecting = false;
             Logger.Log(_reconnecting.ToString());
         }
+        // A failed attempt (Connect reports it by returning false) retries until CanReconnect fails.
+        if (!IsConnected)
+            OnConnectionLost(true);
     }
   
     private void OnReconnected()

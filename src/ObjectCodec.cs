@@ -59,12 +59,10 @@ public class ObjectCodec
     public static void decode(BEBinaryReader byteBuffer, MultiplayerCamera camera)
     {
         camera.playerId = byteBuffer.ReadInt32();
-        // The look-at point is shifted on decode but not on encode. For example, x = 0.2 and z =
-        // 3.0 on the wire become x = 0.3 and z = 2.5, so a decode followed by an encode does not
-        // round-trip.
-        float x1 = 0.5f - byteBuffer.ReadSingle();
+        // The look-at point is read as encode writes it (the sender's position).
+        float x1 = byteBuffer.ReadSingle();
         float y1 = byteBuffer.ReadSingle();
-        float z1 = byteBuffer.ReadSingle() - 0.5f;
+        float z1 = byteBuffer.ReadSingle();
         camera.at = new Vector3(x1, y1, z1);
         float x2 = byteBuffer.ReadSingle();
         float y2 = byteBuffer.ReadSingle();

@@ -272,10 +272,10 @@ public class MultiplayerTests : IDisposable
         M.PlayerMovedResponse += () => moveAnswered = true;
 
         M.MyLocationChanged(new Vector3(10, 64, 20), Vector3.forward);
-        Assert.Equal(new Vector3(-9.5f, 64, 19.5f), bob.Next<PlayerMoveEvent>().getCamera().at);
+        Assert.Equal(new Vector3(10, 64, 20), bob.Next<PlayerMoveEvent>().getCamera().at);
         bob.Send(EventFactory.Move(bob.Id, new Vector3(3, 65, 4), Vector3.forward, Vector3.up));
         Assert.True(Until(() => moved != null && moveAnswered));
-        Assert.Equal(new Vector3(-2.5f, 65, 3.5f), M.Enemies[bob.Id].Camera.at);
+        Assert.Equal(new Vector3(3, 65, 4), M.Enemies[bob.Id].Camera.at);
 
         M.ActionPerform(ActionType.HoldStart);
         var sent = bob.Next<PlayerActionEvent>().getPlayerAction();

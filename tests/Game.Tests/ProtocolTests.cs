@@ -70,7 +70,7 @@ public class ProtocolTests
         var move = EventFactory.Move(5, new Vector3(10, 64, 20), new Vector3(1, 2, 3), Vector3.up);
         var camera = ((PlayerMoveEvent)RoundTrip(Event(EventType.PLAYER_MOVE, move.getData()))[0]).getCamera();
         Assert.Equal(5, camera.playerId);
-        Assert.Equal(new Vector3(-9.5f, 64, 19.5f), camera.at);
+        Assert.Equal(new Vector3(10, 64, 20), camera.at);
         Assert.Equal(new Vector3(1, 2, 3), camera.eye);
     }
 
@@ -128,7 +128,7 @@ public class ProtocolTests
         })))[0]).PlayersInfo;
         Assert.Equal(2, players.Count);
         Assert.Equal(new object[] { 4, "Ann", 14, 4 }, new object[] { players[0].Id, players[0].Name, players[0].SkinId, players[0].Camera.playerId });
-        Assert.Equal(new Vector3(-9.5f, 64, 19.5f), players[0].Camera.at);
+        Assert.Equal(new Vector3(10, 64, 20), players[0].Camera.at);
         Assert.Equal("Bo", players[1].Name);
     }
 

@@ -38,6 +38,16 @@ public static class GameScene
         game.Environment = environment;
         game.UserInput = input;
         game.HUDPrefab = Hud();
+
+        // The saved scene always holds it (it removes itself in Awake outside multiplayer), but the
+        // engine stand-in would still run its Start after that, so it is built for multiplayer only.
+        if (!Globals.IsMultiplayerMode)
+            return;
+        var multiplayer = new GameObject("MultiplayerGame").AddComponent<MultiplayerGame>();
+        multiplayer.Map = map;
+        multiplayer.UserInput = input;
+        multiplayer.MapOptimizer = optimizer;
+        multiplayer.EnemyPrefab = Prefab<Enemy>("Enemy");
     }
 
     private static HUD Hud()
@@ -105,8 +115,10 @@ public static class GameScene
         hud.OptionsWnd = MenuScene.OptionsWnd();
         hud.PlayersListWnd = Child(t, "PlayersListWnd").AddComponent<PlayersListWnd>();
         hud.PlayersListWnd.ListItem = Prefab<ListItem>("ListItem");
+        Fill(hud.PlayersListWnd);
         hud.ReportAbuseWnd = Child(t, "ReportAbuseWnd").AddComponent<ReportAbuseWnd>();
         hud.ReportAbuseWnd.ListItem = hud.PlayersListWnd.ListItem;
+        Fill(hud.ReportAbuseWnd);
         foreach (Component window in new Component[] { hud.MessageWnd, hud.DialogWnd, hud.InputWnd, hud.OptionsWnd })
             window.transform.parent = t;
         Done(hud);
