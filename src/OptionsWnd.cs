@@ -74,6 +74,12 @@ public class OptionsWnd : MonoBehaviour
         SkinListWnd.Closed += SkinListWndOnClosed;
     }
 
+    // A window that goes with its scene no longer shows.
+    private void OnDestroy()
+    {
+        IsShowing = false;
+    }
+
     /// <summary>
     /// Shows the window's own background, for use over the game where no fade covers the world.
     /// </summary>

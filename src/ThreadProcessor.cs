@@ -127,6 +127,8 @@ public class ThreadProcessor : MonoBehaviour
 
     private void Update()
     {
+        // The frame loop's thread is the main thread, whichever thread made the processor.
+        _mainThreadId = Thread.CurrentThread.ManagedThreadId;
         QueuedTask[] tasks;
         lock (_sync)
         {

@@ -281,7 +281,7 @@ namespace UnityEngine
                 {
                     Starts.Remove(mb);
                     mb.startQueued = false;
-                    if (mb.destroyed || mb.started)
+                    if (mb.destroyed || mb.started || DestroyDue(mb))
                         continue;
                     mb.started = true;
                     Call(mb, "Start", null, false);
@@ -396,6 +396,13 @@ namespace UnityEngine
                 return;
             lock (Destroys)
                 Destroys.Add((obj, Time.time + delay));
+        }
+
+        // A behaviour destroyed before its first frame (Destroy in Awake) never starts, as in Unity.
+        private static bool DestroyDue(MonoBehaviour mb)
+        {
+            lock (Destroys)
+                return Destroys.Any(d => d.time <= Time.time && ((object)d.obj == mb || (object)d.obj == mb.go));
         }
 
         private static void RunDestroys()

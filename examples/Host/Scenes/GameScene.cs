@@ -39,10 +39,7 @@ public static class GameScene
         game.UserInput = input;
         game.HUDPrefab = Hud();
 
-        // The saved scene always holds it (it removes itself in Awake outside multiplayer), but the
-        // engine stand-in would still run its Start after that, so it is built for multiplayer only.
-        if (!Globals.IsMultiplayerMode)
-            return;
+        // The saved scene always holds it: it removes itself in Awake outside multiplayer.
         var multiplayer = new GameObject("MultiplayerGame").AddComponent<MultiplayerGame>();
         multiplayer.Map = map;
         multiplayer.UserInput = input;
