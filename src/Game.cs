@@ -386,7 +386,7 @@ public class Game : MonoBehaviour
             ShowToolbox(Toolbox.WindowType.None);
         }
 
-        SetInputState(false);
+        this.DelayedStart(() => SetInputState(false), 0.1f);
         if (_autoSaver != null)
         {
             _autoSaver.Enabled = false;
@@ -965,7 +965,7 @@ public class Game : MonoBehaviour
                 // 23399, so sleeping jumps time to that point of the same day. Example: ticks
                 // 50000 gives 48000 + 23399 = 71399. Skipped when a mob has been moved next to the
                 // player to interrupt sleep.
-                this.DelayedStart(() => TimeController.Instance.Init(TimeController.Instance.Ticks / 24000L * 24000L + 23399L), 1.5f);
+                this.DelayedStart(() => TimeController.Instance.Init(Math.Max(TimeController.Instance.Ticks, TimeController.Instance.Ticks / 24000L * 24000L + 23399L)), 1.5f);
             }
             // Runs after the 1.5 s fade and the time jump, restoring the saved position and head
             // rotation. Gravity is set back to true unconditionally, and input is re-enabled only
@@ -1058,10 +1058,8 @@ public class Game : MonoBehaviour
         {
             return false;
         }
-        // The offsets index the height map of the chunk containing the shifted position, so they
-        // double as local column coordinates inside that chunk; they must stay below the chunk
-        // width.
-        deltaY = chunk.HeightMap[deltaX][deltaZ];
+        Vector3i column = Chunk.ToLocalPosition(Vector3i.Unity2MapPosition(playerPosition));
+        deltaY = chunk.HeightMap[column.x][column.z];
         Logger.Log("DeltaX: " + deltaX + "; DeltaY: " + deltaY + "; DeltaZ: " + deltaZ);
         playerPosition.y = deltaY;
         mob.Position = playerPosition;

@@ -129,11 +129,11 @@ public class Player : LivingEntity, IThreadSafeEntity
 
     /// <summary>
     /// Armour takes away 4 % of the damage per point and wears by the damage; the rest lowers the
-    /// health and knocks the player back. At 0 health the player dies.
+    /// health and knocks the player back. At 0 health the player dies. Creative players take none.
     /// </summary>
     public override void DamageEntity(int damage, Entity source = null)
     {
-        if (IsDead || damage <= 0)
+        if (IsDead || damage <= 0 || !Globals.IsSurvival)
         {
             return;
         }
@@ -570,7 +570,7 @@ public class Player : LivingEntity, IThreadSafeEntity
     {
         Vector3 moved = Position - _lastTickPosition;
         _lastTickPosition = Position;
-        if (!IsDead)
+        if (!IsDead && Globals.IsSurvival)
         {
             if (IsGrounded || IsInWater)
             {

@@ -86,6 +86,7 @@ public class Toolbox : MonoBehaviour
         InventoryPlayer inventory = Player.Instance.Inventory;
         Hotkeys.Show(inventory.HotBar);
         SetActiveHotkey(inventory.CurrentItemIndex);
+        Player.Instance.SetCurrentItem(inventory.HotBar[inventory.CurrentItemIndex]);
         if (Globals.IsSurvival && Inventory.Visible)
             Inventory.Initialize();
     }

@@ -187,6 +187,10 @@ public static class Host
             return "[" + popup.value + "]";
         if (c is PlayerIcon icon)
             return "[" + icon.Sprite.spriteName + "]";
+        if (c is ToolBtn slot && slot.ItemStack != null)
+            return "[" + slot.ItemStack.DisplayItemName + "]";
+        if (c is StatsUIBase stats)
+            return "[" + string.Join(", ", stats.GetComponentsInChildren<UISprite>().GroupBy(s => s.spriteName).Select(g => g.Count() + " " + g.Key)) + "]";
         if (c is UISlider slider)
             return "[" + slider.value.ToString("0.##", CultureInfo.InvariantCulture) + "]";
         return c is UILabel label ? "\"" + label.text + "\"" : null;

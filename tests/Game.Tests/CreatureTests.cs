@@ -37,6 +37,7 @@ internal static class CreatureScene
         var player = new GameObject("Player").AddComponent<Player>();
         player.Position = new Vector3(-2f, 49.5f, 2f);
         _ = map.SurvivalController; // as Game.Start does in survival
+        Globals.GameType = GameType.Survival;
         return map;
     }
 

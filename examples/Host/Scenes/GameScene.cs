@@ -1,3 +1,4 @@
+using System.Linq;
 using Assets.Scripts.Tools.FileProcessing;
 using UnityEngine;
 using static UiParts;
@@ -14,8 +15,11 @@ public static class GameScene
         new GameObject("ChunkProcessor").AddComponent<ChunkProcessor>();
         new GameObject("SavedChunks").AddComponent<SavedChunks>();
         new GameObject("MemoryController").AddComponent<MemoryController>();
-        Add<ParticleGenerator>(new GameObject("ParticleGenerator"));
-        Add<MaterialsLibrary>(new GameObject("MaterialsLibrary"));
+        var particles = Add<ParticleGenerator>(new GameObject("ParticleGenerator"));
+        particles.FurnaceParticle.Type = ParticleType.EnumParticleType.FurnaceParticle;
+        foreach (ParticleType type in new[] { particles.TorchParticle, particles.FurnaceParticle })
+            Child(type.transform, "Flame").AddComponent<ParticleSystem>();
+        Entities(Add<MaterialsLibrary>(new GameObject("MaterialsLibrary")));
         var environment = Add<Environment>(new GameObject("Environment"));
         environment.Clouds = Child(environment.transform, "Clouds");
 
@@ -38,6 +42,45 @@ public static class GameScene
         game.Environment = environment;
         game.UserInput = input;
         game.HUDPrefab = Hud();
+    }
+
+    // The entity list: a prefab of every creature (a placeholder mesh with its animation) and of the
+    // dropped item, the soul effect, and the creatures' skins.
+    private static void Entities(MaterialsLibrary library)
+    {
+        var blank = new Material((Shader)null);
+        foreach (var field in typeof(MaterialsLibrary).GetFields().Where(f => f.FieldType == typeof(Material[])))
+            field.SetValue(library, new[] { blank });
+        var list = new GameObject("EntityList").AddComponent<EntityList>();
+        list.Prefabs = typeof(Entity).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Entity)) && !t.IsAbstract && t != typeof(Player))
+            .Select(t => (Entity)EngineLoop.CreatePrefab(t.Name).AddComponent(t)).ToArray();
+        foreach (Mob mob in list.Prefabs.OfType<Mob>())
+        {
+            Transform model = Child(mob.transform, "Model").transform;
+            model.gameObject.AddComponent<Animation>();
+            GameObject renderers = Child(model, "Renderers");
+            if (mob is Sheep)
+                renderers.AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh();
+            else
+                renderers.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+            (renderers.GetComponent<Renderer>() ?? renderers.AddComponent<MeshRenderer>()).sharedMaterial = blank;
+            var imported = (ImportedModel)model.gameObject.AddComponent(mob is Sheep ? typeof(SheepModel) : typeof(ImportedModel));
+            imported.RenderersContainer = renderers.transform;
+            if (mob is Sheep)
+                Set(imported, "ShavedMesh", new Mesh());
+            if (mob is PumpkinHead pumpkin)
+            {
+                pumpkin.HeadPrefab = Bare<PumpkinHeadStub>("PumpkinHeadStub");
+                pumpkin.NeckPlace = pumpkin.HandPlace = Child(model, "NeckPlace").transform;
+            }
+        }
+        GameObject soul = EngineLoop.CreatePrefab("SoulFx");
+        list.SoulFx = soul.AddComponent<SoulFx>();
+        list.SoulFx.Soul = Child(soul.transform, "Soul").transform;
+        list.SoulFx.SoulParticles = Child(soul.transform, "Particles").AddComponent<ParticleSystem>();
+        Child(soul.transform, "Emitter").AddComponent<ParticleEmitter>();
+        Child(soul.transform, "Mesh").AddComponent<MeshFilter>();
+        list.SoulFx.SoulMaterial = list.SoulFx.CorpseMaterial = blank;
     }
 
     private static HUD Hud()
@@ -85,6 +128,9 @@ public static class GameScene
         hud.GameMenuWnd.ClearChatBtn = Button(content, "ClearChatBtn");
         Fill(hud.GameMenuWnd);
         hud.DieWnd = Child<DieWnd>(t, "DieWnd");
+        hud.DieWnd.DieLbl.text = "You died!";
+        hud.DieWnd.RespawnBtn.Label.text = "Respawn";
+        hud.DieWnd.QuitBtn.Label.text = "Quit to title";
 
         var message = Prefab<OnScreenMessage>("OnScreenMessage");
         hud.ChatWnd = Child(t, "ChatWnd", -600f, 250f).AddComponent<OnScreenMessagesScrollableWnd>();
@@ -139,6 +185,8 @@ public static class GameScene
         toolbox.Craft.ItemPrefab.gameObject.AddComponent<BoxCollider>();
         Done(toolbox.Craft.ItemPrefab);
         Fill(toolbox.Craft);
+        toolbox.Inventory.CraftButton.Label.text = toolbox.Craft.CraftButton.Label.text = "Craft";
+        toolbox.Inventory.ArmorButton.Label.text = "Armor";
         toolbox.Chest = ToolWnd<ChestWnd>(toolbox, "Chest", slot);
         toolbox.Furnace = ToolWnd<FurnaceWnd>(toolbox, "Furnace", slot);
         toolbox.Armor = ToolWnd<ArmorWnd>(toolbox, "Armor", slot);

@@ -1,0 +1,143 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Assets.Scripts.Enums;
+using Assets.Scripts.Tools.FileProcessing;
+using UnityEngine;
+using Xunit;
+
+// The survival jobs through the Game scene as the host builds it, in a flat survival world started as
+// the menu starts one, by the host's typed commands.
+public class SurvivalTests : IDisposable
+{
+    private readonly string _data = Path.Combine(Path.GetTempPath(), "survival-tests-" + Guid.NewGuid().ToString("N"));
+
+    public SurvivalTests()
+    {
+        Application.persistentDataPath = _data;
+        EngineLoop.Reset();
+        Host.RegisterScenes();
+        Host.Start();
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        Directory.Delete(_data, true);
+    }
+
+    private static Player P
+    {
+        get { return Player.Instance; }
+    }
+
+    private static void Play(string world, bool isNew, GameType type = GameType.Survival)
+    {
+        Globals.GameType = type;
+        Globals.MapType = isNew ? MapType.Flat : MapType.Saved;
+        Globals.WorldName = world;
+        Globals.IsMultiplayerMode = false;
+        Globals.SavedGame = new SavedGame(string.Format(Constants.SavePathMap, OptionsStorage.PersistentDataPath, world), world);
+        if (isNew)
+            Globals.SavedGame.RegionDirectory.Create();
+        Application.LoadLevelAsync("Empty");
+        Assert.True(WaitFor(() => Player.Instance != null && Player.Instance.Enabled && PlayerInput.Instance.Enabled));
+    }
+
+    private static bool WaitFor(Func<bool> condition)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < 60)
+            EngineLoop.Step();
+        return condition();
+    }
+
+    private static string Run(params string[] commands)
+    {
+        var output = new StringWriter();
+        Host.Output = output;
+        foreach (string command in commands)
+            Host.Execute(command);
+        Host.Output = Console.Out;
+        return output.ToString();
+    }
+
+    [Fact]
+    public void AFallLowersHealthAndTheBarFollows()
+    {
+        Play("S1", true);
+        P.SetPosition(P.Position + new Vector3(0f, 8f, 0f));
+        string screen = Run("wait 2", "screen");
+        Assert.Equal(15, P.Health);
+        Assert.Contains("LivesUI: [7 life-full, 1 life-half, 2 life-empty]", screen);
+    }
+
+    [Fact]
+    public void ACreativePlayerTakesNoFallDamage()
+    {
+        Play("S6", true, GameType.Creative);
+        P.SetPosition(P.Position + new Vector3(0f, 8f, 0f));
+        Run("wait 2");
+        Assert.Equal(20, P.Health);
+    }
+
+    [Fact]
+    public void DyingAndRespawningPutsThePlayerAtTheSpawnWithFullHealth()
+    {
+        Play("S2", true);
+        Vector3i spawn = P.SpawnWorldPosition;
+        Run("hold W 1", "click ShowPaletteBtn");
+        P.DamageEntity(30, null);
+        Assert.Contains("RespawnBtn", Run("wait 0.5", "screen"));
+        Assert.False(PlayerInput.Instance.Enabled);
+        Run("click RespawnBtn");
+        Assert.True(WaitFor(() => P.Health == 20 && !HUD.Instance.Fade && PlayerInput.Instance.Enabled));
+        Assert.Equal(new Vector2(spawn.x, spawn.z), new Vector2(P.Position3i.x, P.Position3i.z));
+        Assert.False(DieWnd.IsShowing);
+        Assert.Contains("LivesUI: [10 life-full]", Run("wait 1", "screen"));
+    }
+
+    [Fact]
+    public void CraftingFromTheInventoryWindowTakesTheIngredients()
+    {
+        Play("S3", true);
+        P.Inventory.AddItemStackToInventory(new ItemStack(17, 3));
+        Run("click ShowPaletteBtn", "click CraftButton", "click 000.Planks", "click CraftButton");
+        Assert.Equal(new[] { "Wood x2", "Planks x4" }, P.Inventory.MainInventory.Where(s => s != null).Select(s => s.ToString()));
+    }
+
+    [Fact]
+    public void SleepingIsRefusedByDay()
+    {
+        Play("S5", true);
+        P.Inventory.AddItemStackToInventory(new ItemStack(26, 1));
+        Run("click Hotkey1", "look 0 -15", "mouse left 0.1", "wait 1");
+        Vector3 position = P.Position;
+        long ticks = TimeController.Instance.Ticks;
+        string screen = Run("mouse left 0.1", "screen");
+        Assert.Contains(LangResources.Messages.YouCanOnlySleepAtNight, screen);
+        Assert.Equal(position, P.Position);
+        Assert.True(TimeController.Instance.Ticks - ticks < 100);
+    }
+
+    [Fact]
+    public void AChestsItemsSurviveSaveAndLoad()
+    {
+        Play("S4", true);
+        P.Inventory.AddItemStackToInventory(new ItemStack(54, 1));
+        Run("click Hotkey1", "look 0 -15", "mouse left 0.1");
+        Vector3i chest = Aim(true);
+        P.Inventory.AddItemStackToInventory(new ItemStack(17, 5));
+        Run("mouse left 0.1", "click InventoryGrid0", "click CloseButton", "click MenuBtn", "wait 0.5", "click QuitBtn");
+        Assert.True(WaitFor(() => EngineLoop.CurrentScene == "Menu"));
+        Play("S4", false);
+        Assert.Equal("Wood x5", Map.Instance.GetChunk(Chunk.ToChunkPosition(chest)).GetChunkBlockTileEntity<ChestTileEntity>(chest)[0].ToString());
+    }
+
+    private static Vector3i Aim(bool solid)
+    {
+        Transform eye = Camera.main.transform;
+        return RayBoxCollision.Raycast(Map.Instance, solid, new Ray(eye.position, eye.forward)).Value;
+    }
+}
