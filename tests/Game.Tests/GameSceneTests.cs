@@ -1,59 +1,15 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Assets.Scripts.Tools.FileProcessing;
 using UnityEngine;
 using Xunit;
 
-// The game jobs through the Game scene as the host builds it, in a creative world started as the
-// menu starts one, by the host's typed commands.
-public class GameSceneTests : IDisposable
+// The game jobs in a creative world.
+public class GameSceneTests : GameSceneTestBase
 {
-    private readonly string _data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public GameSceneTests()
-    {
-        Application.persistentDataPath = _data;
-        EngineLoop.Reset();
-        Host.RegisterScenes();
-        Host.Start();
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.Delete(_data, true);
-    }
-
-    // The menu's part: the world's globals and folder, then the loading scene; play begins when the
-    // player gets the input.
     private static void Play(string world, bool isNew)
     {
-        Globals.GameType = GameType.Creative;
-        Globals.MapType = isNew ? MapType.Flat : MapType.Saved;
-        Globals.WorldName = world;
-        Globals.IsMultiplayerMode = false;
-        Globals.SavedGame = new SavedGame(string.Format(Constants.SavePathMap, OptionsStorage.PersistentDataPath, world), world);
-        if (isNew)
-            Globals.SavedGame.RegionDirectory.Create();
-        Application.LoadLevelAsync("Empty");
-        Assert.True(WaitFor(() => Player.Instance != null && Player.Instance.Enabled && PlayerInput.Instance.Enabled));
-    }
-
-    // Frames until the condition holds, within two minutes of real time (the world is built and
-    // saved on worker threads).
-    private static bool WaitFor(Func<bool> condition)
-    {
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed.TotalSeconds < 120)
-            EngineLoop.Step();
-        return condition();
-    }
-
-    private static void Run(params string[] commands)
-    {
-        foreach (string command in commands)
-            Host.Execute(command);
+        Play(world, isNew, GameType.Creative);
     }
 
     // The cell in front of the ground the view aims at.

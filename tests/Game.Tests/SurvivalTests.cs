@@ -1,32 +1,12 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using Assets.Scripts.Enums;
-using Assets.Scripts.Tools.FileProcessing;
 using UnityEngine;
 using Xunit;
 
-// The survival jobs through the Game scene as the host builds it, in a flat survival world started as
-// the menu starts one, by the host's typed commands.
-public class SurvivalTests : IDisposable
+// The survival jobs in a survival world.
+public class SurvivalTests : GameSceneTestBase
 {
-    private readonly string _data = Path.Combine(Path.GetTempPath(), "survival-tests-" + Guid.NewGuid().ToString("N"));
-
-    public SurvivalTests()
-    {
-        Application.persistentDataPath = _data;
-        EngineLoop.Reset();
-        Host.RegisterScenes();
-        Host.Start();
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.Delete(_data, true);
-    }
-
     private static Player P
     {
         get { return Player.Instance; }
@@ -34,33 +14,7 @@ public class SurvivalTests : IDisposable
 
     private static void Play(string world, bool isNew, GameType type = GameType.Survival)
     {
-        Globals.GameType = type;
-        Globals.MapType = isNew ? MapType.Flat : MapType.Saved;
-        Globals.WorldName = world;
-        Globals.IsMultiplayerMode = false;
-        Globals.SavedGame = new SavedGame(string.Format(Constants.SavePathMap, OptionsStorage.PersistentDataPath, world), world);
-        if (isNew)
-            Globals.SavedGame.RegionDirectory.Create();
-        Application.LoadLevelAsync("Empty");
-        Assert.True(WaitFor(() => Player.Instance != null && Player.Instance.Enabled && PlayerInput.Instance.Enabled));
-    }
-
-    private static bool WaitFor(Func<bool> condition)
-    {
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed.TotalSeconds < 60)
-            EngineLoop.Step();
-        return condition();
-    }
-
-    private static string Run(params string[] commands)
-    {
-        var output = new StringWriter();
-        Host.Output = output;
-        foreach (string command in commands)
-            Host.Execute(command);
-        Host.Output = Console.Out;
-        return output.ToString();
+        GameSceneTestBase.Play(world, isNew, type);
     }
 
     [Fact]
