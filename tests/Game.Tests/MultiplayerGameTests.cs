@@ -18,7 +18,7 @@ public class MultiplayerGameTests : IDisposable
     private const string ServerHost = "game-server.example";
     private readonly string _data = Path.Combine(Path.GetTempPath(), "mp-game-tests-" + Guid.NewGuid().ToString("N"));
     private readonly Server _server;
-    private readonly List<Peer> _peers = new List<Peer>();
+    private readonly List<MultiplayerTests.Peer> _peers = new List<MultiplayerTests.Peer>();
     private readonly int[] _pingTimeouts = { NetworkWorker.PingTimeout, NetworkWorker.ConnectTimeout };
 
     public MultiplayerGameTests()
@@ -104,9 +104,9 @@ public class MultiplayerGameTests : IDisposable
     }
 
     // A second player in the room: joined (or created, with the world uploaded) and with its map built.
-    private Peer PeerInRoom(string name, string room, bool create)
+    private MultiplayerTests.Peer PeerInRoom(string name, string room, bool create)
     {
-        var peer = new Peer(_server.Port, name);
+        var peer = new MultiplayerTests.Peer(_server.Port, name);
         _peers.Add(peer);
         if (create)
         {
@@ -189,63 +189,5 @@ public class MultiplayerGameTests : IDisposable
         Run("click OkButton");
         Assert.True(Until(() => EngineLoop.CurrentScene == "Menu", 30f));
         Assert.Contains(FileHelper.Instance.GetSavedGames(), g => g.GameName == "Room1");
-    }
-
-    // The other player: a TCP client sending the game's events in the game's frames and keeping
-    // what it receives.
-    private class Peer : IDisposable
-    {
-        private readonly TcpClient _tcp;
-        private readonly List<ClientGameEvent> _received = new List<ClientGameEvent>();
-
-        public Peer(int port, string name)
-        {
-            _tcp = new TcpClient(ServerHost, port);
-            new Thread(Receive) { IsBackground = true }.Start();
-            Send(EventFactory.Login(name, 0, "4.5", "peer-" + name, "PC", "Linux", "Unity 8"));
-            Id = Next<LoginResponseEvent>().LoginId;
-        }
-
-        public int Id { get; private set; }
-
-        public void Send(ClientGameEvent ev)
-        {
-            byte[] frame = Wire.Frame(ev, Wire.ClientTag);
-            _tcp.GetStream().Write(frame, 0, frame.Length);
-        }
-
-        // The first received event of type T that matches, waited for while the game runs.
-        public T Next<T>(Func<T, bool> match = null) where T : ClientGameEvent
-        {
-            T found = null;
-            Assert.True(Until(() =>
-            {
-                lock (_received)
-                    found = _received.OfType<T>().FirstOrDefault(e => match == null || match(e));
-                return found != null;
-            }), "no " + typeof(T).Name);
-            lock (_received)
-                _received.Remove(found);
-            return found;
-        }
-
-        private void Receive()
-        {
-            try
-            {
-                byte[] payload;
-                while ((payload = Wire.ReadPayload(_tcp.GetStream())) != null)
-                    lock (_received)
-                        _received.Add(EventParser.Parse(new BEBinaryReader(new MemoryStream(payload))));
-            }
-            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
-            {
-            }
-        }
-
-        public void Dispose()
-        {
-            _tcp.Close();
-        }
     }
 }

@@ -391,7 +391,8 @@ public class MultiplayerTests : IDisposable
     }
 
     // A second player: a bare TCP client framing the game's own events as NetworkWorker does.
-    private class Peer : IDisposable
+    // A second player: a bare TCP client speaking through the game's own events and framing.
+    internal class Peer : IDisposable
     {
         private readonly TcpClient _tcp;
         private readonly List<ClientGameEvent> _received = new List<ClientGameEvent>();
