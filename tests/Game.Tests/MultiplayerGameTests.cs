@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -44,19 +43,9 @@ public class MultiplayerGameTests : IDisposable
         Directory.Delete(_data, true);
     }
 
-    // Frames until the condition holds, for at most the given real seconds (the server runs on its
-    // own threads).
     private static bool Until(Func<bool> condition, float seconds = 10f)
     {
-        var watch = Stopwatch.StartNew();
-        while (!condition())
-        {
-            if (watch.Elapsed.TotalSeconds > seconds)
-                return false;
-            EngineLoop.Step();
-            Thread.Sleep(1);
-        }
-        return true;
+        return Frames.Until(condition, seconds);
     }
 
     private static void Run(params string[] commands)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -48,15 +47,7 @@ public class MultiplayerTests : IDisposable
 
     private static bool Until(Func<bool> condition, int milliseconds = 5000)
     {
-        var watch = Stopwatch.StartNew();
-        while (!condition())
-        {
-            if (watch.ElapsedMilliseconds > milliseconds)
-                return false;
-            EngineLoop.Step();
-            Thread.Sleep(1);
-        }
-        return true;
+        return global::Frames.Until(condition, milliseconds / 1000.0);
     }
 
     private static void Frames(float seconds)

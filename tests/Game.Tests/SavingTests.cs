@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -25,16 +24,9 @@ public class SavingTests : IDisposable
         Directory.Delete(_root, true);
     }
 
-    // Runs frames in real time until the condition holds (network replies come on other threads).
     private static bool Until(Func<bool> condition)
     {
-        var watch = Stopwatch.StartNew();
-        while (!condition() && watch.ElapsedMilliseconds < 10000)
-        {
-            EngineLoop.Step();
-            Thread.Sleep(1);
-        }
-        return condition();
+        return Frames.Until(condition, 10);
     }
 
     // A new world from starter map n, as MainMenu.NewGameCoroutine makes it.

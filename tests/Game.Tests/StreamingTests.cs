@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -51,16 +50,9 @@ public class StreamingTests : IDisposable
         Assert.True(Until(() => completed));
     }
 
-    // Runs frames in real time until the condition holds (the map work runs on the worker thread).
     private static bool Until(Func<bool> condition)
     {
-        var watch = Stopwatch.StartNew();
-        while (!condition() && watch.ElapsedMilliseconds < 20000)
-        {
-            EngineLoop.Step();
-            Thread.Sleep(1);
-        }
-        return condition();
+        return Frames.Until(condition, 20);
     }
 
     private Mesh MeshOf(Vector3i chunkletPosition)

@@ -1,0 +1,22 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+
+// Runs frames in real time until the condition holds or the time runs out; the short sleep lets
+// what other threads do (network replies, worker tasks) come in between frames.
+internal static class Frames
+{
+    public static bool Until(Func<bool> condition, double seconds)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (watch.Elapsed.TotalSeconds > seconds)
+                return false;
+            EngineLoop.Step();
+            Thread.Sleep(1);
+        }
+        return true;
+    }
+}
