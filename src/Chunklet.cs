@@ -218,6 +218,10 @@ public class Chunklet
     /// </summary>
     public virtual void BuildSync(CardinalDirections neighbours)
     {
+        // A build still queued when the game ends finds no map and does nothing.
+        Map map = Map.Instance;
+        if (map == null)
+            return;
         lock (_buildSync)
         {
             IsBuilding = true;
@@ -226,7 +230,6 @@ public class Chunklet
             var uvs = new List<Vector2>();
             var colors = new List<Color32>();
             var triangles = new List<int>();
-            Map map = Map.Instance;
             var min = ToChunkletBounds(Position).Min;
             for (int x = 0; x < Chunk.SizeX; x++)
                 for (int y = 0; y < Height; y++)
@@ -257,7 +260,7 @@ public class Chunklet
             {
                 var position = Position + Vector3i.Directions[i];
                 if (position.y >= 0 && position.y < Chunk.SizeY / Height)
-                    Map.Instance.GetChunkletData(position).BuildSync(CardinalDirections.None);
+                    map.GetChunkletData(position).BuildSync(CardinalDirections.None);
             }
     }
 

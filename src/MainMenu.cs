@@ -396,6 +396,7 @@ public class MainMenu : MonoBehaviour
 
   private void OverwriteRoomDialogWndClosed(DefaultWnd.Result result)
   {
+    this.DialogWnd.Closed -= new Action<DefaultWnd.Result>(this.OverwriteRoomDialogWndClosed);
     Audio.PlayButtonClick();
     switch (result)
     {

@@ -52,8 +52,10 @@ public class GameSceneTests : GameSceneTestBase
         Vector3i cell = Aim(false);
         Run("mouse left 0.1", "key Escape", "wait 0.5");
         Vector3 position = Player.Instance.Position;
+        Chunklet chunklet = Map.Instance.GetChunkletData(Chunklet.ToChunkletPosition(cell));
         Run("click QuitBtn");
         Assert.True(WaitFor(() => EngineLoop.CurrentScene == "Menu"));
+        chunklet.BuildSync(CardinalDirections.None);
         Assert.True(Globals.SavedGame.LevelFile.Exists);
         Play("World1", false);
         Assert.Equal(1, Map.Instance.GetBlockData(cell).Id);

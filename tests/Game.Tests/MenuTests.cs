@@ -73,6 +73,20 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void ADeclinedOverwriteLeavesTheNextDialogAlone()
+    {
+        foreach (string world in new[] { "A", "B" })
+            new DirectoryInfo(Path.Combine(Application.streamingAssetsPath, "Maps", "1")).CopyTo(new DirectoryInfo(SavePath(world)), new[] { ".mcr", ".dat" });
+        Run("click SinglePlayerButton", "click NewGameButton", "wait 0.5", "type Input A", "wait 0.5");
+        string screen = Run("click CancelButton", "wait 0.5");
+        Assert.Contains("B\"", screen);
+        Run("click " + (screen.IndexOf("\"A\"") < screen.IndexOf("\"B\"") ? "00001" : "00000") + "/DeleteButton", "click OkButton", "wait 0.5");
+        Assert.False(Directory.Exists(SavePath("B")));
+        Assert.True(Directory.Exists(SavePath("A")));
+        Assert.Equal("Menu", EngineLoop.CurrentScene);
+    }
+
+    [Fact]
     public void OptionsPersist()
     {
         Run("click OptionsButton", "click Clouds", "select LookRadius 1", "click BackButton");

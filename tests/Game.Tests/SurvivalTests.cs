@@ -89,6 +89,20 @@ public class SurvivalTests : GameSceneTestBase
         Assert.Equal("Wood x5", Map.Instance.GetChunk(Chunk.ToChunkPosition(chest)).GetChunkBlockTileEntity<ChestTileEntity>(chest)[0].ToString());
     }
 
+    [Fact]
+    public void AThrownPumpkinHeadHitsOnceAndBreaks()
+    {
+        Play("S7", true);
+        Vector3 from = P.Position + new Vector3(4f, 1f, 0f);
+        Chunk chunk = Map.Instance.GetChunk(Chunk.ToChunkPosition(Vector3i.Unity2MapPosition(from)));
+        var thrower = (PumpkinHead)EntityList.Instance.Instantiate("PumpkinHead", from + new Vector3(20f, 0f, 0f), chunk);
+        var head = (PumpkinHeadHead)EntityList.Instance.Instantiate("PumpkinHeadHead", from, chunk);
+        head.Initialize(thrower, new Ray(from, P.Position + new Vector3(0f, 1f, 0f) - from));
+        Run("wait 1");
+        Assert.True(head == null);
+        Assert.Equal(20 - thrower.AttackPoints, P.Health);
+    }
+
     private static Vector3i Aim(bool solid)
     {
         Transform eye = Camera.main.transform;

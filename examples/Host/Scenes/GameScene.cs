@@ -19,6 +19,7 @@ public static class GameScene
         particles.FurnaceParticle.Type = ParticleType.EnumParticleType.FurnaceParticle;
         foreach (ParticleType type in new[] { particles.TorchParticle, particles.FurnaceParticle })
             Child(type.transform, "Flame").AddComponent<ParticleSystem>();
+        Add<BlockCrushParticles>(new GameObject("BlockCrushParticles"));
         Entities(Add<MaterialsLibrary>(new GameObject("MaterialsLibrary")));
         var environment = Add<Environment>(new GameObject("Environment"));
         environment.Clouds = Child(environment.transform, "Clouds");
