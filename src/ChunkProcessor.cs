@@ -733,9 +733,6 @@ public class ChunkProcessor : FileBase
 
 	public Vector2i GetMapSize()
 	{
-		// This makes sure the lock object exists before GetMapSize is called without Init.
-		if (_loadFileContents == null)
-			_loadFileContents = new FileContents();
 		lock (_nbtLoadFileProcessor)
 		{
 			// The map size is read from the region that holds chunk (0,0). The largest X and Z of

@@ -340,13 +340,12 @@ namespace GameServer
             ToOthers(s, Event(EventType.PLAYER_MOVE, 0, ObjectCodec.encode(s.Player.Camera)));
         }
 
-        // The camera as sent (ObjectCodec.decode would move the look-at point), owned by the sender.
+        // The camera as the client's ObjectCodec writes it, owned by the sender.
         private static MultiplayerCamera ReadCamera(BEBinaryReader r, int playerId)
         {
-            r.ReadInt32();
-            var camera = new MultiplayerCamera { playerId = playerId };
-            camera.at = new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
-            camera.eye = new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
+            var camera = new MultiplayerCamera();
+            ObjectCodec.decode(r, camera);
+            camera.playerId = playerId;
             return camera;
         }
 

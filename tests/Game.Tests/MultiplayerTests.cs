@@ -78,7 +78,7 @@ public class MultiplayerTests : IDisposable
         M.JoinRoom(room, password);
         Assert.True(Until(() => joined));
         M.ProcessEvents = false;
-        M.GraphicsInitialized(Vector3.one, new Vector3(8, 70, 8), Vector3.up);
+        M.GraphicsInitialized(new Vector3(8, 70, 8), Vector3.one, Vector3.up);
         M.ProcessEvents = true;
     }
 
@@ -235,7 +235,7 @@ public class MultiplayerTests : IDisposable
         carol.Next<JoinRoomResponseEvent>();
         carol.Send(EventFactory.GraphicsInited(carol.Id, Vector3.one, Vector3.zero, Vector3.up));
         Frames(0.5f);
-        M.GraphicsInitialized(Vector3.one, new Vector3(8, 70, 8), Vector3.up);
+        M.GraphicsInitialized(new Vector3(8, 70, 8), Vector3.one, Vector3.up);
         M.ProcessEvents = true;
         Assert.True(Until(() => response && blocks != null && lists.Count == 2));
         Assert.Equal(new[] { "Carol" }, lists[0]);
@@ -344,15 +344,23 @@ public class MultiplayerTests : IDisposable
     }
 
     [Fact]
-    public void ReconnectsAndRejoinsAfterTheServerDropsTheLink()
+    public void TheOwnerReconnectsAndRejoinsItsPasswordRoomAfterTheServerDropsTheLink()
     {
-        var bob = PeerInRoom("Bob", "Castle");
         var player = new GameObject("Player").AddComponent<Player>();
         Globals.IsGameMode = true;
         try
         {
+            string token = null;
+            M.CreateRoomOk += t => token = t;
             int first = LogIn("Alice");
-            JoinAndPlay("Castle", null);
+            M.CreateRoom("Castle", "pw1", false);
+            Assert.True(Until(() => token != null));
+            Upload(token);
+            M.GraphicsInitialized(new Vector3(8, 70, 8), Vector3.one, Vector3.up);
+            var bob = NewPeer("Bob");
+            bob.Send(EventFactory.JoinRoom(bob.Id, "Castle", "pw1"));
+            bob.Next<JoinRoomResponseEvent>();
+            bob.Send(EventFactory.GraphicsInited(bob.Id, Vector3.one, Vector3.zero, Vector3.up));
             bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Id == first);
             Assert.True(_server.Kick("Alice"));
             bob.Next<PlayerDisconnectedEvent>(e => e.getEnemyId() == first);
