@@ -491,7 +491,7 @@ public class Game : MonoBehaviour
         _hud.Fading(false, 0.5f);
 
         _hud.Toolbox.SetActiveHotkey(Player.Inventory.CurrentItemIndex);
-        // A player loaded dead gets no input until the death window flow respawns them.
+        // A player loaded dead gets no input until the death window (opened below) respawns them.
         SetInputState(!Player.IsDead);
 
         _hud.Initialized -= ToolboxOnInitialized;
@@ -502,6 +502,8 @@ public class Game : MonoBehaviour
 
         TimeController.Instance.Paused = false;
         Player.Enabled = true;
+        if (Player.IsDead)
+            OnPlayerDie();
 
         Resources.UnloadUnusedAssets();
         GameSceneLoader.Destroy();

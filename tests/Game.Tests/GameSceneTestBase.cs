@@ -26,7 +26,7 @@ public abstract class GameSceneTestBase : IDisposable
     }
 
     // The menu's part: the world's globals and folder, then the loading scene; play begins when the
-    // player gets the input.
+    // player gets the input, or the death window for a player saved dead.
     protected static void Play(string world, bool isNew, GameType type)
     {
         Globals.GameType = type;
@@ -37,7 +37,7 @@ public abstract class GameSceneTestBase : IDisposable
         if (isNew)
             Globals.SavedGame.RegionDirectory.Create();
         Application.LoadLevelAsync("Empty");
-        Assert.True(WaitFor(() => Player.Instance != null && Player.Instance.Enabled && PlayerInput.Instance.Enabled));
+        Assert.True(WaitFor(() => Player.Instance != null && Player.Instance.Enabled && (PlayerInput.Instance.Enabled || DieWnd.IsShowing)));
     }
 
     // Frames until the condition holds, within two minutes of real time (the world is built and

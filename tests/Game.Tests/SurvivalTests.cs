@@ -37,12 +37,17 @@ public class SurvivalTests : GameSceneTestBase
     }
 
     [Fact]
-    public void DyingAndRespawningPutsThePlayerAtTheSpawnWithFullHealth()
+    public void ADeadPlayerQuitToTitleRespawnsOnLoadAtTheSpawnWithFullHealth()
     {
         Play("S2", true);
         Vector3i spawn = P.SpawnWorldPosition;
         Run("hold W 1", "click ShowPaletteBtn");
         P.DamageEntity(30, null);
+        Assert.Contains("RespawnBtn", Run("wait 0.5", "screen"));
+        Assert.False(PlayerInput.Instance.Enabled);
+        Run("click DieWnd/QuitBtn");
+        Assert.True(WaitFor(() => EngineLoop.CurrentScene == "Menu"));
+        Play("S2", false);
         Assert.Contains("RespawnBtn", Run("wait 0.5", "screen"));
         Assert.False(PlayerInput.Instance.Enabled);
         Run("click RespawnBtn");
