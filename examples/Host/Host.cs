@@ -90,7 +90,8 @@ public static class Host
                     EngineLoop.RunFrames(FramesFor(a[2]) + 1);
                     break;
                 case "click":
-                    Report(UICamera.SimulateClick(Find(a[1])), a[1]);
+                    string name = string.Join(" ", a.Skip(1));
+                    Report(UICamera.SimulateClick(Find(name)), name);
                     break;
                 case "type":
                     Report(UICamera.SimulateType(Find(a[1]), string.Join(" ", a.Skip(2))), a[1]);
@@ -113,7 +114,7 @@ public static class Host
         }
     }
 
-    // The UI commands run two frames after the event, as a tap lasts; a miss is reported.
+    // The UI commands run two frames after the event; a miss is reported.
     private static void Report(bool done, string name)
     {
         if (!done)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine: Screen and SystemInfo (values the host may set).
+// Stand-in for UnityEngine: Screen and SystemInfo (values the host may set; the device id follows the data folder).
 using System;
 using System.Runtime.InteropServices;
 
@@ -17,7 +17,7 @@ namespace UnityEngine
         public static string operatingSystem { get; set; } = RuntimeInformation.OSDescription;
         public static int systemMemorySize { get; set; } = (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20);
 
-        public static string deviceUniqueIdentifier { get; set; } =
-            Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(System.Environment.MachineName + "/" + System.Environment.UserName))).ToLowerInvariant();
+        public static string deviceUniqueIdentifier =>
+            Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(System.Environment.MachineName + "/" + System.Environment.UserName + "/" + Application.persistentDataPath))).ToLowerInvariant();
     }
 }

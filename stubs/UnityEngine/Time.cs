@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine: Time (game time advanced by EngineLoop, 1/60 s a frame).
+// Stand-in for UnityEngine: Time (game time advanced by EngineLoop, 1/60 s a frame; real time is the
+// wall clock when frames run in real time, else the frames' unscaled clock).
 using System.Diagnostics;
 
 namespace UnityEngine
@@ -10,6 +11,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
-        public static float realtimeSinceStartup => (float)Clock.Elapsed.TotalSeconds;
+        public static float realtimeSinceStartup => EngineLoop.RealTime ? (float)Clock.Elapsed.TotalSeconds : frameCount * EngineLoop.FrameTime;
     }
 }

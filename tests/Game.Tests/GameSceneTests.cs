@@ -32,6 +32,20 @@ public class GameSceneTests : GameSceneTestBase
     }
 
     [Fact]
+    public void JumpBtnRaisesThePlayerAndWalkingResumesRightAfterBackToGame()
+    {
+        Play("World1", true);
+        Run("wait 1");
+        float y = Player.Instance.Position.y;
+        Run("click JumpBtn");
+        Assert.True(Player.Instance.Position.y - y > 0.5f);
+        Run("wait 1", "key Escape", "wait 0.5", "click BackToGameBtn");
+        Vector3 start = Player.Instance.Position;
+        Run("hold W 1");
+        Assert.True(Player.Instance.Position.z - start.z > 2f);
+    }
+
+    [Fact]
     public void ClickPlacesTheHotBarBlockAndHoldDigsIt()
     {
         Play("World1", true);

@@ -59,6 +59,8 @@ public class SurvivalTests : GameSceneTestBase
         P.Inventory.AddItemStackToInventory(new ItemStack(17, 3));
         Run("click ShowPaletteBtn", "click CraftButton", "click 000.Planks", "click CraftButton");
         Assert.Equal(new[] { "Wood x2", "Planks x4" }, P.Inventory.MainInventory.Where(s => s != null).Select(s => s.ToString()));
+        Run("click 002.Crafting Table", "click CraftButton");
+        Assert.Equal(new[] { "Wood x2", "Crafting Table x1" }, P.Inventory.MainInventory.Where(s => s != null).Select(s => s.ToString()));
     }
 
     [Fact]

@@ -134,6 +134,7 @@ public static class GameScene
         hud.GameMenuWnd.ReportAbuseBtn = Button(content, "ReportAbuseBtn");
         hud.GameMenuWnd.ClearChatBtn = Button(content, "ClearChatBtn");
         Fill(hud.GameMenuWnd);
+        hud.GameMenuWnd.ClearChatBtn.Label.text = "Clear chat";
         hud.DieWnd = Child<DieWnd>(t, "DieWnd");
         hud.DieWnd.DieLbl.text = "You died!";
         hud.DieWnd.RespawnBtn.Label.text = "Respawn";

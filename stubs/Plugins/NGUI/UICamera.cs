@@ -25,8 +25,9 @@ public class UICamera : MonoBehaviour
         if (go != null && go.activeInHierarchy) go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
     }
 
-    // A tap on go as NGUI delivers it: press (which selects it), release, click. Refused when go is
-    // inactive or its collider is off, as NGUI's ray would miss it.
+    // A tap on go as NGUI delivers it: press (which selects it), held a tenth of a second (6 frames)
+    // as a finger's tap lasts, release, click. Refused when go is inactive or its collider is off, as
+    // NGUI's ray would miss it.
     public static bool SimulateClick(GameObject go)
     {
         if (go == null || !go.activeInHierarchy) return false;
@@ -34,6 +35,7 @@ public class UICamera : MonoBehaviour
         if (c != null && !c.enabled) return false;
         Notify(go, "OnPress", true);
         selectedObject = go;
+        EngineLoop.RunFrames(6);
         Notify(go, "OnPress", false);
         Notify(go, "OnClick", null);
         return true;
