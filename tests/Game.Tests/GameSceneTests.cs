@@ -59,4 +59,22 @@ public class GameSceneTests : GameSceneTestBase
         Assert.Equal(1, Map.Instance.GetBlockData(cell).Id);
         Assert.True((Player.Instance.Position - position).magnitude < 0.01f);
     }
+
+    [Fact]
+    public void PlayingPastTheAutosaveIntervalSavesTheWorldWithoutQuitting()
+    {
+        Play("World1", true);
+        Run("look 0 -15");
+        Vector3i cell = Aim(false);
+        Run("mouse left 0.1", "wait 110");
+        Assert.False(Globals.SavedGame.LevelFile.Exists);
+        Run("wait 11");
+        Assert.True(WaitFor(() => Globals.SavedGame.LevelFile.Exists));
+        Assert.Equal("Game", EngineLoop.CurrentScene);
+        // The program ends without quitting, then loads the world.
+        EngineLoop.Reset();
+        Host.Start();
+        Play("World1", false);
+        Assert.Equal(1, Map.Instance.GetBlockData(cell).Id);
+    }
 }

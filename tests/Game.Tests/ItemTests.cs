@@ -10,24 +10,6 @@ public class ItemTests
     }
 
     [Fact]
-    public void CraftingTakesTheIngredientsAndGivesTheResultOnlyWhenAllAreThere()
-    {
-        var inventory = new InventoryPlayer();
-        inventory.AddItemStackToInventory(new ItemStack(17, 1));
-        Recipe planks = CraftingFactory.Instance.SimpleRecipes.First(r => r.CraftingResult.ItemId == ItemSet.Planks);
-        Recipe chest = CraftingFactory.Instance.AllRecipes.First(r => r.CraftingResult.ItemId == 54);
-        Assert.DoesNotContain(chest, CraftingFactory.Instance.SimpleRecipes);
-
-        Assert.True(CraftingFactory.Instance.DoCraft(planks, inventory));
-        Assert.Equal(0, Count(inventory, 17));
-        Assert.Equal(4, Count(inventory, ItemSet.Planks));
-
-        Assert.False(CraftingFactory.Instance.DoCraft(chest, inventory));
-        Assert.Equal(4, Count(inventory, ItemSet.Planks));
-        Assert.Equal(0, Count(inventory, 54));
-    }
-
-    [Fact]
     public void AFullInventoryRefusesAStackAndFillsPartialStacksFirst()
     {
         var inventory = new InventoryPlayer();

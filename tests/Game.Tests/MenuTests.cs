@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Assets.Scripts.Enums;
+using Assets.Scripts.Multiplayer;
 using Assets.Scripts.Tools.FileProcessing;
 using GameServer;
 using UnityEngine;
@@ -84,6 +86,35 @@ public class MenuTests : IDisposable
         Assert.Contains("Clouds\n        Label: \"Clouds\"\n        Value: \"Off\"", screen.Replace("\r", ""));
         Assert.Equal(new object[] { false, 4 }, new object[] { OptionsStorage.EnableClouds, OptionsStorage.ChunkletLookRadius });
         Directory.Delete(_data + "-other", true);
+    }
+
+    [Fact]
+    public void APickedSkinStaysInTheOptions()
+    {
+        Assert.DoesNotContain("SkinListWnd", Run("click OptionsButton", "click Skin", "click 0003"));
+        Assert.Equal(Skin.Pirate, (Skin)OptionsStorage.Skin);
+        Assert.Contains("Value: [Pirate]", Run("click BackButton", "click OptionsButton"));
+    }
+
+    [Fact]
+    public void LinkButtonsOpenTheirPages()
+    {
+        string[] help = Enum.GetNames(typeof(OnlineHelpWnd.HelpType));
+        TextWriter console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            Run(new[] { "click RateUsButton", "click MoreButton", "click HelpButton" }.Concat(help.Select(b => "click " + b)).ToArray());
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        string[] opened = output.ToString().Split('\r', '\n').Where(l => l.StartsWith("OpenURL: ")).ToArray();
+        Assert.Equal(new[] { "OpenURL: market://details?id=com.example.worldcraft2&reviewId=0", "OpenURL: market://search?q=pub:examplepublisher" }, opened.Take(2));
+        Assert.Equal(help.Length, opened.Skip(2).Distinct().Count());
+        Assert.Contains("OpenURL: http://wiki.cubeworld.example/wiki/Main_Page", opened);
     }
 
     [Fact]

@@ -142,6 +142,7 @@ public class MultiplayerGameTests : IDisposable
         Vector3i cell = Chunk.ToWorldPosition(new Vector2i(placed.chunkX, placed.chunkZ), new Vector3i(placed.x, placed.y, placed.z));
         Assert.Equal(Player.Instance.Inventory.HotBar[0].ItemId, placed.blockType);
         Assert.Equal(placed.blockType, Map.Instance.GetBlockData(cell).Id);
+        Assert.Equal((int)ActionType.Click, bob.Next<PlayerActionEvent>().getPlayerAction().action);
 
         bob.Send(EventFactory.BlockType(bob.Id, placed.x, placed.y, placed.z, placed.chunkX, placed.chunkZ, 0, placed.blockType, 0, 0));
         Assert.True(Until(() => Map.Instance.GetBlockData(cell).IsEmpty));

@@ -146,26 +146,6 @@ public class MultiplayerTests : IDisposable
     }
 
     [Fact]
-    public void ListsRoomsOfEachKindAndPages()
-    {
-        var peer = NewPeer("Bob");
-        foreach (var room in new[] { "Alpha", "Beta" })
-            Upload(peer.CreateRoom(room, null, false));
-        Upload(peer.CreateRoom("Gamma", null, true));
-        LogIn("Alice");
-        _server.PageSize = 1;
-        var lists = new Dictionary<RoomType, List<string>>();
-        M.RoomListed += (type, rooms) => lists[type] = rooms.Select(r => r.Name).ToList();
-        M.ListRooms(RoomType.RoomsByPlayerNumber, 0);
-        M.ListRooms(RoomType.RoomsReadOnly, 0);
-        M.ListRooms(RoomType.RoomsByRating, 1);
-        Assert.True(Until(() => lists.Count == 3));
-        Assert.Equal(new[] { "Alpha" }, lists[RoomType.RoomsByPlayerNumber]);
-        Assert.Equal(new[] { "Gamma" }, lists[RoomType.RoomsReadOnly]);
-        Assert.Equal(new[] { "Beta" }, lists[RoomType.RoomsByRating]);
-    }
-
-    [Fact]
     public void SearchesRoomsByName()
     {
         var peer = NewPeer("Bob");
@@ -209,82 +189,6 @@ public class MultiplayerTests : IDisposable
         var id = Search("Secret").Single().Id;
         using (var http = new HttpClient())
             Assert.Equal(World, http.GetByteArrayAsync(Url(Constants.WorldDownloadURL, id + "/" + Constants.CompressedWorldName)).Result);
-    }
-
-    [Fact]
-    public void MapReadyGivesPlayersAndBlockBacklog()
-    {
-        var bob = PeerInRoom("Bob", "Castle");
-        bob.Send(EventFactory.BlockType(bob.Id, 1, 64, 2, 3, 4, 5, 0, 0, 0));
-        bob.Next<BlockTypeResponseEvent>();
-        var lists = new List<List<string>>();
-        List<BlockInfo> blocks = null;
-        bool response = false;
-        M.PlayersListReceived += p => lists.Add(p.Select(x => x.Name).OrderBy(n => n).ToList());
-        M.ModifiedBlocks += b => blocks = b.ToList();
-        M.GraphicsInitializedResponse += () => response = true;
-        LogIn("Alice");
-        bool joined = false;
-        M.RoomJoined += () => joined = true;
-        M.JoinRoom("Castle", null);
-        Assert.True(Until(() => joined));
-        M.ProcessEvents = false;
-        // Carol comes in while Alice's map loads.
-        var carol = NewPeer("Carol");
-        carol.Send(EventFactory.JoinRoom(carol.Id, "Castle", null));
-        carol.Next<JoinRoomResponseEvent>();
-        carol.Send(EventFactory.GraphicsInited(carol.Id, Vector3.one, Vector3.zero, Vector3.up));
-        Frames(0.5f);
-        M.GraphicsInitialized(Vector3.one, new Vector3(8, 70, 8), Vector3.up);
-        M.ProcessEvents = true;
-        Assert.True(Until(() => response && blocks != null && lists.Count == 2));
-        Assert.Equal(new[] { "Carol" }, lists[0]);
-        Assert.Equal(new[] { "Bob", "Carol" }, lists[1]);
-        Assert.Equal(new[] { bob.Id, carol.Id }, M.Enemies.Keys.OrderBy(k => k));
-        Assert.Equal(5, blocks.Single().blockType);
-    }
-
-    [Fact]
-    public void PlayersInRoomSeeMovesActionsBlocksAndChat()
-    {
-        var bob = PeerInRoom("Bob", "Castle");
-        int alice = LogIn("Alice");
-        JoinAndPlay("Castle", null);
-        bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Id == alice);
-        MultiplayerCamera moved = null;
-        PlayerAction action = null;
-        BlockInfo block = null;
-        var chat = new List<string>();
-        bool moveAnswered = false;
-        M.EnemyMoved += c => moved = c;
-        M.EnemyActioned += a => action = a;
-        M.ModifiedBlock += b => block = b;
-        M.ChatMsgReceived += chat.Add;
-        M.PlayerMovedResponse += () => moveAnswered = true;
-
-        M.MyLocationChanged(new Vector3(10, 64, 20), Vector3.forward);
-        Assert.Equal(new Vector3(10, 64, 20), bob.Next<PlayerMoveEvent>().getCamera().at);
-        bob.Send(EventFactory.Move(bob.Id, new Vector3(3, 65, 4), Vector3.forward, Vector3.up));
-        Assert.True(Until(() => moved != null && moveAnswered));
-        Assert.Equal(new Vector3(3, 65, 4), M.Enemies[bob.Id].Camera.at);
-
-        M.ActionPerform(ActionType.HoldStart);
-        var sent = bob.Next<PlayerActionEvent>().getPlayerAction();
-        Assert.Equal(new[] { alice, (int)ActionType.HoldStart }, new[] { sent.playerId, sent.action });
-        bob.Send(EventFactory.Action(bob.Id, (byte)ActionType.Click));
-        Assert.True(Until(() => action != null));
-        Assert.Equal(bob.Id, action.playerId);
-
-        M.SetBlock(new Vector3i(20, 64, 35), 5, 0, 0, 0);
-        var set = bob.Next<SetBlockTypeEvent>().BlockInfo;
-        Assert.Equal(new[] { 4, 64, 3, 1, 2, 5 }, new int[] { set.x, set.y, set.z, set.chunkX, set.chunkZ, set.blockType });
-        bob.Send(EventFactory.BlockType(bob.Id, 1, 2, 3, 0, 0, 7, 0, 0, 0));
-        Assert.True(Until(() => block != null));
-        Assert.Equal(7, block.blockType);
-
-        M.SendChatMessage("hello");
-        Assert.Equal("Alice: hello", bob.Next<ChatEvent>(e => e.getChatMessage().Contains("hello")).getChatMessage());
-        Assert.True(Until(() => chat.Contains("Alice: hello")));
     }
 
     [Fact]

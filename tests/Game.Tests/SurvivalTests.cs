@@ -57,22 +57,39 @@ public class SurvivalTests : GameSceneTestBase
     {
         Play("S3", true);
         P.Inventory.AddItemStackToInventory(new ItemStack(17, 3));
-        Run("click ShowPaletteBtn", "click CraftButton", "click 000.Planks", "click CraftButton");
+        Run("click ShowPaletteBtn", "click CraftButton", "click 000.Planks", "click CraftButton", "click 003.Shears", "click CraftButton");
         Assert.Equal(new[] { "Wood x2", "Planks x4" }, P.Inventory.MainInventory.Where(s => s != null).Select(s => s.ToString()));
     }
 
     [Fact]
-    public void SleepingIsRefusedByDay()
+    public void EatingFoodInHandRaisesTheFoodLevelAndUsesItUp()
+    {
+        Play("S7", true);
+        P.Inventory.AddItemStackToInventory(new ItemStack(ItemSet.Bread, 1));
+        P.FoodLevel = 10;
+        Run("click Hotkey1", "mouse left 1");
+        Assert.Equal(15, P.FoodLevel);
+        Assert.All(P.Inventory.MainInventory, Assert.Null);
+    }
+
+    [Fact]
+    public void SleepingIsRefusedByDayAndAtNightTimeJumpsToTheMorning()
     {
         Play("S5", true);
         P.Inventory.AddItemStackToInventory(new ItemStack(26, 1));
         Run("click Hotkey1", "look 0 -15", "mouse left 0.1", "wait 1");
         Vector3 position = P.Position;
+        Vector3i bed = Aim(true);
         long ticks = TimeController.Instance.Ticks;
         string screen = Run("mouse left 0.1", "screen");
         Assert.Contains(LangResources.Messages.YouCanOnlySleepAtNight, screen);
         Assert.Equal(position, P.Position);
         Assert.True(TimeController.Instance.Ticks - ticks < 100);
+        TimeController.Instance.Init(14001);
+        Run("mouse left 0.1", "wait 2.5");
+        Assert.InRange(TimeController.Instance.Ticks, 23399, 23500);
+        Assert.Equal(bed, P.SpawnBedPosition);
+        Assert.True((P.Position - position).magnitude < 0.01f);
     }
 
     [Fact]
