@@ -52,7 +52,14 @@ namespace GameServer
         {
             _listener.Start();
             Worlds.Start();
-            new Thread(Accept) { IsBackground = true }.Start();
+            Wire.AcceptAll(_listener, client =>
+            {
+                client.NoDelay = true;
+                var s = new Session(client);
+                lock (_lock)
+                    _sessions.Add(s);
+                Serve(s);
+            });
         }
 
         public void Stop()
@@ -85,27 +92,6 @@ namespace GameServer
                 if (room != null)
                     room.Uploaded = true;
                 return room;
-            }
-        }
-
-        private void Accept()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = _listener.AcceptTcpClient();
-                }
-                catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
-                {
-                    return;
-                }
-                client.NoDelay = true;
-                var s = new Session(client);
-                lock (_lock)
-                    _sessions.Add(s);
-                new Thread(() => Serve(s)) { IsBackground = true }.Start();
             }
         }
 

@@ -1,5 +1,9 @@
-// Stand-in for the game server: the frame format of both ends (NetworkWorker.Write and Read).
+// Stand-in for the game server: the frame format of both ends (NetworkWorker.Write and Read) and the
+// accept loop of its two listeners.
+using System;
 using System.IO;
+using System.Net.Sockets;
+using System.Threading;
 
 namespace GameServer
 {
@@ -7,6 +11,27 @@ namespace GameServer
     {
         public const int ClientTag = 2;
         public const int ServerTag = 1;
+
+        // Serves each connection the listener accepts on a thread of its own, until the listener stops.
+        public static void AcceptAll(TcpListener listener, Action<TcpClient> serve)
+        {
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try
+                    {
+                        client = listener.AcceptTcpClient();
+                    }
+                    catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
+                    {
+                        return;
+                    }
+                    new Thread(() => serve(client)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true }.Start();
+        }
 
         // int32 tag, int32 payload size, payload = the event as ClientGameEvent.Write puts it.
         public static byte[] Frame(ClientGameEvent ev, int tag)

@@ -34,29 +34,12 @@ namespace GameServer
         {
             Directory.CreateDirectory(_folder);
             _listener.Start();
-            new Thread(Accept) { IsBackground = true }.Start();
+            Wire.AcceptAll(_listener, Serve);
         }
 
         public void Stop()
         {
             _listener.Stop();
-        }
-
-        private void Accept()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = _listener.AcceptTcpClient();
-                }
-                catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
-                {
-                    return;
-                }
-                new Thread(() => Serve(client)) { IsBackground = true }.Start();
-            }
         }
 
         private void Serve(TcpClient client)
