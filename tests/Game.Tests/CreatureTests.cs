@@ -11,7 +11,7 @@ internal static class CreatureScene
 {
     public static Map Build(long ticks = 0)
     {
-        EngineLoop.Reset();
+        Frames.Reset();
         ThreadProcessor processor = ThreadProcessor.Instance;
         var area = new Bounds2i(Vector2i.Zero, new Vector2i(3, 3));
         var map = new GameObject("Map").AddComponent<Map>();

@@ -19,4 +19,14 @@ internal static class Frames
         }
         return true;
     }
+
+    // Resets the engine once the worker is idle: its waiting tasks are dropped and the running one
+    // ends first, since a task ending after the reset would make a processor of its own off the
+    // frame loop, one whose main-thread tasks no frame runs.
+    public static void Reset()
+    {
+        ThreadProcessor processor = ThreadProcessor.Instance;
+        SpinWait.SpinUntil(() => { processor.Clear(); return processor.QueuedTasksCount == 0; }, 10000);
+        EngineLoop.Reset();
+    }
 }

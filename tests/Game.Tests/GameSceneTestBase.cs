@@ -14,14 +14,14 @@ public abstract class GameSceneTestBase : IDisposable
     protected GameSceneTestBase()
     {
         Application.persistentDataPath = _data;
-        EngineLoop.Reset();
+        Frames.Reset();
         Host.RegisterScenes();
         Host.Start();
     }
 
     public void Dispose()
     {
-        EngineLoop.Reset();
+        Frames.Reset();
         Directory.Delete(_data, true);
     }
 

@@ -88,7 +88,7 @@ public class GameSceneTests : GameSceneTestBase
         Assert.True(WaitFor(() => Globals.SavedGame.LevelFile.Exists));
         Assert.Equal("Game", EngineLoop.CurrentScene);
         // The program ends without quitting, then loads the world.
-        EngineLoop.Reset();
+        Frames.Reset();
         Host.Start();
         Play("World1", false);
         Assert.Equal(1, Map.Instance.GetBlockData(cell).Id);

@@ -17,7 +17,7 @@ public class MenuTests : IDisposable
     public MenuTests()
     {
         Application.persistentDataPath = _data;
-        EngineLoop.Reset();
+        Frames.Reset();
         Host.RegisterScenes();
         if (!EngineLoop.HasScene("Empty"))
             EngineLoop.RegisterScene("Empty", () => { });
@@ -27,7 +27,7 @@ public class MenuTests : IDisposable
 
     public void Dispose()
     {
-        EngineLoop.Reset();
+        Frames.Reset();
         Directory.Delete(_data, true);
     }
 

@@ -23,7 +23,7 @@ public class MultiplayerGameTests : IDisposable
     public MultiplayerGameTests()
     {
         Application.persistentDataPath = _data;
-        EngineLoop.Reset();
+        Frames.Reset();
         Host.RegisterScenes();
         Host.Start();
         _server = new Server(0, 0, Path.Combine(_data, "server"));
@@ -36,7 +36,7 @@ public class MultiplayerGameTests : IDisposable
         foreach (var peer in _peers)
             peer.Dispose();
         _server.Stop();
-        EngineLoop.Reset();
+        Frames.Reset();
         NetworkWorker.PingTimeout = _pingTimeouts[0];
         NetworkWorker.ConnectTimeout = _pingTimeouts[1];
         Globals.IsMultiplayerMode = false;

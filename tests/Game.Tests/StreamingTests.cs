@@ -20,14 +20,14 @@ public class StreamingTests : IDisposable
     {
         Until(() => ThreadProcessor.Instance.QueuedTasksCount == 0);
         new SunLightController(_map, null, null); // back to day for the other tests
-        EngineLoop.Reset();
+        Frames.Reset();
         if (Directory.Exists(_root))
             Directory.Delete(_root, true);
     }
 
     private void Start(Bounds2i limits)
     {
-        EngineLoop.Reset();
+        Frames.Reset();
         _ = ThreadProcessor.Instance;
         Application.persistentDataPath = _root;
         OptionsStorage.ChunkletLookRadius = 1;
