@@ -18,7 +18,6 @@ public class StreamingTests : IDisposable
 
     public void Dispose()
     {
-        Until(() => ThreadProcessor.Instance.QueuedTasksCount == 0);
         new SunLightController(_map, null, null); // back to day for the other tests
         Frames.Reset();
         if (Directory.Exists(_root))
