@@ -38,11 +38,14 @@ public class FileHelper : MonoBehaviour
 
     void OnDestroy()
     {
-        // Disposing the client here stops a pending download from raising events on a destroyed
+        // Cancelling the client here stops a pending download from raising events on a destroyed
         // object.
         Instance = null;
         if(_webClient != null)
+        {
+            _webClient.CancelAsync();
             _webClient.Dispose();
+        }
         _webClient = null;
     }
 
@@ -225,18 +228,19 @@ public class FileHelper : MonoBehaviour
             }
         }
 
-        // Each call creates a new client; the completion handler disposes it and clears the field,
-        // so StopDownloadMapFile is a no-op afterwards.
+        // Each call creates a new client; the completion handler disposes its own client and clears
+        // the field if it still holds it, so StopDownloadMapFile is a no-op afterwards.
         _webClient = new WebClient();
         _webClient.DownloadProgressChanged += WebClientOnDownloadProgressChanged;
         _webClient.DownloadFileCompleted +=
             (sender, args) =>
                 {
-                    _webClient.Dispose();
-                    _webClient = null;
+                    ((WebClient) sender).Dispose();
+                    if (_webClient == sender)
+                        _webClient = null;
 
-                    // A cancelled download raises no completion event.
-                    if (!args.Cancelled)
+                    // A cancelled or failed download raises no completion event.
+                    if (!args.Cancelled && args.Error == null)
                         WebClientOnDownloadDataCompleted(downloadFileInfo);
                 };
 
@@ -392,7 +396,7 @@ public class FileHelper : MonoBehaviour
         // The boundary comes from the current tick count so it is unlikely to appear in the file
         // data.
         string boundary = "---------------------------" + DateTime.Now.Ticks.ToString("x");
-        byte[] boundarybytes = System.Text.Encoding.ASCII.GetBytes("\r\n" + "--" + boundary + "\r\n");
+        byte[] boundarybytes = System.Text.Encoding.ASCII.GetBytes("--" + boundary + "\r\n");
         
         HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(url);
         wr.ContentType = "multipart/form-data; boundary=" + boundary;
@@ -400,7 +404,16 @@ public class FileHelper : MonoBehaviour
         wr.KeepAlive = true;
         wr.Timeout = -1;
 
-        var stream = wr.GetRequestStream();
+        Stream stream;
+        try
+        {
+            stream = wr.GetRequestStream();
+        }
+        catch (Exception)
+        {
+            OnFileUploadFail();
+            yield break;
+        }
 
         string formitem = "";
         foreach (string key in nvc.Keys)

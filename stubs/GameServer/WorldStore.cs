@@ -81,7 +81,7 @@ namespace GameServer
             {
                 var name = Regex.Match(part.Key, "(?:^|[;\\s])name=\"?([^\";\\r\\n]*)").Groups[1].Value;
                 if (name == "uploadToken")
-                    token = Encoding.UTF8.GetString(part.Value).Trim();
+                    token = Encoding.UTF8.GetString(part.Value);
                 else if (name == "file")
                     file = part.Value;
             }

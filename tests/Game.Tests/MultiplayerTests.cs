@@ -109,7 +109,7 @@ public class MultiplayerTests : IDisposable
     private void Upload(string token)
     {
         var boundary = "---------------------------" + DateTime.Now.Ticks.ToString("x");
-        var head = string.Format("--{0}\r\nContent-Disposition: form-data; name=\"uploadToken\"\r\n\r\n{1}\r\n\r\n--{0}\r\n" +
+        var head = string.Format("--{0}\r\nContent-Disposition: form-data; name=\"uploadToken\"\r\n\r\n{1}\r\n--{0}\r\n" +
             "Content-Disposition: form-data; name=\"file\"; filename=\"world.tar.gz\"\r\nContent-Type: gzip\r\n\r\n", boundary, token);
         var body = Encoding.UTF8.GetBytes(head).Concat(World).Concat(Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n")).ToArray();
         var content = new ByteArrayContent(body);

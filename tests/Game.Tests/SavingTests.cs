@@ -188,7 +188,10 @@ public class SavingTests : IDisposable
             helper.UploadMapfile(helper.CompressMap(world.Path), token);
             Assert.True(Until(() => uploaded));
             helper.DownloadFileCompleted += file => downloaded = file;
-            helper.DownLoadMapFile(server.Uploaded(token).Id);
+            // No room has id 0, so the first download fails while the second runs.
+            helper.DownLoadMapFile(0);
+            int id = server.Uploaded(token).Id;
+            helper.DownLoadMapFile(id);
             Assert.True(Until(() => downloaded != null));
             var received = new SavedGame(helper.DecompressMap(downloaded), "Up");
 
@@ -196,6 +199,7 @@ public class SavingTests : IDisposable
             Assert.Equal(File.ReadAllBytes(world.LevelFile.FullName), File.ReadAllBytes(received.LevelFile.FullName));
             Assert.Equal(File.ReadAllBytes(Path.Combine(world.RegionDirectory.FullName, "r.0.0.mcr")),
                 File.ReadAllBytes(Path.Combine(received.RegionDirectory.FullName, "r.0.0.mcr")));
+            Assert.Equal(id.ToString(), downloaded.Directory.Name);
         }
         finally
         {
