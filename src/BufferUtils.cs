@@ -54,7 +54,7 @@ public class BufferUtils
 
 	public static string byteBufferToString(BEBinaryReader sourceBuffer)
 	{
-		var length = sourceBuffer.BaseStream.Length;
+		var length = sourceBuffer.BaseStream.Length - sourceBuffer.BaseStream.Position;
 
 		if (length <= 0)
 		{
@@ -62,7 +62,7 @@ public class BufferUtils
 		}
 
 		var chars = new char[length];
-		sourceBuffer.Read(chars, (int)sourceBuffer.BaseStream.Position, (int)length);
+		sourceBuffer.Read(chars, 0, (int)length);
 
 		return new string(chars);
 	}

@@ -62,6 +62,9 @@ public class ProtocolTests
         Assert.Equal("Bob: héllo", ((ChatEvent)events[0]).getChatMessage());
         Assert.Equal(string.Format(Language.Get("ChatMessageType.PLAYER_JOINED_ROOM"), "Bob"), ((ChatEvent)events[1]).getChatMessage());
         Assert.Equal("token42", ((CreateRoomResponseEvent)events[2]).getUploadToken());
+        var rest = new BEBinaryReader(new MemoryStream(Encoding.ASCII.GetBytes("idtoken42")));
+        rest.ReadBytes(2);
+        Assert.Equal("token42", BufferUtils.byteBufferToString(rest));
     }
 
     [Fact]
