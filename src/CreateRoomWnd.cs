@@ -27,8 +27,8 @@ public class CreateRoomWnd : InputWnd
     public bool IsReadOnly { get { return ReadOnlyChkBx.value; } }
 
     /// <summary>
-    /// Keeps the first item matching SelectedItemGame. It is never cleared, so later Show calls
-    /// keep the earlier choice until another item is clicked.
+    /// The first item matching SelectedItemGame, picked again each time Show rebuilds the list,
+    /// or the item clicked since.
     /// </summary>
     public ListItem SelectedItem { get; private set; }
 
@@ -98,6 +98,7 @@ public class CreateRoomWnd : InputWnd
             Transform child = SavedGamesTable.transform.GetChild(index);
             Destroy(child.gameObject);
         }
+        SelectedItem = null;
         if (_savedGames == null || _savedGames.Count == 0) return;
         int id = 0;
         for (int i = 0; i < _savedGames.Count; i++)

@@ -60,7 +60,7 @@ public class List : MonoBehaviour
 		// Rooms already in the table are dropped from the incoming list, which changes the
 		// caller's list too.
 		var alreadyPersistingItems = Table.transform.GetComponentsInChildren<RoomListItem>().Select(i => i.GetValue<RoomPack>().Id).ToList();
-		roomPack.RemoveAll(rp => alreadyPersistingItems.Contains(rp.Id));
+		int repeated = roomPack.RemoveAll(rp => alreadyPersistingItems.Contains(rp.Id));
 		int count = alreadyPersistingItems.Count;
 		
 		foreach (RoomPack pack in roomPack)
@@ -79,8 +79,10 @@ public class List : MonoBehaviour
 		
 		Table.Reposition();
 
-		// Only a full page of 50 new items arms the bottom handler for the next page.
-		if (roomPack.Count == 50)
+		// Only a full page of 50, repeated rooms included, arms the bottom handler, once, for the
+		// next page.
+		Panel.BottomReached -= PanelOnBottomReached;
+		if (roomPack.Count + repeated == 50)
 			Panel.BottomReached += PanelOnBottomReached;
 	}
 

@@ -581,6 +581,8 @@ public class MainMenu : MonoBehaviour
   private void ShowCreateRoomWnd()
   {
     List<SavedGame> savedGames = FileHelper.Instance.GetSavedGames(true);
+    // A room chosen earlier, whose join failed or was cancelled, is no longer the player's choice.
+    this._roomPack = (RoomPack) null;
     this.MultiPlayerWnd.Enabled = false;
     // Uploading needs at least one local save; otherwise the player is told to create one in
     // single player first.

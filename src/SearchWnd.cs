@@ -62,11 +62,10 @@ public class SearchWnd : InputWnd
 		// Ids of rooms already in the table; incoming rooms with those ids are dropped, so a
 		// repeated page adds no duplicates.
 		List<int> alreadyPersistingItems = ResultTable.transform.GetComponentsInChildren<RoomListItem>().Select(i => i.GetValue<RoomPack>().Id).ToList();
-		roomPack.RemoveAll(rp => alreadyPersistingItems.Contains(rp.Id));
+		int repeated = roomPack.RemoveAll(rp => alreadyPersistingItems.Contains(rp.Id));
 
-		// An empty page, whether from the server or left after removing duplicates, shows a single
-		// "no results" row with no click handler and no value.
-		if (roomPack.Count == 0) {
+		// An empty first page shows a single "no results" row with no click handler and no value.
+		if (roomPack.Count == 0 && alreadyPersistingItems.Count == 0) {
 			RoomListItem roomListItem = (RoomListItem)Instantiate(ListItem);
 			roomListItem.Text = Language.Get("SearchWnd_NORESULTS");
 			roomListItem.BottomLabel.text = null;
@@ -94,9 +93,9 @@ public class SearchWnd : InputWnd
 				roomListItem.OnClick += ListItemOnClick;
 			}
 
-			// Only a full page of 50 suggests there may be more, so only then does reaching the
-			// bottom request the next page.
-			if (roomPack.Count == 50)
+			// Only a full page of 50, repeated rooms included, suggests there may be more, so only
+			// then does reaching the bottom request the next page.
+			if (roomPack.Count + repeated == 50)
 				ResultPanel.BottomReached += ResultPanelOnBottomReached;
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Assets.Scripts.Enums;
 using Assets.Scripts.Multiplayer;
@@ -155,7 +156,7 @@ public class MenuTests : IDisposable
             m.ProcessEvents = true;
             m.Login("Bob", 0, "4.5", "bob-device");
             Assert.True(Until(() => m.PlayerId > 0));
-            for (int i = 0; i < 51; i++)
+            for (int i = 0; i < 100; i++)
             {
                 token = null;
                 m.CreateRoom("Room" + i.ToString("00"), null, false);
@@ -168,9 +169,50 @@ public class MenuTests : IDisposable
             Host.Execute("click MultiPlayerButton");
             Assert.True(Until(() => Host.ScreenText().Contains("Room49")));
             Assert.DoesNotContain("Room50", Host.ScreenText());
-            Host.Execute("select OnlineList/Scrollbar 1");
-            Assert.True(Until(() => Host.ScreenText().Contains("Room50")));
+            using (var carol = new MultiplayerTests.Peer(server.Port, "Carol"))
+            {
+                // Carol's room, listed first from now on, moves Room49 onto the next page as well.
+                server.Uploaded(carol.CreateRoom("Room", null, false));
+                Host.Execute("select OnlineList/Scrollbar 1");
+                Assert.True(Until(() => Host.ScreenText().Contains("Room50")));
+                Run("select OnlineList/Scrollbar 0", "select OnlineList/Scrollbar 1");
+                Assert.True(Until(() => Host.ScreenText().Contains("Room99")));
+                // The same in the search results, sorted by name: Room! comes second.
+                Run("click SearchButton", "type Input Room");
+                Assert.True(Until(() => Host.ScreenText().Contains("Room48")));
+                server.Uploaded(carol.CreateRoom("Room!", null, false));
+                Run("select Scrollbar 1");
+                Assert.True(Until(() => Host.ScreenText().Contains("Room97")));
+                Run("select Scrollbar 0", "select Scrollbar 1");
+                Assert.True(Until(() => Host.ScreenText().Contains("Room99")));
+            }
             m.HardDisconnect();
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    [Fact]
+    public void UploadOnlineOffersTheChosenWorldAfterTheRoomWindowShowedAnother()
+    {
+        foreach (string world in new[] { "A", "B" })
+            new DirectoryInfo(Path.Combine(Application.streamingAssetsPath, "Maps", "1")).CopyTo(new DirectoryInfo(SavePath(world)), new[] { ".mcr", ".dat" });
+        var server = new Server(12530, new Uri(Constants.WorldUploadURL).Port, Path.Combine(_data, "server"));
+        server.Start();
+        try
+        {
+            OptionsStorage.PlayerName = "Alice";
+            Host.Execute("click MultiPlayerButton");
+            Assert.True(Until(() => Host.ScreenText().Contains("CreateRoomButton")));
+            string shown = Regex.Match(Run("click CreateRoomButton"), "SelectRoomBtn\\s+Label: \"(\\w)\"").Groups[1].Value;
+            string other = shown == "A" ? "B" : "A";
+            string screen = Run("click CancelButton", "click CancelButton", "click SinglePlayerButton", "wait 0.5");
+            Run("click " + (screen.IndexOf("\"" + other + "\"") < screen.IndexOf("\"" + shown + "\"") ? "00000" : "00001") + "/UploadOnlineButton");
+            Assert.True(Until(() => Host.ScreenText().Contains("SelectRoomBtn")));
+            Assert.Matches("SelectRoomBtn\\s+Label: \"" + other + "\"", Host.ScreenText());
+            Multiplayer.Instance.HardDisconnect();
         }
         finally
         {
