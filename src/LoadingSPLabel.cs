@@ -13,6 +13,7 @@ public class LoadingSPLabel : MonoBehaviour
 
     void OnDestroy()
     {
-        Instance = null;
+        if (Instance == this)
+            Instance = null;
     }
 }

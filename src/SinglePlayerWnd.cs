@@ -104,9 +104,7 @@ public class SinglePlayerWnd : MonoBehaviour
             // the saves.
             listItem.name = (i++).ToString("00000");
             listItem.Init(savedGame, _mapScreenshotCache);
-            // This sets the scroll view on the prefab rather than on the new item, so it takes
-            // effect for items created afterwards.
-            _listItem.DragScrollView.scrollView = _savedGamesScrollView;
+            listItem.DragScrollView.scrollView = _savedGamesScrollView;
             listItem.OnClick += ListItemOnOnClick;
             listItem.OnDeleteClick += OnListItemOnDeleteClick;
             listItem.OnUploadOnlineButtonClick += OnUploadOnlineButtonClick;
