@@ -87,6 +87,10 @@ public class Multiplayer : Client
 
     public override bool Connect(string host, int port = 12530, int recvTimeout = 2000)
     {
+        // A new link has no reconnection login pending, even when the last link was cut while one
+        // was, or that login failed.
+        _reconnecting = false;
+        LoginOk -= OnReconnectionLoginOk;
         try
         {
             return base.Connect(host, port, recvTimeout);

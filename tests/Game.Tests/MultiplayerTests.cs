@@ -254,6 +254,18 @@ public class MultiplayerTests : IDisposable
         Globals.IsGameMode = true;
         try
         {
+            bool reconnected = false;
+            _worker.Reconnected += () => reconnected = true;
+            // A reconnect left while it logs in again (the player quits the game) leaves no login
+            // pending for the next one.
+            PeerInRoom("Carl", "Farm");
+            LogIn("Alice");
+            JoinAndPlay("Farm", null);
+            Assert.True(_server.Kick("Alice"));
+            M.SendChatMessage("anyone?");
+            M.SendChatMessage("hello?");
+            Assert.True(Until(() => reconnected, 10000));
+            M.HardDisconnect();
             string token = null;
             M.CreateRoomOk += t => token = t;
             int first = LogIn("Alice");
