@@ -166,10 +166,11 @@ public class NetworkWorker : MonoBehaviour
         IsConnected = true;
         _socket = socket;
         _timeout = timeout;
-        _outgoing = new Queue<ClientGameEvent>();
+        // A reconnect keeps both queues, so the events still waiting survive it.
+        _outgoing = _reconnecting ? _outgoing : new Queue<ClientGameEvent>();
         _writer = new BEBinaryWriter(new MemoryStream(5000), Encoding.BigEndianUnicode);
 
-        _incoming = new Queue<ClientGameEvent>();
+        _incoming = _reconnecting ? _incoming : new Queue<ClientGameEvent>();
         _readBuffer = new MemoryStream();
         _reader = new BEBinaryReader(_readBuffer);
 

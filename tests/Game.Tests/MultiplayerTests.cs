@@ -278,10 +278,20 @@ public class MultiplayerTests : IDisposable
             bob.Next<JoinRoomResponseEvent>();
             bob.Send(EventFactory.GraphicsInited(bob.Id, Vector3.one, Vector3.zero, Vector3.up));
             bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Id == first);
+            // A block edit held while the map loads outlasts the reconnect.
+            M.ProcessEvents = false;
+            bob.Send(EventFactory.BlockType(bob.Id, 1, 62, 2, 0, 0, 4, 0, 0, 0));
+            Assert.True(Until(() => _worker.Incoming.Any(e => e is SetBlockTypeEvent)));
             Assert.True(_server.Kick("Alice"));
             bob.Next<PlayerDisconnectedEvent>(e => e.getEnemyId() == first);
             M.SendChatMessage("anyone?");
             M.SendChatMessage("hello?");
+            reconnected = false;
+            Assert.True(Until(() => reconnected, 10000));
+            BlockInfo held = null;
+            M.ModifiedBlock += b => held = b;
+            M.ProcessEvents = true;
+            Assert.NotNull(held);
             var again = bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Name == "Alice", 10000).Player.Id;
             Assert.Equal(again, M.PlayerId);
             Assert.True(M.IsConnected);
