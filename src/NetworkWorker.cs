@@ -501,7 +501,9 @@ public class NetworkWorker : MonoBehaviour
                             _socket.Close();
                             throw new TimeoutException();
                         }
-                        var buffer = new byte[writeLength];
+                        // Only the bytes not yet sent, so a partial send goes on where it stopped.
+                        var buffer = new byte[writeLength - nbytes];
+                        _writer.BaseStream.Position = nbytes;
                         _writer.BaseStream.Read(buffer, 0, buffer.Length);
                         int send = _socket.Client.Send(buffer, (int)buffer.Length, SocketFlags.None);
 
