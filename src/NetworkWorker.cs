@@ -201,10 +201,11 @@ public class NetworkWorker : MonoBehaviour
         while (IsConnected)
         {
             // A new ping is sent only after the last one was answered and PingTimeout passed since
-            // any send; an unanswered ping older than ConnectTimeout counts as a lost link.
+            // any send; an unanswered ping older than ConnectTimeout counts as a lost link. Without
+            // a player id Ping sends nothing, so no answer is awaited.
             if (_pingResponseReceived && Time.time - _lastSendTime > PingTimeout)
             {
-                _pingResponseReceived = false;
+                _pingResponseReceived = Multiplayer.Instance.PlayerId == -1;
                 Ping();
             }
             else if (!_pingResponseReceived && Time.time - _lastSendTime > ConnectTimeout)

@@ -231,11 +231,17 @@ public class MultiplayerTests : IDisposable
         Globals.IsGameMode = false;
         bool lost = false;
         M.ConnectionLost += () => lost = true;
-        LogIn("Alice");
         NetworkWorker.PingTimeout = 1;
         NetworkWorker.ConnectTimeout = 2;
         try
         {
+            // Before the first login there is no player id to ping with, and no answer is awaited.
+            typeof(Multiplayer).GetProperty("PlayerId").SetValue(M, -1);
+            Assert.True(M.Connect(Host, _server.Port));
+            Frames(3.5f);
+            Assert.False(lost);
+            M.HardDisconnect();
+            LogIn("Alice");
             Frames(1.5f);
         }
         finally
