@@ -166,10 +166,11 @@ public class NetworkWorker : MonoBehaviour
         IsConnected = true;
         _socket = socket;
         _timeout = timeout;
-        _outgoing = new Queue<ClientGameEvent>();
+        // A reconnect keeps both queues, so the events still waiting survive it.
+        _outgoing = _reconnecting ? _outgoing : new Queue<ClientGameEvent>();
         _writer = new BEBinaryWriter(new MemoryStream(5000), Encoding.BigEndianUnicode);
 
-        _incoming = new Queue<ClientGameEvent>();
+        _incoming = _reconnecting ? _incoming : new Queue<ClientGameEvent>();
         _readBuffer = new MemoryStream();
         _reader = new BEBinaryReader(_readBuffer);
 
@@ -200,10 +201,11 @@ public class NetworkWorker : MonoBehaviour
         while (IsConnected)
         {
             // A new ping is sent only after the last one was answered and PingTimeout passed since
-            // any send; an unanswered ping older than ConnectTimeout counts as a lost link.
+            // any send; an unanswered ping older than ConnectTimeout counts as a lost link. Without
+            // a player id Ping sends nothing, so no answer is awaited.
             if (_pingResponseReceived && Time.time - _lastSendTime > PingTimeout)
             {
-                _pingResponseReceived = false;
+                _pingResponseReceived = Multiplayer.Instance.PlayerId == -1;
                 Ping();
             }
             else if (!_pingResponseReceived && Time.time - _lastSendTime > ConnectTimeout)
@@ -500,7 +502,9 @@ public class NetworkWorker : MonoBehaviour
                             _socket.Close();
                             throw new TimeoutException();
                         }
-                        var buffer = new byte[writeLength];
+                        // Only the bytes not yet sent, so a partial send goes on where it stopped.
+                        var buffer = new byte[writeLength - nbytes];
+                        _writer.BaseStream.Position = nbytes;
                         _writer.BaseStream.Read(buffer, 0, buffer.Length);
                         int send = _socket.Client.Send(buffer, (int)buffer.Length, SocketFlags.None);
 

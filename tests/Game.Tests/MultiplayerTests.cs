@@ -231,11 +231,17 @@ public class MultiplayerTests : IDisposable
         Globals.IsGameMode = false;
         bool lost = false;
         M.ConnectionLost += () => lost = true;
-        LogIn("Alice");
         NetworkWorker.PingTimeout = 1;
         NetworkWorker.ConnectTimeout = 2;
         try
         {
+            // Before the first login there is no player id to ping with, and no answer is awaited.
+            typeof(Multiplayer).GetProperty("PlayerId").SetValue(M, -1);
+            Assert.True(M.Connect(Host, _server.Port));
+            Frames(3.5f);
+            Assert.False(lost);
+            M.HardDisconnect();
+            LogIn("Alice");
             Frames(1.5f);
         }
         finally
@@ -254,6 +260,18 @@ public class MultiplayerTests : IDisposable
         Globals.IsGameMode = true;
         try
         {
+            bool reconnected = false;
+            _worker.Reconnected += () => reconnected = true;
+            // A reconnect left while it logs in again (the player quits the game) leaves no login
+            // pending for the next one.
+            PeerInRoom("Carl", "Farm");
+            LogIn("Alice");
+            JoinAndPlay("Farm", null);
+            Assert.True(_server.Kick("Alice"));
+            M.SendChatMessage("anyone?");
+            M.SendChatMessage("hello?");
+            Assert.True(Until(() => reconnected, 10000));
+            M.HardDisconnect();
             string token = null;
             M.CreateRoomOk += t => token = t;
             int first = LogIn("Alice");
@@ -266,10 +284,20 @@ public class MultiplayerTests : IDisposable
             bob.Next<JoinRoomResponseEvent>();
             bob.Send(EventFactory.GraphicsInited(bob.Id, Vector3.one, Vector3.zero, Vector3.up));
             bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Id == first);
+            // A block edit held while the map loads outlasts the reconnect.
+            M.ProcessEvents = false;
+            bob.Send(EventFactory.BlockType(bob.Id, 1, 62, 2, 0, 0, 4, 0, 0, 0));
+            Assert.True(Until(() => _worker.Incoming.Any(e => e is SetBlockTypeEvent)));
             Assert.True(_server.Kick("Alice"));
             bob.Next<PlayerDisconnectedEvent>(e => e.getEnemyId() == first);
             M.SendChatMessage("anyone?");
             M.SendChatMessage("hello?");
+            reconnected = false;
+            Assert.True(Until(() => reconnected, 10000));
+            BlockInfo held = null;
+            M.ModifiedBlock += b => held = b;
+            M.ProcessEvents = true;
+            Assert.NotNull(held);
             var again = bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Name == "Alice", 10000).Player.Id;
             Assert.Equal(again, M.PlayerId);
             Assert.True(M.IsConnected);
