@@ -24,7 +24,7 @@ public class ChunkProcessor : FileBase
 	private FileContents _loadFileContents;
 	private FileContents _saveFileContents;
 
-	private ManualResetEvent _sync;
+	private AutoResetEvent _sync;
 
 	#region Methods
 
@@ -39,7 +39,7 @@ public class ChunkProcessor : FileBase
 		_nbtLoadFileProcessor = new NbtFileProcessor();
 		_nbtSaveFileProcessor = new NbtFileProcessor();
 
-		_sync = new ManualResetEvent(true);
+		_sync = new AutoResetEvent(true);
 
 		if (_loadFileContents == null)
 			_loadFileContents = new FileContents();
@@ -66,244 +66,242 @@ public class ChunkProcessor : FileBase
 			foreach (var regionCoords in gegions)
 			{
 				Vector2i fileCoord = regionCoords.Key;
-				if (_loadFileContents == null || _loadFileContents.Contents == null ||
-				    _loadFileContents.Coordinates != fileCoord)
+				// The shared event keeps a load from overlapping a save: WaitOne takes it and resets it in
+				// one step, and it stays reset while this region is read and parsed, which blocks saves
+				// and map-size reads until the Set in the finally block, also when the load throws.
+				_sync.WaitOne();
+				try
 				{
-					// The shared event keeps loads from overlapping a save. The wait only happens
-					// when the requested region is the one being saved, or when no save state
-					// exists yet.
-					if (_saveFileContents == null || fileCoord == _saveFileContents.Coordinates)
-						_sync.WaitOne();
-					_loadFileContents = LoadFile(fileCoord);
-				}
+					if (_loadFileContents == null || _loadFileContents.Contents == null ||
+					    _loadFileContents.Coordinates != fileCoord)
+						_loadFileContents = LoadFile(fileCoord);
 
-				// The event stays reset while this region is parsed, which blocks saves and
-				// map-size reads until the Set at the end of the iteration.
-				_sync.Reset();
+					// A missing region file gives null contents, and loading from a region with no
+					// file is treated as an error.
+					if (_loadFileContents.Contents == null)
+						throw new InvalidOperationException("_fileContents.Contents == null");
+					// The cached region bytes are reused across calls, so the stream has to be rewound
+					// before each parse.
+					_loadFileContents.Contents.Seek(0, SeekOrigin.Begin);
+					_nbtLoadFileProcessor.LoadFile(_loadFileContents.Contents, keepStream: false, chunks: regionCoords.Value);
 
-				// A missing region file gives null contents, and loading from a region with no
-				// file is treated as an error.
-				if (_loadFileContents.Contents == null)
-					throw new InvalidOperationException("_fileContents.Contents == null");
-				// The cached region bytes are reused across calls, so the stream has to be rewound
-				// before each parse.
-				_loadFileContents.Contents.Seek(0, SeekOrigin.Begin);
-				_nbtLoadFileProcessor.LoadFile(_loadFileContents.Contents, keepStream: false, chunks: regionCoords.Value);
-
-				var fileStorages = _nbtLoadFileProcessor.NbtFiles;
-				var chunksColumn = new List<Chunk>();
-				foreach (var chunk in fileStorages)
-				{
-					NbtByteArray nbtBlocks = chunk.Value.Query<NbtByteArray>("//Level/Blocks");
-					NbtByteArray skyLights = chunk.Value.Query<NbtByteArray>("//Level/SkyLight");
-					NbtByteArray blockLights = chunk.Value.Query<NbtByteArray>("//Level/BlockLight");
-					NbtByteArray datas = null;
-					if (chunk.Value.Contains("//Level/Data"))
-						datas = chunk.Value.Query<NbtByteArray>("//Level/Data");
-					bool isLightCalculated = true;
-					if (chunk.Value.Contains("//Level/LightCalculated"))
-						isLightCalculated = chunk.Value.Query<NbtByte>("//Level/LightCalculated").Value == 1;
-
-					Chunk res = CreateChunk(chunk.Key, nbtBlocks, datas, skyLights, blockLights, _versionPlatform,
-					                        isLightCalculated);
-					if (chunk.Value.Contains("//Level/Biomes"))
+					var fileStorages = _nbtLoadFileProcessor.NbtFiles;
+					var chunksColumn = new List<Chunk>();
+					foreach (var chunk in fileStorages)
 					{
-						byte[] biomes = chunk.Value.Query<NbtByteArray>("//Level/Biomes").Value;
-						for (int x = 0; x < 16; x++)
+						NbtByteArray nbtBlocks = chunk.Value.Query<NbtByteArray>("//Level/Blocks");
+						NbtByteArray skyLights = chunk.Value.Query<NbtByteArray>("//Level/SkyLight");
+						NbtByteArray blockLights = chunk.Value.Query<NbtByteArray>("//Level/BlockLight");
+						NbtByteArray datas = null;
+						if (chunk.Value.Contains("//Level/Data"))
+							datas = chunk.Value.Query<NbtByteArray>("//Level/Data");
+						bool isLightCalculated = true;
+						if (chunk.Value.Contains("//Level/LightCalculated"))
+							isLightCalculated = chunk.Value.Query<NbtByte>("//Level/LightCalculated").Value == 1;
+
+						Chunk res = CreateChunk(chunk.Key, nbtBlocks, datas, skyLights, blockLights, _versionPlatform,
+						                        isLightCalculated);
+						if (chunk.Value.Contains("//Level/Biomes"))
 						{
-							for (int z = 0; z < 16; z++)
+							byte[] biomes = chunk.Value.Query<NbtByteArray>("//Level/Biomes").Value;
+							for (int x = 0; x < 16; x++)
 							{
-								int index = x * 16 + z;
-								res.Biomes[x][z] = biomes[index];
-							}
-						}
-					}
-					else
-					{
-						for (int x = 0; x < 16; x++)
-						{
-							for (int z = 0; z < 16; z++)
-							{
-								res.Biomes[x][z] = BiomeGenBase.Plains.BiomeId;
-							}
-						}
-					}
-					// Entity creation is sent to the main thread because it instantiates scene
-					// objects. Off the main thread it is queued, so entities may appear after
-					// LoadChunks returns.
-					if (chunk.Value.Contains<NbtList>("//Level/Entities"))
-					{
-						// The loop variable is copied into a local before the lambda captures it.
-						var chunkRec = chunk;
-						var action =
-							new Action(
-								() =>
+								for (int z = 0; z < 16; z++)
 								{
-									foreach (NbtTag tag in chunkRec.Value.Query<NbtList>("//Level/Entities").Tags)
-									{
-										List<NbtTag> nbtPos = tag.Query<NbtList>("//Pos").Tags;
-										float posX = (float) ((NbtDouble) nbtPos[0]).Value;
-										float posY = (float) ((NbtDouble) nbtPos[1]).Value;
-										float posZ = (float) ((NbtDouble) nbtPos[2]).Value;
-										var pos = new Vector3(posX, posY, posZ);
-
-										List<NbtTag> nbtRotation = tag.Query<NbtList>("//Rotation").Tags;
-										// The file stores rotation as yaw then pitch. The vector
-										// is built as (pitch, yaw, 0), which is the reverse of the
-										// order used when saving.
-										var rot = new Vector3(((NbtFloat) nbtRotation[1]).Value,
-										                      ((NbtFloat) nbtRotation[0]).Value, 0);
-
-										Vector3 motion = new Vector3();
-										if (tag.Contains<NbtList>("//Motion"))
-										{
-											List<NbtTag> nbtMotion = tag.Query<NbtList>("//Motion").Tags;
-											float motionX = ((NbtFloat) nbtMotion[0]).Value;
-											float motionY = ((NbtFloat) nbtMotion[1]).Value;
-											float motionZ = ((NbtFloat) nbtMotion[2]).Value;
-											motion.Set(motionX, motionY, motionZ);
-										}
-
-										string entityId = tag.Query<NbtString>("//id").Value;
-										Entity entity = EntityList.Instance.Instantiate(entityId, pos, res);
-										entity.Rotation = rot;
-										entity.Motion = motion;
-
-										if (tag.Contains<NbtShort>("//InLove"))
-										{
-											((AnimalEntity) entity).InLove = tag.Query<NbtShort>("//InLove").Value;
-										}
-										if (tag.Contains<NbtInt>("//Age"))
-										{
-											((AgeableEntity) entity).GrowingAge = tag.Query<NbtInt>("//Age").Value;
-										}
-										if (tag.Contains<NbtShort>("//Health"))
-										{
-											((LivingEntity) entity).Health = tag.Query<NbtShort>("//Health").Value;
-										}
-
-										if (tag.Contains<NbtByte>("//Sheared"))
-										{
-											((Sheep) entity).IsSheared = tag.Query<NbtByte>("//Sheared").Value == 1;
-										}
-										// Only wolves and spiders restore the Angry flag. A set
-										// flag makes the player their attack target.
-										Mob mob = entity as Wolf ?? entity as Spider as Mob;
-										if (!ReferenceEquals(mob, null) && tag.Contains<NbtByte>("//Angry"))
-										{
-											mob.AttackTarget = tag.Query<NbtByte>("//Angry").Value == 1 ? Player.Instance : null;
-										}
-
-										if (entityId == "Item")
-										{
-											var count = tag.Query<NbtByte>("//Count").Value;
-											// Item ids are narrowed to a byte, so ids above 255
-											// wrap around.
-											var index = (byte) tag.Query<NbtShort>("//ItemId").Value;
-											var damaged = tag.Query<NbtShort>("//Damage").Value;
-											var createTime = tag.Query<NbtLong>("//CreateTime").Value;
-											var itemStack = new ItemStack(index, count, damaged);
-											((DroppableItem) entity).Initialize(itemStack, false, createTime);
-										}
-									}
-								});
-						if (ThreadProcessor.IsMainThread)
-						{
-							action();
+									int index = x * 16 + z;
+									res.Biomes[x][z] = biomes[index];
+								}
+							}
 						}
 						else
 						{
-							ThreadProcessor.AddTask(action, ThreadProcessor.Priority.MainThread, null,
-							                        ThreadProcessor.TaskType.Default);
-						}
-					}
-
-					if (chunk.Value.Contains<NbtList>("//Level/TileEntities"))
-					{
-						var chunkRec = chunk;
-						foreach (NbtTag tag in chunkRec.Value.Query<NbtList>("//Level/TileEntities").Tags)
-						{
-							String tileEntityId = tag.Query<NbtString>("//id").Value;
-							int tx = tag.Query<NbtInt>("//x").Value;
-							int ty = tag.Query<NbtInt>("//y").Value;
-							int tz = tag.Query<NbtInt>("//z").Value;
-							switch (tileEntityId)
+							for (int x = 0; x < 16; x++)
 							{
-								case "Furnace":
-									// Furnaces and chests without an Items compound are skipped,
-									// and so is any other tile entity id.
-									if (tag.Contains<NbtCompound>("//Items"))
-									{
-										var furnaceEntity =
-											(FurnaceTileEntity) BlockSet.Instance[61].CreateTileEntity(null, 0);
-										furnaceEntity.FurnaceBurnTime = tag.Query<NbtShort>("//BurnTime").Value;
-										furnaceEntity.FurnaceCookTime = tag.Query<NbtShort>("//CookTime").Value;
-										// The current fuel duration is not stored, so it is
-										// rebuilt from the remaining burn time.
-										furnaceEntity.CurrentItemBurnTime = furnaceEntity.FurnaceBurnTime;
-										foreach (NbtTag itemTag in tag.Query<NbtCompound>("//Items").Tags)
-										{
-											byte slot = itemTag.Query<NbtByte>("//Slot").Value;
-											short itemId = itemTag.Query<NbtShort>("//id").Value;
-											short itemDamage = itemTag.Query<NbtShort>("//Damage").Value;
-											byte itemStackSize = itemTag.Query<NbtByte>("//Count").Value;
-											furnaceEntity[slot] = new ItemStack((byte) itemId, itemStackSize,
-											                                    itemDamage);
-										}
-										res.OnAddTileEntity(furnaceEntity, new Vector3i(tx, ty, tz));
-									}
-									break;
-								case "Chest":
-									if (tag.Contains<NbtCompound>("//Items"))
-									{
-										var entity =
-											(ChestTileEntity) BlockSet.Instance[54].CreateTileEntity(null, 0);
-										foreach (NbtTag itemTag in tag.Query<NbtCompound>("//Items").Tags)
-										{
-											byte slot = itemTag.Query<NbtByte>("//Slot").Value;
-											short itemId = itemTag.Query<NbtShort>("//id").Value;
-											short itemDamage = itemTag.Query<NbtShort>("//Damage").Value;
-											byte itemStackSize = itemTag.Query<NbtByte>("//Count").Value;
-
-											entity[slot] = new ItemStack((byte) itemId, itemStackSize, itemDamage);
-										}
-										res.OnAddTileEntity(entity, new Vector3i(tx, ty, tz));
-									}
-									break;
+								for (int z = 0; z < 16; z++)
+								{
+									res.Biomes[x][z] = BiomeGenBase.Plains.BiomeId;
+								}
 							}
 						}
-					}
-					chunksColumn.Add(res);
-					// Entities of newly loaded chunklets start disabled.
-					foreach (Chunklet chunklet in res.Chunklets)
-					{
-						chunklet.EnableEntities(false);
-					}
-				}
+						// Entity creation is sent to the main thread because it instantiates scene
+						// objects. Off the main thread it is queued, so entities may appear after
+						// LoadChunks returns.
+						if (chunk.Value.Contains<NbtList>("//Level/Entities"))
+						{
+							// The loop variable is copied into a local before the lambda captures it.
+							var chunkRec = chunk;
+							var action =
+								new Action(
+									() =>
+									{
+										foreach (NbtTag tag in chunkRec.Value.Query<NbtList>("//Level/Entities").Tags)
+										{
+											List<NbtTag> nbtPos = tag.Query<NbtList>("//Pos").Tags;
+											float posX = (float) ((NbtDouble) nbtPos[0]).Value;
+											float posY = (float) ((NbtDouble) nbtPos[1]).Value;
+											float posZ = (float) ((NbtDouble) nbtPos[2]).Value;
+											var pos = new Vector3(posX, posY, posZ);
 
-				// Requested chunks that are absent from the region produce an empty column. This
-				// is reported with diagnostic state instead of returning fewer chunks than asked.
-				// The event stays reset when this throws.
-				if (chunksColumn.Count == 0)
+											List<NbtTag> nbtRotation = tag.Query<NbtList>("//Rotation").Tags;
+											// The file stores rotation as yaw then pitch. The vector
+											// is built as (pitch, yaw, 0), which is the reverse of the
+											// order used when saving.
+											var rot = new Vector3(((NbtFloat) nbtRotation[1]).Value,
+											                      ((NbtFloat) nbtRotation[0]).Value, 0);
+
+											Vector3 motion = new Vector3();
+											if (tag.Contains<NbtList>("//Motion"))
+											{
+												List<NbtTag> nbtMotion = tag.Query<NbtList>("//Motion").Tags;
+												float motionX = ((NbtFloat) nbtMotion[0]).Value;
+												float motionY = ((NbtFloat) nbtMotion[1]).Value;
+												float motionZ = ((NbtFloat) nbtMotion[2]).Value;
+												motion.Set(motionX, motionY, motionZ);
+											}
+
+											string entityId = tag.Query<NbtString>("//id").Value;
+											Entity entity = EntityList.Instance.Instantiate(entityId, pos, res);
+											entity.Rotation = rot;
+											entity.Motion = motion;
+
+											if (tag.Contains<NbtShort>("//InLove"))
+											{
+												((AnimalEntity) entity).InLove = tag.Query<NbtShort>("//InLove").Value;
+											}
+											if (tag.Contains<NbtInt>("//Age"))
+											{
+												((AgeableEntity) entity).GrowingAge = tag.Query<NbtInt>("//Age").Value;
+											}
+											if (tag.Contains<NbtShort>("//Health"))
+											{
+												((LivingEntity) entity).Health = tag.Query<NbtShort>("//Health").Value;
+											}
+
+											if (tag.Contains<NbtByte>("//Sheared"))
+											{
+												((Sheep) entity).IsSheared = tag.Query<NbtByte>("//Sheared").Value == 1;
+											}
+											// Only wolves and spiders restore the Angry flag. A set
+											// flag makes the player their attack target.
+											Mob mob = entity as Wolf ?? entity as Spider as Mob;
+											if (!ReferenceEquals(mob, null) && tag.Contains<NbtByte>("//Angry"))
+											{
+												mob.AttackTarget = tag.Query<NbtByte>("//Angry").Value == 1 ? Player.Instance : null;
+											}
+
+											if (entityId == "Item")
+											{
+												var count = tag.Query<NbtByte>("//Count").Value;
+												// Item ids are narrowed to a byte, so ids above 255
+												// wrap around.
+												var index = (byte) tag.Query<NbtShort>("//ItemId").Value;
+												var damaged = tag.Query<NbtShort>("//Damage").Value;
+												var createTime = tag.Query<NbtLong>("//CreateTime").Value;
+												var itemStack = new ItemStack(index, count, damaged);
+												((DroppableItem) entity).Initialize(itemStack, false, createTime);
+											}
+										}
+									});
+							if (ThreadProcessor.IsMainThread)
+							{
+								action();
+							}
+							else
+							{
+								ThreadProcessor.AddTask(action, ThreadProcessor.Priority.MainThread, null,
+								                        ThreadProcessor.TaskType.Default);
+							}
+						}
+
+						if (chunk.Value.Contains<NbtList>("//Level/TileEntities"))
+						{
+							var chunkRec = chunk;
+							foreach (NbtTag tag in chunkRec.Value.Query<NbtList>("//Level/TileEntities").Tags)
+							{
+								String tileEntityId = tag.Query<NbtString>("//id").Value;
+								int tx = tag.Query<NbtInt>("//x").Value;
+								int ty = tag.Query<NbtInt>("//y").Value;
+								int tz = tag.Query<NbtInt>("//z").Value;
+								switch (tileEntityId)
+								{
+									case "Furnace":
+										// Furnaces and chests without an Items compound are skipped,
+										// and so is any other tile entity id.
+										if (tag.Contains<NbtCompound>("//Items"))
+										{
+											var furnaceEntity =
+												(FurnaceTileEntity) BlockSet.Instance[61].CreateTileEntity(null, 0);
+											furnaceEntity.FurnaceBurnTime = tag.Query<NbtShort>("//BurnTime").Value;
+											furnaceEntity.FurnaceCookTime = tag.Query<NbtShort>("//CookTime").Value;
+											// The current fuel duration is not stored, so it is
+											// rebuilt from the remaining burn time.
+											furnaceEntity.CurrentItemBurnTime = furnaceEntity.FurnaceBurnTime;
+											foreach (NbtTag itemTag in tag.Query<NbtCompound>("//Items").Tags)
+											{
+												byte slot = itemTag.Query<NbtByte>("//Slot").Value;
+												short itemId = itemTag.Query<NbtShort>("//id").Value;
+												short itemDamage = itemTag.Query<NbtShort>("//Damage").Value;
+												byte itemStackSize = itemTag.Query<NbtByte>("//Count").Value;
+												furnaceEntity[slot] = new ItemStack((byte) itemId, itemStackSize,
+												                                    itemDamage);
+											}
+											res.OnAddTileEntity(furnaceEntity, new Vector3i(tx, ty, tz));
+										}
+										break;
+									case "Chest":
+										if (tag.Contains<NbtCompound>("//Items"))
+										{
+											var entity =
+												(ChestTileEntity) BlockSet.Instance[54].CreateTileEntity(null, 0);
+											foreach (NbtTag itemTag in tag.Query<NbtCompound>("//Items").Tags)
+											{
+												byte slot = itemTag.Query<NbtByte>("//Slot").Value;
+												short itemId = itemTag.Query<NbtShort>("//id").Value;
+												short itemDamage = itemTag.Query<NbtShort>("//Damage").Value;
+												byte itemStackSize = itemTag.Query<NbtByte>("//Count").Value;
+
+												entity[slot] = new ItemStack((byte) itemId, itemStackSize, itemDamage);
+											}
+											res.OnAddTileEntity(entity, new Vector3i(tx, ty, tz));
+										}
+										break;
+								}
+							}
+						}
+						chunksColumn.Add(res);
+						// Entities of newly loaded chunklets start disabled.
+						foreach (Chunklet chunklet in res.Chunklets)
+						{
+							chunklet.EnableEntities(false);
+						}
+					}
+
+					// Requested chunks that are absent from the region produce an empty column. This
+					// is reported with diagnostic state instead of returning fewer chunks than asked.
+					if (chunksColumn.Count == 0)
+					{
+						var builder = new System.Text.StringBuilder("Chunks don't loaded\r\n");
+						builder.AppendLine("Current player's pos: " + Player.Instance.Position3i);
+						builder.AppendLine("Current _loadFileContents:" + _loadFileContents.Coordinates);
+						if (_saveFileContents != null)
+							builder.AppendLine("Current _saveFileContents:" + _saveFileContents.Coordinates);
+
+						builder.AppendFormat("\r\nRequested region: {0}", regionCoords.Key);
+						builder.AppendLine("Requested chunks:");
+						foreach (var vector2I in regionCoords.Value)
+						{
+							builder.AppendLine();
+							builder.Append(vector2I);
+							builder.Append(" Exist: " + FileProcessor.Instance.SavedChunks.Contains(vector2I));
+						}
+						throw new InvalidOperationException(builder.ToString());
+					}
+					tasks.AddRange(chunksColumn);
+				}
+				finally
 				{
-					var builder = new System.Text.StringBuilder("Chunks don't loaded\r\n");
-					builder.AppendLine("Current player's pos: " + Player.Instance.Position3i);
-					builder.AppendLine("Current _loadFileContents:" + _loadFileContents.Coordinates);
-					if (_saveFileContents != null)
-						builder.AppendLine("Current _saveFileContents:" + _saveFileContents.Coordinates);
-
-					builder.AppendFormat("\r\nRequested region: {0}", regionCoords.Key);
-					builder.AppendLine("Requested chunks:");
-					foreach (var vector2I in regionCoords.Value)
-					{
-						builder.AppendLine();
-						builder.Append(vector2I);
-						builder.Append(" Exist: " + FileProcessor.Instance.SavedChunks.Contains(vector2I));
-					}
-					throw new InvalidOperationException(builder.ToString());
+					_sync.Set();
 				}
-				tasks.AddRange(chunksColumn);
-				_sync.Set();
 			}
 
 			return tasks;
@@ -417,294 +415,298 @@ public class ChunkProcessor : FileBase
 			foreach (var regionCoords in gegions)
 			{
 				Vector2i fileCoord = regionCoords.Key;
-				// This waits for an in-progress load only when it targets the same region, or when
-				// no load state exists yet.
-				if (_loadFileContents == null || _loadFileContents.Coordinates == fileCoord)
-					_sync.WaitOne();
-				_sync.Reset();
-				// The region is re-read from disk so that chunks not being saved are kept. A
-				// region with no file begins empty, and each chunk is then created below.
-				_saveFileContents = LoadFile(fileCoord);
-				if (_saveFileContents.Contents != null)
-					_nbtSaveFileProcessor.LoadFile(_saveFileContents.Contents, keepStream: false,
-					                               chunks: (from chunk in regionCoords.Value select chunk.Position).ToArray());
-
-				foreach (var chunk in regionCoords.Value)
+				// This waits for an in-progress load or map-size read and takes the event in the same
+				// step; it is given back in the finally block, also when the save throws.
+				_sync.WaitOne();
+				try
 				{
-					var blocks = new byte[16*16*128];
-					var datas = new byte[16*16*128];
-					var skyLight = new byte[16*16*128/2];
-					var blockLight = new byte[16*16*128/2];
-					for (byte y = 0; y < 128; ++y)
-					{
-						for (byte x = 0; x < 16; ++x)
-						{
-							for (byte z = 0; z < 16; ++z)
-							{
-								BlockData blockRec = chunk.GetBlock(x, y, z);
-								Block block = blockRec.Block;
-								byte data = blockRec.Data;
-								byte skyl = blockRec.SkyLight;
-								byte blockl = blockRec.BlockLight;
-								byte id = 0;
-								if (block != null)
-									id = block.Id;
-								int index = y + z*128 + x*128*16;
-								int dataIndex = index >> 1;
-								blocks[index] = id;
-								datas[index] = data;
-								// Odd indexes go into the high nibble, which matches the load
-								// side. The values are ORed into zeroed arrays, so each nibble is
-								// written only once per chunk.
-								if ((index%2) == 1)
-								{
-									skyl <<= 4;
-									blockl <<= 4;
-								}
-								skyLight[dataIndex] |= skyl;
-								blockLight[dataIndex] |= blockl;
-							}
-						}
-					}
-					var cp = chunk.Position;
-					byte lc = (byte)(chunk.LightCalculated ? 1 : 0); 
-					var biomes = new byte[256];
-					int index2 = 0;
-					for (int x = 0; x < 16; x++)
-					{
-						for (int z = 0; z < 16; z++)
-						{
-							biomes[index2++] = chunk.Biomes[x][z];
-						}
-					}
-					NbtFile rootTag;
-					if (_nbtSaveFileProcessor.NbtFiles.ContainsKey(cp))
-					{
-						rootTag = _nbtSaveFileProcessor.NbtFiles[cp];
-						rootTag.Query<NbtByteArray>("//Level/Blocks").Value = blocks;
-						rootTag.Query<NbtByteArray>("//Level/SkyLight").Value = skyLight;
-						rootTag.Query<NbtByteArray>("//Level/BlockLight").Value = blockLight;
-						if (rootTag.Contains("//Level/Data"))
-						{
-							rootTag.Query<NbtByteArray>("//Level/Data").Value = datas;
-						}
-						else
-						{
-							rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtByteArray("Data", datas));
-						}
-						if (rootTag.Contains("//Level/LightCalculated"))
-						{
-							rootTag.Query<NbtByte>("//Level/LightCalculated").Value = lc;
-						}
-						else
-						{
-							rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtByte("LightCalculated", lc));
-						}
-						if (!rootTag.Contains<NbtList>("//Level/Entities"))
-							rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtList("Entities", new List<NbtTag>(), NbtTagType.TAG_Compound));
-						if (!rootTag.Contains<NbtList>("//Level/TileEntities"))
-							rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtList("TileEntities", new List<NbtTag>(),NbtTagType.TAG_Compound));
-						if (rootTag.Contains( "//Level/Biomes"))
-						{
-							rootTag.Query<NbtByteArray>("//Level/Biomes").Value = biomes;
-						}
-						else
-						{
-							rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtByteArray("Biomes", biomes));
-						}
-					}
-					else
-					{
-						_nbtSaveFileProcessor.CreateFile(cp);
-						rootTag = _nbtSaveFileProcessor.NbtFiles[cp];
-						rootTag.RootTag.Tags.Add(new NbtCompound("Level", new List<NbtTag>
-						                                                  	{
-						                                                  		new NbtInt("xPos", chunk.Position.X),
-						                                                  		new NbtInt("zPos", chunk.Position.Z),
-						                                                  		new NbtByteArray("Blocks", blocks),
-						                                                  		new NbtByteArray("SkyLight", skyLight),
-						                                                  		new NbtByteArray("BlockLight", blockLight),
-						                                                  		new NbtByteArray("Data", datas),
-																				new NbtByte("LightCalculated", lc),
-						                                                  		new NbtList("Entities", new List<NbtTag>(), NbtTagType.TAG_Compound),
-						                                                  		new NbtList("TileEntities", new List<NbtTag>(),
-						                                                  		            NbtTagType.TAG_Compound),
-																				new NbtByteArray("Biomes", biomes)
-						                                                  	}));
-					}
-					List<NbtTag> entitiesTags = new List<NbtTag>();
-					if (chunk.Entities != null)
-						for (int index = 0; index < chunk.Entities.Count; index++)
-						{
-							var entity = chunk.Entities[index];
-							// Entities that cannot be saved are left out and will not exist after
-							// a reload.
-							if( !entity.CanBeSaved )
-								continue;
-							var posTags = new List<NbtTag>
-							              	{
-							              		new NbtDouble(string.Empty, entity.SafePosition.x),
-							              		new NbtDouble(string.Empty, entity.SafePosition.y),
-							              		new NbtDouble(string.Empty, entity.SafePosition.z)
-							              	};
-							var rotationTags = new List<NbtTag>
-							                   	{
-							                   		new NbtFloat(string.Empty, entity.SafeRotation.y),
-							                   		new NbtFloat(string.Empty, entity.SafeRotation.x)
-							                   	};
-							var motion = new List<NbtTag>
-							             	{
-							             		new NbtFloat(string.Empty, entity.Motion.x),
-							             		new NbtFloat(string.Empty, entity.Motion.y),
-							             		new NbtFloat(string.Empty, entity.Motion.z)
-							             	};
-							string tagName = string.Empty;
-							var entityTag = new NbtCompound(tagName, new List<NbtTag>
-							                                         	{
-							                                         		new NbtString("id", entity.Id),
-							                                         		new NbtList("Pos", posTags, NbtTagType.TAG_Double),
-							                                         		new NbtList("Rotation", rotationTags, NbtTagType.TAG_Float),
-							                                         		new NbtList("Motion", motion, NbtTagType.TAG_Float),
-							                                         		new NbtByte("OnGround", (byte) (entity.IsGrounded ? 1 : 0))
-							                                         	});
-							var animal = entity as AnimalEntity;
-							if (!ReferenceEquals(animal, null))
-							{
-								entityTag.Tags.AddRange(new List
-								                        	<NbtTag>
-								                        	{
-								                        		new NbtShort("InLove", animal.InLove)
-								                        	});
-							}
-							var ageable = entity as AgeableEntity;
-							if (!ReferenceEquals(ageable, null))
-							{
-								entityTag.Tags.AddRange(new List
-								                        	<NbtTag>
-								                        	{
-								                        		new NbtInt("Age", ageable.GrowingAge)
-								                        	});
-							}
-							var mob = entity as LivingEntity;
-							if (!ReferenceEquals(mob, null))
-							{
-								entityTag.Tags.AddRange(new List
-								                        	<NbtTag>
-								                        	{
-								                        		new NbtShort("Health", (short) mob.Health)
-								                        	});
+					// The region is re-read from disk so that chunks not being saved are kept. A
+					// region with no file begins empty, and each chunk is then created below.
+					_saveFileContents = LoadFile(fileCoord);
+					if (_saveFileContents.Contents != null)
+						_nbtSaveFileProcessor.LoadFile(_saveFileContents.Contents, keepStream: false,
+						                               chunks: (from chunk in regionCoords.Value select chunk.Position).ToArray());
 
-								var sheep = mob as Sheep;
-								// Subclasses of Sheep with a different id do not get the Sheared
-								// tag.
-								if (!ReferenceEquals(sheep, null) && sheep.Id.Equals("Sheep"))
-								{
-									entityTag.Tags.Add(new NbtByte("Sheared", (byte) (sheep.IsSheared ? 1 : 0)));
-								}
-
-								PassiveMob beast = mob as Wolf ?? mob as Spider as PassiveMob;
-								if (!ReferenceEquals(beast, null))
-								{
-									entityTag.Tags.Add(new NbtByte("Angry", (byte) (beast.IsAngry ? 1 : 0)));
-								}
-							}
-							var drop = entity as DroppableItem;
-							if (!ReferenceEquals(drop, null))
-							{
-								entityTag.Tags.AddRange(new List
-								                        	<NbtTag>
-								                        	{
-								                        		new NbtShort("ItemId", (short) drop.ItemStack.ItemId),
-								                        		new NbtByte("Count", drop.ItemStack.StackSize),
-								                        		new NbtShort("Damage", drop.ItemStack.ItemDurability),
-								                        		new NbtLong("CreateTime", drop.CreateTime)
-								                        	});
-							}
-							entitiesTags.Add(entityTag);
-						}
-					// The entity and tile-entity lists are replaced completely, so entities
-					// removed in play do not linger in the file.
-					rootTag.RootTag.Query<NbtList>("//Level/Entities").Tags.Clear();
-					if (entitiesTags.Count > 0)
-						rootTag.RootTag.Query<NbtList>("//Level/Entities").Tags.AddRange(entitiesTags);
-					var tileEntities = new List<NbtTag>();
-					if (chunk.TileEntities != null)
-						for (int index = 0; index < chunk.TileEntities.Count; index++)
+					foreach (var chunk in regionCoords.Value)
+					{
+						var blocks = new byte[16*16*128];
+						var datas = new byte[16*16*128];
+						var skyLight = new byte[16*16*128/2];
+						var blockLight = new byte[16*16*128/2];
+						for (byte y = 0; y < 128; ++y)
 						{
-							var tileEntity = chunk.TileEntities[index];
-							Vector3i worldPos = Chunk.ToWorldPosition(chunk.Position, tileEntity.X, tileEntity.Y,
-							                                          tileEntity.Z);
-							string tagName = string.Empty;
-							var entityTag = new NbtCompound(tagName, new List<NbtTag>
-							                                         	{
-							                                         		new NbtString("id", tileEntity.Id),
-							                                         		new NbtInt("x", worldPos.x),
-							                                         		new NbtInt("y", worldPos.y),
-							                                         		new NbtInt("z", worldPos.z)
-							                                         	});
-							var furnaceEntity = tileEntity as FurnaceTileEntity;
-							if (!ReferenceEquals(furnaceEntity, null))
+							for (byte x = 0; x < 16; ++x)
 							{
-								entityTag.Tags.AddRange(new List<NbtTag>
-								                        	{
-								                        		new NbtShort("BurnTime", (short) furnaceEntity.FurnaceBurnTime),
-								                        		new NbtShort("CookTime", (short) furnaceEntity.FurnaceCookTime)
-								                        	});
-								var tagsList = new NbtCompound("Items");
-								var itemTags = new List<NbtTag>();
-								byte slot;
-								for (slot = 0; slot < furnaceEntity.Contents.Length; slot++)
+								for (byte z = 0; z < 16; ++z)
 								{
-									ItemStack cur = furnaceEntity[slot];
-									if (cur == null)
-										continue;
-									// Slots are looked up by reference, so an ItemStack instance
-									// that appears in two slots gets the first slot's index for
-									// both.
-									int index1 = Array.IndexOf(furnaceEntity.Contents, cur);
-									itemTags.Add(CreateItemTag((byte) index1, cur));
+									BlockData blockRec = chunk.GetBlock(x, y, z);
+									Block block = blockRec.Block;
+									byte data = blockRec.Data;
+									byte skyl = blockRec.SkyLight;
+									byte blockl = blockRec.BlockLight;
+									byte id = 0;
+									if (block != null)
+										id = block.Id;
+									int index = y + z*128 + x*128*16;
+									int dataIndex = index >> 1;
+									blocks[index] = id;
+									datas[index] = data;
+									// Odd indexes go into the high nibble, which matches the load
+									// side. The values are ORed into zeroed arrays, so each nibble is
+									// written only once per chunk.
+									if ((index%2) == 1)
+									{
+										skyl <<= 4;
+										blockl <<= 4;
+									}
+									skyLight[dataIndex] |= skyl;
+									blockLight[dataIndex] |= blockl;
 								}
-								if (itemTags.Count > 0)
-								{
-									tagsList.Tags.AddRange(itemTags);
-								}
-								entityTag.Tags.Add(tagsList);
 							}
-							var chestEntity = tileEntity as ChestTileEntity;
-							if (!ReferenceEquals(chestEntity, null))
-							{
-								var tagsList = new NbtCompound("Items");
-								var itemTags = new List<NbtTag>();
-								byte slot;
-								for (slot = 0; slot < chestEntity.Contents.Length; slot++)
-								{
-									var cur = chestEntity[slot];
-									if (cur == null)
-										continue;
-									int index1 = Array.IndexOf(chestEntity.Contents, cur);
-									itemTags.Add(CreateItemTag((byte) index1, cur));
-								}
-								if (itemTags.Count > 0)
-								{
-									tagsList.Tags.AddRange(itemTags);
-								}
-								entityTag.Tags.Add(tagsList);
-							}
-							tileEntities.Add(entityTag);
 						}
-					rootTag.RootTag.Query<NbtList>("//Level/TileEntities").Tags.Clear();
-					if (tileEntities.Count > 0)
-						rootTag.RootTag.Query<NbtList>("//Level/TileEntities").Tags.AddRange(tileEntities);
-					// The chunk counts as saved once its tags are built, before the file is
-					// actually written.
-					chunk.WasChanged = false;
+						var cp = chunk.Position;
+						byte lc = (byte)(chunk.LightCalculated ? 1 : 0); 
+						var biomes = new byte[256];
+						int index2 = 0;
+						for (int x = 0; x < 16; x++)
+						{
+							for (int z = 0; z < 16; z++)
+							{
+								biomes[index2++] = chunk.Biomes[x][z];
+							}
+						}
+						NbtFile rootTag;
+						if (_nbtSaveFileProcessor.NbtFiles.ContainsKey(cp))
+						{
+							rootTag = _nbtSaveFileProcessor.NbtFiles[cp];
+							rootTag.Query<NbtByteArray>("//Level/Blocks").Value = blocks;
+							rootTag.Query<NbtByteArray>("//Level/SkyLight").Value = skyLight;
+							rootTag.Query<NbtByteArray>("//Level/BlockLight").Value = blockLight;
+							if (rootTag.Contains("//Level/Data"))
+							{
+								rootTag.Query<NbtByteArray>("//Level/Data").Value = datas;
+							}
+							else
+							{
+								rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtByteArray("Data", datas));
+							}
+							if (rootTag.Contains("//Level/LightCalculated"))
+							{
+								rootTag.Query<NbtByte>("//Level/LightCalculated").Value = lc;
+							}
+							else
+							{
+								rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtByte("LightCalculated", lc));
+							}
+							if (!rootTag.Contains<NbtList>("//Level/Entities"))
+								rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtList("Entities", new List<NbtTag>(), NbtTagType.TAG_Compound));
+							if (!rootTag.Contains<NbtList>("//Level/TileEntities"))
+								rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtList("TileEntities", new List<NbtTag>(),NbtTagType.TAG_Compound));
+							if (rootTag.Contains( "//Level/Biomes"))
+							{
+								rootTag.Query<NbtByteArray>("//Level/Biomes").Value = biomes;
+							}
+							else
+							{
+								rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtByteArray("Biomes", biomes));
+							}
+						}
+						else
+						{
+							_nbtSaveFileProcessor.CreateFile(cp);
+							rootTag = _nbtSaveFileProcessor.NbtFiles[cp];
+							rootTag.RootTag.Tags.Add(new NbtCompound("Level", new List<NbtTag>
+							                                                  	{
+							                                                  		new NbtInt("xPos", chunk.Position.X),
+							                                                  		new NbtInt("zPos", chunk.Position.Z),
+							                                                  		new NbtByteArray("Blocks", blocks),
+							                                                  		new NbtByteArray("SkyLight", skyLight),
+							                                                  		new NbtByteArray("BlockLight", blockLight),
+							                                                  		new NbtByteArray("Data", datas),
+																					new NbtByte("LightCalculated", lc),
+							                                                  		new NbtList("Entities", new List<NbtTag>(), NbtTagType.TAG_Compound),
+							                                                  		new NbtList("TileEntities", new List<NbtTag>(),
+							                                                  		            NbtTagType.TAG_Compound),
+																					new NbtByteArray("Biomes", biomes)
+							                                                  	}));
+						}
+						List<NbtTag> entitiesTags = new List<NbtTag>();
+						if (chunk.Entities != null)
+							for (int index = 0; index < chunk.Entities.Count; index++)
+							{
+								var entity = chunk.Entities[index];
+								// Entities that cannot be saved are left out and will not exist after
+								// a reload.
+								if( !entity.CanBeSaved )
+									continue;
+								var posTags = new List<NbtTag>
+								              	{
+								              		new NbtDouble(string.Empty, entity.SafePosition.x),
+								              		new NbtDouble(string.Empty, entity.SafePosition.y),
+								              		new NbtDouble(string.Empty, entity.SafePosition.z)
+								              	};
+								var rotationTags = new List<NbtTag>
+								                   	{
+								                   		new NbtFloat(string.Empty, entity.SafeRotation.y),
+								                   		new NbtFloat(string.Empty, entity.SafeRotation.x)
+								                   	};
+								var motion = new List<NbtTag>
+								             	{
+								             		new NbtFloat(string.Empty, entity.Motion.x),
+								             		new NbtFloat(string.Empty, entity.Motion.y),
+								             		new NbtFloat(string.Empty, entity.Motion.z)
+								             	};
+								string tagName = string.Empty;
+								var entityTag = new NbtCompound(tagName, new List<NbtTag>
+								                                         	{
+								                                         		new NbtString("id", entity.Id),
+								                                         		new NbtList("Pos", posTags, NbtTagType.TAG_Double),
+								                                         		new NbtList("Rotation", rotationTags, NbtTagType.TAG_Float),
+								                                         		new NbtList("Motion", motion, NbtTagType.TAG_Float),
+								                                         		new NbtByte("OnGround", (byte) (entity.IsGrounded ? 1 : 0))
+								                                         	});
+								var animal = entity as AnimalEntity;
+								if (!ReferenceEquals(animal, null))
+								{
+									entityTag.Tags.AddRange(new List
+									                        	<NbtTag>
+									                        	{
+									                        		new NbtShort("InLove", animal.InLove)
+									                        	});
+								}
+								var ageable = entity as AgeableEntity;
+								if (!ReferenceEquals(ageable, null))
+								{
+									entityTag.Tags.AddRange(new List
+									                        	<NbtTag>
+									                        	{
+									                        		new NbtInt("Age", ageable.GrowingAge)
+									                        	});
+								}
+								var mob = entity as LivingEntity;
+								if (!ReferenceEquals(mob, null))
+								{
+									entityTag.Tags.AddRange(new List
+									                        	<NbtTag>
+									                        	{
+									                        		new NbtShort("Health", (short) mob.Health)
+									                        	});
+
+									var sheep = mob as Sheep;
+									// Subclasses of Sheep with a different id do not get the Sheared
+									// tag.
+									if (!ReferenceEquals(sheep, null) && sheep.Id.Equals("Sheep"))
+									{
+										entityTag.Tags.Add(new NbtByte("Sheared", (byte) (sheep.IsSheared ? 1 : 0)));
+									}
+
+									PassiveMob beast = mob as Wolf ?? mob as Spider as PassiveMob;
+									if (!ReferenceEquals(beast, null))
+									{
+										entityTag.Tags.Add(new NbtByte("Angry", (byte) (beast.IsAngry ? 1 : 0)));
+									}
+								}
+								var drop = entity as DroppableItem;
+								if (!ReferenceEquals(drop, null))
+								{
+									entityTag.Tags.AddRange(new List
+									                        	<NbtTag>
+									                        	{
+									                        		new NbtShort("ItemId", (short) drop.ItemStack.ItemId),
+									                        		new NbtByte("Count", drop.ItemStack.StackSize),
+									                        		new NbtShort("Damage", drop.ItemStack.ItemDurability),
+									                        		new NbtLong("CreateTime", drop.CreateTime)
+									                        	});
+								}
+								entitiesTags.Add(entityTag);
+							}
+						// The entity and tile-entity lists are replaced completely, so entities
+						// removed in play do not linger in the file.
+						rootTag.RootTag.Query<NbtList>("//Level/Entities").Tags.Clear();
+						if (entitiesTags.Count > 0)
+							rootTag.RootTag.Query<NbtList>("//Level/Entities").Tags.AddRange(entitiesTags);
+						var tileEntities = new List<NbtTag>();
+						if (chunk.TileEntities != null)
+							for (int index = 0; index < chunk.TileEntities.Count; index++)
+							{
+								var tileEntity = chunk.TileEntities[index];
+								Vector3i worldPos = Chunk.ToWorldPosition(chunk.Position, tileEntity.X, tileEntity.Y,
+								                                          tileEntity.Z);
+								string tagName = string.Empty;
+								var entityTag = new NbtCompound(tagName, new List<NbtTag>
+								                                         	{
+								                                         		new NbtString("id", tileEntity.Id),
+								                                         		new NbtInt("x", worldPos.x),
+								                                         		new NbtInt("y", worldPos.y),
+								                                         		new NbtInt("z", worldPos.z)
+								                                         	});
+								var furnaceEntity = tileEntity as FurnaceTileEntity;
+								if (!ReferenceEquals(furnaceEntity, null))
+								{
+									entityTag.Tags.AddRange(new List<NbtTag>
+									                        	{
+									                        		new NbtShort("BurnTime", (short) furnaceEntity.FurnaceBurnTime),
+									                        		new NbtShort("CookTime", (short) furnaceEntity.FurnaceCookTime)
+									                        	});
+									var tagsList = new NbtCompound("Items");
+									var itemTags = new List<NbtTag>();
+									byte slot;
+									for (slot = 0; slot < furnaceEntity.Contents.Length; slot++)
+									{
+										ItemStack cur = furnaceEntity[slot];
+										if (cur == null)
+											continue;
+										// Slots are looked up by reference, so an ItemStack instance
+										// that appears in two slots gets the first slot's index for
+										// both.
+										int index1 = Array.IndexOf(furnaceEntity.Contents, cur);
+										itemTags.Add(CreateItemTag((byte) index1, cur));
+									}
+									if (itemTags.Count > 0)
+									{
+										tagsList.Tags.AddRange(itemTags);
+									}
+									entityTag.Tags.Add(tagsList);
+								}
+								var chestEntity = tileEntity as ChestTileEntity;
+								if (!ReferenceEquals(chestEntity, null))
+								{
+									var tagsList = new NbtCompound("Items");
+									var itemTags = new List<NbtTag>();
+									byte slot;
+									for (slot = 0; slot < chestEntity.Contents.Length; slot++)
+									{
+										var cur = chestEntity[slot];
+										if (cur == null)
+											continue;
+										int index1 = Array.IndexOf(chestEntity.Contents, cur);
+										itemTags.Add(CreateItemTag((byte) index1, cur));
+									}
+									if (itemTags.Count > 0)
+									{
+										tagsList.Tags.AddRange(itemTags);
+									}
+									entityTag.Tags.Add(tagsList);
+								}
+								tileEntities.Add(entityTag);
+							}
+						rootTag.RootTag.Query<NbtList>("//Level/TileEntities").Tags.Clear();
+						if (tileEntities.Count > 0)
+							rootTag.RootTag.Query<NbtList>("//Level/TileEntities").Tags.AddRange(tileEntities);
+						// The chunk counts as saved once its tags are built, before the file is
+						// actually written.
+						chunk.WasChanged = false;
+					}
+					_nbtSaveFileProcessor.SaveFile(SavedGame.RegionDirectory.FullName);
+				    // The cached load bytes for this region are now out of date. Clearing them forces
+				    // the next load to read the file again.
+				    if (_loadFileContents != null && _loadFileContents.Coordinates == _saveFileContents.Coordinates)
+				        _loadFileContents.SetContents(null);
 				}
-				_nbtSaveFileProcessor.SaveFile(SavedGame.RegionDirectory.FullName);
-			    // The cached load bytes for this region are now out of date. Clearing them forces
-			    // the next load to read the file again.
-			    if (_loadFileContents != null && _loadFileContents.Coordinates == _saveFileContents.Coordinates)
-			        _loadFileContents.SetContents(null);
-				_sync.Set();
+				finally
+				{
+					_sync.Set();
+				}
 			}
 		}
 	}
@@ -738,26 +740,30 @@ public class ChunkProcessor : FileBase
 			// The map size is read from the region that holds chunk (0,0). The largest X and Z of
 			// the chunks it contains are taken as the world size.
 			Vector2i cp = GetFileCoords(Vector2i.Zero);
-			if (_saveFileContents != null && cp == _saveFileContents.Coordinates)
+			// Like a load, the read takes the event and gives it back in the finally block, also
+			// when it throws.
+			_sync.WaitOne();
+			try
 			{
-				_sync.WaitOne();
-				_sync.Reset();
+				_loadFileContents = LoadFile(cp);
+				// An empty chunk list seems to mean that every chunk in the region is loaded, since
+				// the chunk count is checked next.
+				_nbtLoadFileProcessor.LoadFile(_loadFileContents.Contents, keepStream: false, chunks: new Vector2i[] {});
+				// A region holding no chunks is treated as corrupted. Max would also throw on an empty
+				// set.
+				if (_nbtLoadFileProcessor.NbtFiles.Count == 0)
+					throw new FileProcessorException("Region is corrupted!");
+				var res = new Vector2i
+				          	{
+				          		X = _nbtLoadFileProcessor.NbtFiles.Max(f => f.Key.X),
+				          		Z = _nbtLoadFileProcessor.NbtFiles.Max(f => f.Key.Z)
+				          	};
+				return res;
 			}
-			_loadFileContents = LoadFile(cp);
-			// An empty chunk list seems to mean that every chunk in the region is loaded, since
-			// the chunk count is checked next.
-			_nbtLoadFileProcessor.LoadFile(_loadFileContents.Contents, keepStream: false, chunks: new Vector2i[] {});
-			// A region holding no chunks is treated as corrupted. Max would also throw on an empty
-			// set.
-			if (_nbtLoadFileProcessor.NbtFiles.Count == 0)
-				throw new FileProcessorException("Region is corrupted!");
-			var res = new Vector2i
-			          	{
-			          		X = _nbtLoadFileProcessor.NbtFiles.Max(f => f.Key.X),
-			          		Z = _nbtLoadFileProcessor.NbtFiles.Max(f => f.Key.Z)
-			          	};
-			_sync.Set();
-			return res;
+			finally
+			{
+				_sync.Set();
+			}
 		}
 	}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Assets.Scripts.Tools.FileProcessing;
 using GameServer;
 using LibNbt.Tags;
@@ -117,6 +118,19 @@ public class SavingTests : IDisposable
         chunk.SetBlock(new BlockData(BlockSet.Instance[17]), 4, 100, 4);
         FileProcessor.Instance.ChunkProcessor.SaveChunks(new List<Chunk> {chunk});
         Assert.Equal(chunks.Select(Blocks), Open(world).LoadChunks(positions).Select(Blocks));
+    }
+
+    [Fact]
+    public void AfterALoadOfAbsentChunksFailsTheRegionStillSavesAndLoads()
+    {
+        var world = CopyStarter(5, string.Format(Constants.SavePathMap, OptionsStorage.PersistentDataPath, "Absent"));
+        var positions = new List<Vector2i> {new Vector2i(3, 3)};
+        ChunkProcessor chunkProcessor = Open(world);
+        Chunk chunk = chunkProcessor.LoadChunks(positions).Single();
+        chunk.SetBlock(new BlockData(BlockSet.Instance[17]), 4, 100, 4);
+        Assert.ThrowsAny<Exception>(() => chunkProcessor.LoadChunks(new List<Vector2i> {new Vector2i(20, 20)}));
+        Assert.True(Task.Run(() => chunkProcessor.SaveChunks(new List<Chunk> {chunk})).Wait(10000));
+        Assert.Equal(Blocks(chunk), Blocks(chunkProcessor.LoadChunks(positions).Single()));
     }
 
     [Fact]
