@@ -710,6 +710,7 @@ public class MapOptimizer : MonoBehaviour
         pos.Set(Mathf.Clamp(_player.transform.position.x, PlayerLimit.min.x, PlayerLimit.max.x),
             Mathf.Clamp(_player.transform.position.y, PlayerLimit.min.y, PlayerLimit.max.y),
             Mathf.Clamp(_player.transform.position.z, PlayerLimit.min.z, PlayerLimit.max.z));
+        _player.transform.position = pos;
 
         #endregion
 

@@ -105,11 +105,14 @@ public class StreamingTests : IDisposable
     }
 
     [Fact]
-    public void OnALimitedMapTheChunkletsComingIntoViewAreBuilt()
+    public void OnALimitedMapTheChunkletsComingIntoViewAreBuiltAndThePlayerStaysInside()
     {
         Start(new Bounds2i(Vector2i.Zero, new Vector2i(7, 7)));
         _player.SetPosition(_player.Position + new Vector3(-32f, 0f, 0f));
         Assert.True(Until(() => Shown(1, 0)));
+        _player.SetPosition(new Vector3i(130, 60, 140));
+        EngineLoop.Step();
+        Assert.Equal(new Vector2(-127.4f, 127.4f), new Vector2(_player.Position.x, _player.Position.z));
     }
 
     [Fact]
