@@ -78,11 +78,12 @@ public class OnScreenMessagesWnd : OnScreenMessagesWndBase
         base.SetEnabled(value);
         foreach (var msg in MessageInUse.Values)
         {
-            // The loop variable is copied so that each delayed callback caches its own message.
+            // The loop variable is copied so that each delayed callback caches its own message. The
+            // timer runs on the message, so hiding or recycling the message stops it.
             var msg1 = msg;
             msg1.Enabled = value;
             if (value)
-                this.DelayedStart(() => CacheChatMessage(msg1), _showTimeInSecs);
+                msg1.DelayedStart(() => CacheChatMessage(msg1), _showTimeInSecs);
         }
 
         if (value)

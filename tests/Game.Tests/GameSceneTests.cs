@@ -46,6 +46,18 @@ public class GameSceneTests : GameSceneTestBase
     }
 
     [Fact]
+    public void ASystemMessageShownAgainAfterThePauseMenuHidesOnceAndTheNextOneStays()
+    {
+        Play("World1", true);
+        HUD.Instance.SystemMessagesWnd.Add("First note");
+        Run("wait 0.5", "key Escape", "wait 0.5", "click BackToGameBtn", "wait 2", "key Escape", "wait 0.5", "click BackToGameBtn", "wait 3.5");
+        HUD.Instance.SystemMessagesWnd.Add("Second note");
+        string screen = Run("wait 2.5", "screen");
+        Assert.Contains("Second note", screen);
+        Assert.DoesNotContain("First note", screen);
+    }
+
+    [Fact]
     public void ClickPlacesTheHotBarBlockAndHoldDigsIt()
     {
         Play("World1", true);
