@@ -72,8 +72,8 @@ public abstract class ModelBase : MonoBehaviour
     }
 
     /// <summary>
-    /// The total time counts the first clip twice, once for Play and once because the loop queues
-    /// it again. For clips of 1 s and 2 s it returns 4 s.
+    /// Plays the first clip and queues the others after it; returns the total time, 3 s for clips
+    /// of 1 s and 2 s.
     /// </summary>
     public float Play(IEnumerable<string> animationNames)
     {
@@ -82,7 +82,7 @@ public abstract class ModelBase : MonoBehaviour
         {
             _animation.Play(animationNames.First());
             animatioTime = _animation[animationNames.First()].length;
-            foreach (string animatioName in animationNames)
+            foreach (string animatioName in animationNames.Skip(1))
             {
                 _animation.PlayQueued(animatioName);
                 animatioTime += _animation[animatioName].length;

@@ -100,6 +100,14 @@ public class CreatureTests
     }
 
     [Fact]
+    public void ASequenceOfClipsPlaysEachOnceAndLastsTheirLengths()
+    {
+        CreatureScene.Build();
+        Cow cow = CreatureScene.Spawn<Cow>(new Vector3i(5, 50, 5));
+        Assert.Equal(2f, cow.Model.Play(new[] { "Idle", "Idle" }));
+    }
+
+    [Fact]
     public void AHitCreatureIsKnockedBackDiesDropsItsLootAndThePlayerPicksItUp()
     {
         Map map = CreatureScene.Build();
