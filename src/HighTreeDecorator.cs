@@ -42,7 +42,7 @@ public class HighTreeDecorator : IDecorator
     {
         // Keeps 4 blocks clear of each chunk edge so leaves and the space check stay inside the
         // chunk; the Y limit keeps the top within the column.
-        if (blockY >= 108 ||
+        if (blockY >= 107 ||
             blockX < TreeBorderPlace ||
             blockZ < TreeBorderPlace ||
             blockX >= Chunk.SizeZ - TreeBorderPlace ||
