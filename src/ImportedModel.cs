@@ -112,10 +112,11 @@ public class ImportedModel : ModelBase
 		                           .OnUpdate(() =>
                                 {
                                     // The material colour is written only every third frame while
-                                    // the tween runs.
+                                    // the tween runs, and once more when it ends.
                                     if (Time.frameCount % 3 == 0)
                                     SetColor(BloodColorTween);
-                                }));
+                                })
+		                           .OnComplete(() => SetColor(BloodColorTween)));
 	}
 
 	public override void SetLight(byte lightLevel)

@@ -9,6 +9,7 @@ namespace Holoville.HOTween
         internal readonly List<(string name, object endValue, bool relative)> props = new List<(string, object, bool)>();
         internal EaseType easeType = EaseType.EaseOutQuad;
         internal TweenDelegate.TweenCallback onUpdate;
+        internal TweenDelegate.TweenCallback onComplete;
 
         public TweenParms Prop(string propName, object endVal) { return Prop(propName, endVal, false); }
 
@@ -27,6 +28,12 @@ namespace Holoville.HOTween
         public TweenParms OnUpdate(TweenDelegate.TweenCallback function)
         {
             onUpdate = function;
+            return this;
+        }
+
+        public TweenParms OnComplete(TweenDelegate.TweenCallback function)
+        {
+            onComplete = function;
             return this;
         }
     }

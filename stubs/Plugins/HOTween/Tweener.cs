@@ -48,6 +48,7 @@ namespace Holoville.HOTween
             float e = Ease(parms.easeType, t);
             foreach (var (m, from, to) in plugs) Set(m, Lerp(from, to, e));
             if (parms.onUpdate != null) parms.onUpdate();
+            if (t >= 1f && parms.onComplete != null) parms.onComplete();
             return t < 1f;
         }
 
