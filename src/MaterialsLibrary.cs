@@ -29,8 +29,7 @@ public class MaterialsLibrary : MonoBehaviour
 	#region Methods
 
 	/// <summary>
-	/// The first instance wins; a later one leaves Instance untouched, yet clears it when that
-	/// later one is destroyed.
+	/// The first instance wins; a later one leaves Instance untouched, also when it is destroyed.
 	/// </summary>
 	private void Awake()
 	{
@@ -40,7 +39,8 @@ public class MaterialsLibrary : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		Instance = null;
+		if (Instance == this)
+			Instance = null;
 	}
 
 	#endregion
