@@ -45,6 +45,7 @@ public class OnScreenMessagesScrollableWnd : OnScreenMessagesWndBase
         _uiScrollView = UITable.transform.parent.GetComponent<UIScrollViewAdv>();
         _uiScrollView.BottomReached += OnBottomReached;
         _uiScrollView.MovedBottom += OnMovedBottom;
+        _uiScrollView.MovedTop += OnMovedTop;
         _boxCollider = (BoxCollider) _background.collider;
     }
 
