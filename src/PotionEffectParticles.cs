@@ -36,6 +36,11 @@ public class PotionEffectParticles : MonoBehaviour {
 	void OnDestroy()
 	{
 		Instance = null;
+		if (Player.Instance != null)
+		{
+			Player.Instance.NotifyRemovePotionEffect -= DisablePotionEffect;
+			Player.Instance.NotifyAddPotionEffect -= EnablePotionEffect;
+		}
 	}
 
 	public void EnablePotionEffect(Potion potion){
@@ -60,7 +65,7 @@ public class PotionEffectParticles : MonoBehaviour {
 
 	public IEnumerator ShowPotionParticles()
 	{
-		// Runs until DisablePotionEffect sets the flag again.
+		// Runs until DisablePotionEffect sets the flag again and stops it.
 		while (!_canBeStartedNewParticle)
 		{
 			// Light is divided by 15 to scale the colour, so full light keeps the potion colour
@@ -85,6 +90,7 @@ public class PotionEffectParticles : MonoBehaviour {
 
 	private void ResetStartParticle(){
 		_canBeStartedNewParticle = true;
+		StopAllCoroutines();
 		var particle = Instance.gameObject.GetComponent<ParticleSystem>();
 		particle.enableEmission = false;
 	}
