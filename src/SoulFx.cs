@@ -45,8 +45,10 @@ public class SoulFx : MonoBehaviour
 
         yield return new WaitForSeconds(1.0f);
 
-        // Copies the material so fading its alpha does not change the shared asset.
+        // Copies the material so fading its alpha does not change the shared asset; the copy goes
+        // with the effect, 4 s later.
         SoulMaterial = new Material(SoulMaterial);
+        Destroy(SoulMaterial, 4.0f);
         foreach (var bodyPart in mesh)
         {
             var soulPart = new GameObject();
