@@ -220,6 +220,36 @@ public class MenuTests : IDisposable
         }
     }
 
+    [Fact]
+    public void AJoinedRoomLoadsItsDownloadedWorldNotTheWorldOfADeclinedOverwrite()
+    {
+        new DirectoryInfo(Path.Combine(Application.streamingAssetsPath, "Maps", "1")).CopyTo(new DirectoryInfo(SavePath("A")), new[] { ".mcr", ".dat" });
+        var server = new Server(12530, new Uri(Constants.WorldUploadURL).Port, Path.Combine(_data, "server"));
+        server.Start();
+        try
+        {
+            using (var carol = new MultiplayerTests.Peer(server.Port, "Carol"))
+            {
+                // Carol's room with its world on the server, as her upload leaves it.
+                string world = Path.Combine(_data, "server", server.Uploaded(carol.CreateRoom("Castle", null, false)).Id.ToString(), Constants.CompressedWorldName);
+                Directory.CreateDirectory(Path.GetDirectoryName(world));
+                FileHelper.Instance.CompressMap(new DirectoryInfo(SavePath("A"))).MoveTo(world);
+                Run("click SinglePlayerButton", "click NewGameButton", "wait 0.5", "type Input A", "wait 0.5", "click CancelButton", "wait 0.5", "click BackButton");
+                OptionsStorage.PlayerName = "Alice";
+                Host.Execute("click MultiPlayerButton");
+                Assert.True(Until(() => Host.ScreenText().Contains("Castle")));
+                Host.Execute("click OnlineList/Panel/Table/00000");
+                Assert.True(Until(() => EngineLoop.CurrentScene == "Empty"));
+                Assert.StartsWith(Path.Combine(_data, "Downloaded"), Globals.SavedGame.Path.FullName);
+            }
+            Multiplayer.Instance.HardDisconnect();
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
     private static bool Until(Func<bool> condition)
     {
         for (int i = 0; i < 2000 && !condition(); i++)
