@@ -321,7 +321,27 @@ public class MultiplayerTests : IDisposable
         Assert.False(M.IsConnected);
     }
 
-    // A second player: a bare TCP client framing the game's own events as NetworkWorker does.
+    [Fact]
+    public void APlayerWhoJoinsWhileTheMapLoadsIsSeenOnceItHasLoaded()
+    {
+        var bob = PeerInRoom("Bob", "Castle");
+        LogIn("Alice");
+        bool joined = false;
+        M.RoomJoined += () => joined = true;
+        M.JoinRoom("Castle", null);
+        Assert.True(Until(() => joined));
+        M.ProcessEvents = false;
+        M.GraphicsInitialized(new Vector3(8, 70, 8), Vector3.one, Vector3.up);
+        var carol = NewPeer("Carol");
+        carol.Send(EventFactory.JoinRoom(carol.Id, "Castle", null));
+        carol.Next<JoinRoomResponseEvent>();
+        carol.Send(EventFactory.GraphicsInited(carol.Id, Vector3.one, Vector3.zero, Vector3.up));
+        bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Id == carol.Id);
+        Frames(0.5f);
+        M.ProcessEvents = true;
+        Assert.True(Until(() => M.Enemies.ContainsKey(carol.Id) && M.Enemies.ContainsKey(bob.Id)));
+    }
+
     // A second player: a bare TCP client speaking through the game's own events and framing.
     internal class Peer : IDisposable
     {
