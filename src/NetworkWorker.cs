@@ -122,6 +122,7 @@ public class NetworkWorker : MonoBehaviour
         // No ping before the server has given this client a player id (-1 means none).
         if (Multiplayer.Instance.PlayerId == -1) return;
 
+        _pingResponseReceived = false;
         Send(EventFactory.Ping(Multiplayer.Instance.PlayerId));
         Logger.Log(Logger.LogComponents.NetworkWorker, "Ping send");
     }
@@ -205,7 +206,6 @@ public class NetworkWorker : MonoBehaviour
             // a player id Ping sends nothing, so no answer is awaited.
             if (_pingResponseReceived && Time.time - _lastSendTime > PingTimeout)
             {
-                _pingResponseReceived = Multiplayer.Instance.PlayerId == -1;
                 Ping();
             }
             else if (!_pingResponseReceived && Time.time - _lastSendTime > ConnectTimeout)
