@@ -14,6 +14,7 @@ using Xunit;
 public class MenuTests : IDisposable
 {
     private readonly string _data = Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N"));
+    private Server _server;
 
     public MenuTests()
     {
@@ -28,8 +29,18 @@ public class MenuTests : IDisposable
 
     public void Dispose()
     {
+        if (_server != null)
+            _server.Stop();
         Frames.Reset();
         Directory.Delete(_data, true);
+    }
+
+    // The game server stand-in on the port the menu connects to; Dispose stops it.
+    private Server StartServer()
+    {
+        _server = new Server(12530, new Uri(Constants.WorldUploadURL).Port, Path.Combine(_data, "server"));
+        _server.Start();
+        return _server;
     }
 
     private static string Run(params string[] commands)
@@ -144,54 +155,46 @@ public class MenuTests : IDisposable
     [Fact]
     public void LogsInAndListsRooms()
     {
-        var server = new Server(12530, new Uri(Constants.WorldUploadURL).Port, Path.Combine(_data, "server"));
-        server.Start();
-        try
+        var server = StartServer();
+        Multiplayer m = Multiplayer.Instance;
+        string token = null;
+        Action<string> created = t => token = t;
+        m.CreateRoomOk += created;
+        Assert.True(m.Connect("game-server.example", server.Port));
+        m.ProcessEvents = true;
+        m.Login("Bob", 0, "4.5", "bob-device");
+        Assert.True(Until(() => m.PlayerId > 0));
+        for (int i = 0; i < 100; i++)
         {
-            Multiplayer m = Multiplayer.Instance;
-            string token = null;
-            Action<string> created = t => token = t;
-            m.CreateRoomOk += created;
-            Assert.True(m.Connect("game-server.example", server.Port));
-            m.ProcessEvents = true;
-            m.Login("Bob", 0, "4.5", "bob-device");
-            Assert.True(Until(() => m.PlayerId > 0));
-            for (int i = 0; i < 100; i++)
-            {
-                token = null;
-                m.CreateRoom("Room" + i.ToString("00"), null, false);
-                Assert.True(Until(() => token != null));
-                server.Uploaded(token);
-            }
-            m.CreateRoomOk -= created;
-            m.HardDisconnect();
-            OptionsStorage.PlayerName = "Alice";
-            Host.Execute("click MultiPlayerButton");
-            Assert.True(Until(() => Host.ScreenText().Contains("Room49")));
-            Assert.DoesNotContain("Room50", Host.ScreenText());
-            using (var carol = new MultiplayerTests.Peer(server.Port, "Carol"))
-            {
-                // Carol's room, listed first from now on, moves Room49 onto the next page as well.
-                server.Uploaded(carol.CreateRoom("Room", null, false));
-                Host.Execute("select OnlineList/Scrollbar 1");
-                Assert.True(Until(() => Host.ScreenText().Contains("Room50")));
-                Run("select OnlineList/Scrollbar 0", "select OnlineList/Scrollbar 1");
-                Assert.True(Until(() => Host.ScreenText().Contains("Room99")));
-                // The same in the search results, sorted by name: Room! comes second.
-                Run("click SearchButton", "type Input Room");
-                Assert.True(Until(() => Host.ScreenText().Contains("Room48")));
-                server.Uploaded(carol.CreateRoom("Room!", null, false));
-                Run("select Scrollbar 1");
-                Assert.True(Until(() => Host.ScreenText().Contains("Room97")));
-                Run("select Scrollbar 0", "select Scrollbar 1");
-                Assert.True(Until(() => Host.ScreenText().Contains("Room99")));
-            }
-            m.HardDisconnect();
+            token = null;
+            m.CreateRoom("Room" + i.ToString("00"), null, false);
+            Assert.True(Until(() => token != null));
+            server.Uploaded(token);
         }
-        finally
+        m.CreateRoomOk -= created;
+        m.HardDisconnect();
+        OptionsStorage.PlayerName = "Alice";
+        Host.Execute("click MultiPlayerButton");
+        Assert.True(Until(() => Host.ScreenText().Contains("Room49")));
+        Assert.DoesNotContain("Room50", Host.ScreenText());
+        using (var carol = new MultiplayerTests.Peer(server.Port, "Carol"))
         {
-            server.Stop();
+            // Carol's room, listed first from now on, moves Room49 onto the next page as well.
+            server.Uploaded(carol.CreateRoom("Room", null, false));
+            Host.Execute("select OnlineList/Scrollbar 1");
+            Assert.True(Until(() => Host.ScreenText().Contains("Room50")));
+            Run("select OnlineList/Scrollbar 0", "select OnlineList/Scrollbar 1");
+            Assert.True(Until(() => Host.ScreenText().Contains("Room99")));
+            // The same in the search results, sorted by name: Room! comes second.
+            Run("click SearchButton", "type Input Room");
+            Assert.True(Until(() => Host.ScreenText().Contains("Room48")));
+            server.Uploaded(carol.CreateRoom("Room!", null, false));
+            Run("select Scrollbar 1");
+            Assert.True(Until(() => Host.ScreenText().Contains("Room97")));
+            Run("select Scrollbar 0", "select Scrollbar 1");
+            Assert.True(Until(() => Host.ScreenText().Contains("Room99")));
         }
+        m.HardDisconnect();
     }
 
     [Fact]
@@ -199,55 +202,39 @@ public class MenuTests : IDisposable
     {
         foreach (string world in new[] { "A", "B" })
             new DirectoryInfo(Path.Combine(Application.streamingAssetsPath, "Maps", "1")).CopyTo(new DirectoryInfo(SavePath(world)), new[] { ".mcr", ".dat" });
-        var server = new Server(12530, new Uri(Constants.WorldUploadURL).Port, Path.Combine(_data, "server"));
-        server.Start();
-        try
-        {
-            OptionsStorage.PlayerName = "Alice";
-            Host.Execute("click MultiPlayerButton");
-            Assert.True(Until(() => Host.ScreenText().Contains("CreateRoomButton")));
-            string shown = Regex.Match(Run("click CreateRoomButton"), "SelectRoomBtn\\s+Label: \"(\\w)\"").Groups[1].Value;
-            string other = shown == "A" ? "B" : "A";
-            string screen = Run("click CancelButton", "click CancelButton", "click SinglePlayerButton", "wait 0.5");
-            Run("click " + (screen.IndexOf("\"" + other + "\"") < screen.IndexOf("\"" + shown + "\"") ? "00000" : "00001") + "/UploadOnlineButton");
-            Assert.True(Until(() => Host.ScreenText().Contains("SelectRoomBtn")));
-            Assert.Matches("SelectRoomBtn\\s+Label: \"" + other + "\"", Host.ScreenText());
-            Multiplayer.Instance.HardDisconnect();
-        }
-        finally
-        {
-            server.Stop();
-        }
+        StartServer();
+        OptionsStorage.PlayerName = "Alice";
+        Host.Execute("click MultiPlayerButton");
+        Assert.True(Until(() => Host.ScreenText().Contains("CreateRoomButton")));
+        string shown = Regex.Match(Run("click CreateRoomButton"), "SelectRoomBtn\\s+Label: \"(\\w)\"").Groups[1].Value;
+        string other = shown == "A" ? "B" : "A";
+        string screen = Run("click CancelButton", "click CancelButton", "click SinglePlayerButton", "wait 0.5");
+        Run("click " + (screen.IndexOf("\"" + other + "\"") < screen.IndexOf("\"" + shown + "\"") ? "00000" : "00001") + "/UploadOnlineButton");
+        Assert.True(Until(() => Host.ScreenText().Contains("SelectRoomBtn")));
+        Assert.Matches("SelectRoomBtn\\s+Label: \"" + other + "\"", Host.ScreenText());
+        Multiplayer.Instance.HardDisconnect();
     }
 
     [Fact]
     public void AJoinedRoomLoadsItsDownloadedWorldNotTheWorldOfADeclinedOverwrite()
     {
         new DirectoryInfo(Path.Combine(Application.streamingAssetsPath, "Maps", "1")).CopyTo(new DirectoryInfo(SavePath("A")), new[] { ".mcr", ".dat" });
-        var server = new Server(12530, new Uri(Constants.WorldUploadURL).Port, Path.Combine(_data, "server"));
-        server.Start();
-        try
+        var server = StartServer();
+        using (var carol = new MultiplayerTests.Peer(server.Port, "Carol"))
         {
-            using (var carol = new MultiplayerTests.Peer(server.Port, "Carol"))
-            {
-                // Carol's room with its world on the server, as her upload leaves it.
-                string world = Path.Combine(_data, "server", server.Uploaded(carol.CreateRoom("Castle", null, false)).Id.ToString(), Constants.CompressedWorldName);
-                Directory.CreateDirectory(Path.GetDirectoryName(world));
-                FileHelper.Instance.CompressMap(new DirectoryInfo(SavePath("A"))).MoveTo(world);
-                Run("click SinglePlayerButton", "click NewGameButton", "wait 0.5", "type Input A", "wait 0.5", "click CancelButton", "wait 0.5", "click BackButton");
-                OptionsStorage.PlayerName = "Alice";
-                Host.Execute("click MultiPlayerButton");
-                Assert.True(Until(() => Host.ScreenText().Contains("Castle")));
-                Host.Execute("click OnlineList/Panel/Table/00000");
-                Assert.True(Until(() => EngineLoop.CurrentScene == "Empty"));
-                Assert.StartsWith(Path.Combine(_data, "Downloaded"), Globals.SavedGame.Path.FullName);
-            }
-            Multiplayer.Instance.HardDisconnect();
+            // Carol's room with its world on the server, as her upload leaves it.
+            string world = Path.Combine(_data, "server", server.Uploaded(carol.CreateRoom("Castle", null, false)).Id.ToString(), Constants.CompressedWorldName);
+            Directory.CreateDirectory(Path.GetDirectoryName(world));
+            FileHelper.Instance.CompressMap(new DirectoryInfo(SavePath("A"))).MoveTo(world);
+            Run("click SinglePlayerButton", "click NewGameButton", "wait 0.5", "type Input A", "wait 0.5", "click CancelButton", "wait 0.5", "click BackButton");
+            OptionsStorage.PlayerName = "Alice";
+            Host.Execute("click MultiPlayerButton");
+            Assert.True(Until(() => Host.ScreenText().Contains("Castle")));
+            Host.Execute("click OnlineList/Panel/Table/00000");
+            Assert.True(Until(() => EngineLoop.CurrentScene == "Empty"));
+            Assert.StartsWith(Path.Combine(_data, "Downloaded"), Globals.SavedGame.Path.FullName);
         }
-        finally
-        {
-            server.Stop();
-        }
+        Multiplayer.Instance.HardDisconnect();
     }
 
     private static bool Until(Func<bool> condition)

@@ -71,7 +71,7 @@ public class MultiplayerTests : IDisposable
     }
 
     // Joins as the menu and the game scene do: events held while the map loads.
-    private void JoinAndPlay(string room, string password)
+    private void JoinAndPlay(string room, string password, Action whileLoading = null)
     {
         bool joined = false;
         M.RoomJoined += () => joined = true;
@@ -79,6 +79,8 @@ public class MultiplayerTests : IDisposable
         Assert.True(Until(() => joined));
         M.ProcessEvents = false;
         M.GraphicsInitialized(new Vector3(8, 70, 8), Vector3.one, Vector3.up);
+        if (whileLoading != null)
+            whileLoading();
         M.ProcessEvents = true;
     }
 
@@ -325,20 +327,16 @@ public class MultiplayerTests : IDisposable
     public void APlayerWhoJoinsWhileTheMapLoadsIsSeenOnceItHasLoaded()
     {
         var bob = PeerInRoom("Bob", "Castle");
-        LogIn("Alice");
-        bool joined = false;
-        M.RoomJoined += () => joined = true;
-        M.JoinRoom("Castle", null);
-        Assert.True(Until(() => joined));
-        M.ProcessEvents = false;
-        M.GraphicsInitialized(new Vector3(8, 70, 8), Vector3.one, Vector3.up);
         var carol = NewPeer("Carol");
-        carol.Send(EventFactory.JoinRoom(carol.Id, "Castle", null));
-        carol.Next<JoinRoomResponseEvent>();
-        carol.Send(EventFactory.GraphicsInited(carol.Id, Vector3.one, Vector3.zero, Vector3.up));
-        bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Id == carol.Id);
-        Frames(0.5f);
-        M.ProcessEvents = true;
+        LogIn("Alice");
+        JoinAndPlay("Castle", null, () =>
+        {
+            carol.Send(EventFactory.JoinRoom(carol.Id, "Castle", null));
+            carol.Next<JoinRoomResponseEvent>();
+            carol.Send(EventFactory.GraphicsInited(carol.Id, Vector3.one, Vector3.zero, Vector3.up));
+            bob.Next<PlayerJoinedRoomEvent>(e => e.Player.Id == carol.Id);
+            Frames(0.5f);
+        });
         Assert.True(Until(() => M.Enemies.ContainsKey(carol.Id) && M.Enemies.ContainsKey(bob.Id)));
     }
 
