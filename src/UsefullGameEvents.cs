@@ -7,17 +7,17 @@ public class UsefullGameEvents
     /// </summary>
     public static readonly List<byte> Events = new List<byte>()
     {
-        1,
-        10,
-        12,
-        14,
-        18,
-        24,
-        27,
-        30,
-        34,
-        37,
-        51
+        EventType.LOGIN_REQUEST,
+        EventType.CHAT,
+        EventType.CREATE_ROOM_REQUEST,
+        EventType.JOIN_ROOM_REQUEST,
+        EventType.GRAPHICS_INITED_REQUEST,
+        EventType.PLAYER_MOVE_REQUEST,
+        EventType.PLAYER_ACTION_REQUEST,
+        EventType.BLOCK_TYPE_REQUEST,
+        EventType.LIKE_REQUEST,
+        EventType.DISLIKE_REQUEST,
+        EventType.REPORT_ABUSE_REQUEST
     };
 
     public static bool Contains(GameEvent gameEvent)
