@@ -14,7 +14,7 @@ public class CubeCursor : MonoBehaviour
     public Material CubeCursorMaterial;
     private MeshRenderer _meshRenderer;
 
-    private int _x;
+    private int _frame;
 
     public bool Enabled
     {
@@ -33,9 +33,9 @@ public class CubeCursor : MonoBehaviour
         {
             // Reading material gives this renderer its own material instance, so offsets do not
             // change the shared asset.
-            _meshRenderer.material.mainTextureOffset = new Vector2(SpriteStep * _x++, 0);
-            if (_x > SpriteCount - 1)
-                _x = 0;
+            _meshRenderer.material.mainTextureOffset = new Vector2(SpriteStep * _frame++, 0);
+            if (_frame > SpriteCount - 1)
+                _frame = 0;
             yield return new WaitForSeconds(time);
         }
     }
@@ -44,7 +44,7 @@ public class CubeCursor : MonoBehaviour
     {
         Enabled = false;
         StopAllCoroutines();
-        _x = 0;
+        _frame = 0;
     }
 
     public void Show(bool @break, float breakTime)
@@ -55,11 +55,11 @@ public class CubeCursor : MonoBehaviour
             // Restarts the animation from frame zero so a new break does not continue an earlier
             // one.
             StopAllCoroutines();
-            _x = 0;
+            _frame = 0;
             _meshRenderer.material = BreakCursorMaterial;
             // Ten frames over breakTime, e.g. breakTime 2 gives 0.2 s per frame; the string name
             // matches the Animate method.
-            StartCoroutine(AnimateName, breakTime/10);
+            StartCoroutine(AnimateName, breakTime/SpriteCount);
         }
         else
         {
