@@ -42,7 +42,7 @@ public class PlayerDebug : MonoBehaviour {
 			
 			Vector2i coords = FileBase.GetFileCoords (new Vector2i (_player.Chunk.Position.X, _player.Chunk.Position.Z));
 			_label.text = string.Format ("Pos: {0}, {1}, {2}, time: {3}\r\nChnk:{4},{5}, fl:{6},{7}",
-				_player.Position3i.x, _player.Position3i.y, _player.Position3i.z, ((System.DateTime)TimeController.Instance.Now).ToShortTimeString(),
+				_player.Position3i.x, _player.Position3i.y, _player.Position3i.z, TimeController.Instance.Now.ToShortTimeString(),
 				_player.Chunk.Position.X, _player.Chunk.Position.Z, coords.X, coords.Z);
 			
 			_oldPos = _player.Position3i;
