@@ -1388,8 +1388,8 @@ public class Game : MonoBehaviour
         Player.Model.ItemGo.BuildAnimation(true);
         // PerformActionOnBlock returning true means the block consumed the action (for example a
         // door or chest), and item placement is skipped.
-        bool flag = !Map.PerformActionOnBlock(buildDirection);
-        if (!flag)
+        bool canPlaceItem = !Map.PerformActionOnBlock(buildDirection);
+        if (!canPlaceItem)
         {
             return;
         }
