@@ -1311,12 +1311,12 @@ public class Game : MonoBehaviour
     {
         Entity target = null;
 
-        Vector3 vec = buildDirection.origin;
-        Vector3 nvec = buildDirection.direction;
+        Vector3 origin = buildDirection.origin;
+        Vector3 direction = buildDirection.direction;
         float distance = Globals.InteractionDistance;
         // The search box is the player's box swept along the full reach and grown by one block on
         // each side, so entities at the edge of reach are still tested.
-        var entities = Map.GetEntitiesWithinAABBExcludingEntity(Player, Player.BoundingBox.AddCoord(nvec.x * distance, nvec.y * distance, nvec.z * distance).Expand(1f, 1f, 1f));
+        var entities = Map.GetEntitiesWithinAABBExcludingEntity(Player, Player.BoundingBox.AddCoord(direction.x * distance, direction.y * distance, direction.z * distance).Expand(1f, 1f, 1f));
 
         for (int i = 0; i < entities.Count; i++)
         {
@@ -1329,7 +1329,7 @@ public class Game : MonoBehaviour
             var entityBorder = entity.CollisionBorderSize;
             AABB entityAABB = entity.BoundingBox.Expand(entityBorder, entityBorder, entityBorder);
 
-            if (entityAABB.IsVec3Inside(vec))
+            if (entityAABB.IsVec3Inside(origin))
             {
                 if (0.0D <= (double)distance)
                 {
