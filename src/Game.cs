@@ -1331,7 +1331,7 @@ public class Game : MonoBehaviour
 
             if (entityAABB.IsVec3Inside(origin))
             {
-                if (0.0D <= (double)distance)
+                if (0f <= distance)
                 {
                     target = entity;
                     distance = 0.0f;
@@ -1343,12 +1343,12 @@ public class Game : MonoBehaviour
 
                 // Skips misses (MaxValue) and hits no closer than the current best, so the closest
                 // entity wins.
-                if (!(result < float.MaxValue) || !(result < (double)distance))
+                if (!(result < float.MaxValue) || !(result < distance))
                 {
                     continue;
                 }
                 target = entity;
-                distance = (float)result;
+                distance = result;
             }
         }
         return target;
