@@ -840,16 +840,16 @@ public class Game : MonoBehaviour
                 Logger.LogException(new Exception(string.Format(@"Problem with saving screenshot: /r/n screenshotFile: {0} /r/n screenshotTempFile: {1}", screenshotFile, screenshotTempFile), ex));
             }
 
-            var list = new System.Collections.Generic.List<Chunk>();
+            var toSave = new System.Collections.Generic.List<Chunk>();
             if (Globals.IsSurvival || Globals.MapType == MapType.Saved)
             {
                 Chunk chunk;
-                var map = Map.Chunks;
-                for (int i = 0, iLength = map.GetLength(0); i < iLength; i++)
+                var chunks = Map.Chunks;
+                for (int i = 0, iLength = chunks.GetLength(0); i < iLength; i++)
                 {
-                    for (int j = 0, jLength = map.GetLength(1); j < jLength; j++)
+                    for (int j = 0, jLength = chunks.GetLength(1); j < jLength; j++)
                     {
-                        chunk = map[i, j];
+                        chunk = chunks[i, j];
                         // Only chunks that changed or hold entities or tile entities are written;
                         // null and stub chunks never are.
                         if (chunk == null || (!chunk.WasChanged && chunk.Entities.Count <= 0 && chunk.TileEntities.Count <= 0)
@@ -857,7 +857,7 @@ public class Game : MonoBehaviour
                         {
                             continue;
                         }
-                        list.Add(chunk);
+                        toSave.Add(chunk);
                     }
                 }
             }
@@ -865,10 +865,10 @@ public class Game : MonoBehaviour
             {
                 // Unsaved generated worlds write every chunk once and from then on load as saved
                 // maps.
-                list = Map.ToList();
+                toSave = Map.ToList();
                 Globals.MapType = MapType.Saved;
             }
-            FileProcessor.Instance.Save(list);
+            FileProcessor.Instance.Save(toSave);
             // Set last so the menu scene cannot activate before the world is fully written.
             _allowLoadScene = true;
         }, ThreadProcessor.Priority.High);
@@ -992,12 +992,12 @@ public class Game : MonoBehaviour
     {
         Mob entityMob;
         Chunk chunk;
-        var map = Map.Chunks;
-        for (int i = 0, iLength = map.GetLength(0); i < iLength; i++)
+        var chunks = Map.Chunks;
+        for (int i = 0, iLength = chunks.GetLength(0); i < iLength; i++)
         {
-            for (int j = 0, jLength = map.GetLength(1); j < jLength; j++)
+            for (int j = 0, jLength = chunks.GetLength(1); j < jLength; j++)
             {
-                chunk = map[i, j];
+                chunk = chunks[i, j];
                 if (chunk == null)
                 {
                     continue;
