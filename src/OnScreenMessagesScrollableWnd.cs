@@ -208,8 +208,8 @@ public class OnScreenMessagesScrollableWnd : OnScreenMessagesWndBase
 	public void Clear()
     {
         // Iterates a copy so MessageInUse can change while messages are cached.
-        var pairs = new List<OnScreenMessage>(MessageInUse.Values);
-        foreach (var message in pairs)
+        var messages = new List<OnScreenMessage>(MessageInUse.Values);
+        foreach (var message in messages)
         {
             CacheChatMessage(message);
         }
