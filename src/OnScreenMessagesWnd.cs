@@ -78,12 +78,11 @@ public class OnScreenMessagesWnd : OnScreenMessagesWndBase
         base.SetEnabled(value);
         foreach (var msg in MessageInUse.Values)
         {
-            // The loop variable is copied so that each delayed callback caches its own message. The
+            // Each delayed callback caches its own message. The
             // timer runs on the message, so hiding or recycling the message stops it.
-            var msg1 = msg;
-            msg1.Enabled = value;
+            msg.Enabled = value;
             if (value)
-                msg1.DelayedStart(() => CacheChatMessage(msg1), _showTimeInSecs);
+                msg.DelayedStart(() => CacheChatMessage(msg), _showTimeInSecs);
         }
 
         if (value)
