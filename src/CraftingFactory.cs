@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Enums;
 
 /// <summary>
 /// The recipes, and crafting from the player's inventory.
@@ -12,12 +13,12 @@ public class CraftingFactory
     {
         AllRecipes = new List<Recipe>
         {
-            Make(ItemSet.Planks, 4, true, 17, 1),
+            Make(ItemSet.Planks, 4, true, (int)BlockType.Trunk, 1),
             Make(ItemSet.Stick, 4, true, ItemSet.Planks, 2),
-            Make(58, 1, true, ItemSet.Planks, 4),
-            Make(54, 1, false, ItemSet.Planks, 8),
-            Make(61, 1, false, 1, 8),
-            new Recipe(new ItemStack(26, 1), false, new ItemStack(ItemSet.Wool, 3), new ItemStack(ItemSet.Planks, 3)),
+            Make((int)Material.CraftingTable, 1, true, ItemSet.Planks, 4),
+            Make((int)Material.Chest, 1, false, ItemSet.Planks, 8),
+            Make((int)Material.Furnace, 1, false, (int)BlockType.Stone, 8),
+            new Recipe(new ItemStack((int)Material.Bed, 1), false, new ItemStack(ItemSet.Wool, 3), new ItemStack(ItemSet.Planks, 3)),
             new Recipe(new ItemStack(ItemSet.Sword, 1), false, new ItemStack(ItemSet.Planks, 2), new ItemStack(ItemSet.Stick, 1)),
             new Recipe(new ItemStack(ItemSet.Pickaxe, 1), false, new ItemStack(ItemSet.Planks, 3), new ItemStack(ItemSet.Stick, 2)),
             Make(ItemSet.Shears, 1, true, ItemSet.IronIngot, 2),
