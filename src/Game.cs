@@ -840,16 +840,16 @@ public class Game : MonoBehaviour
                 Logger.LogException(new Exception(string.Format(@"Problem with saving screenshot: /r/n screenshotFile: {0} /r/n screenshotTempFile: {1}", screenshotFile, screenshotTempFile), ex));
             }
 
-            var list = new System.Collections.Generic.List<Chunk>();
+            var toSave = new System.Collections.Generic.List<Chunk>();
             if (Globals.IsSurvival || Globals.MapType == MapType.Saved)
             {
                 Chunk chunk;
-                var map = Map.Chunks;
-                for (int i = 0, iLength = map.GetLength(0); i < iLength; i++)
+                var chunks = Map.Chunks;
+                for (int i = 0, iLength = chunks.GetLength(0); i < iLength; i++)
                 {
-                    for (int j = 0, jLength = map.GetLength(1); j < jLength; j++)
+                    for (int j = 0, jLength = chunks.GetLength(1); j < jLength; j++)
                     {
-                        chunk = map[i, j];
+                        chunk = chunks[i, j];
                         // Only chunks that changed or hold entities or tile entities are written;
                         // null and stub chunks never are.
                         if (chunk == null || (!chunk.WasChanged && chunk.Entities.Count <= 0 && chunk.TileEntities.Count <= 0)
@@ -857,7 +857,7 @@ public class Game : MonoBehaviour
                         {
                             continue;
                         }
-                        list.Add(chunk);
+                        toSave.Add(chunk);
                     }
                 }
             }
@@ -865,10 +865,10 @@ public class Game : MonoBehaviour
             {
                 // Unsaved generated worlds write every chunk once and from then on load as saved
                 // maps.
-                list = Map.ToList();
+                toSave = Map.ToList();
                 Globals.MapType = MapType.Saved;
             }
-            FileProcessor.Instance.Save(list);
+            FileProcessor.Instance.Save(toSave);
             // Set last so the menu scene cannot activate before the world is fully written.
             _allowLoadScene = true;
         }, ThreadProcessor.Priority.High);
@@ -992,12 +992,12 @@ public class Game : MonoBehaviour
     {
         Mob entityMob;
         Chunk chunk;
-        var map = Map.Chunks;
-        for (int i = 0, iLength = map.GetLength(0); i < iLength; i++)
+        var chunks = Map.Chunks;
+        for (int i = 0, iLength = chunks.GetLength(0); i < iLength; i++)
         {
-            for (int j = 0, jLength = map.GetLength(1); j < jLength; j++)
+            for (int j = 0, jLength = chunks.GetLength(1); j < jLength; j++)
             {
-                chunk = map[i, j];
+                chunk = chunks[i, j];
                 if (chunk == null)
                 {
                     continue;
@@ -1311,12 +1311,12 @@ public class Game : MonoBehaviour
     {
         Entity target = null;
 
-        Vector3 vec = buildDirection.origin;
-        Vector3 nvec = buildDirection.direction;
+        Vector3 origin = buildDirection.origin;
+        Vector3 direction = buildDirection.direction;
         float distance = Globals.InteractionDistance;
         // The search box is the player's box swept along the full reach and grown by one block on
         // each side, so entities at the edge of reach are still tested.
-        var entities = Map.GetEntitiesWithinAABBExcludingEntity(Player, Player.BoundingBox.AddCoord(nvec.x * distance, nvec.y * distance, nvec.z * distance).Expand(1f, 1f, 1f));
+        var entities = Map.GetEntitiesWithinAABBExcludingEntity(Player, Player.BoundingBox.AddCoord(direction.x * distance, direction.y * distance, direction.z * distance).Expand(1f, 1f, 1f));
 
         for (int i = 0; i < entities.Count; i++)
         {
@@ -1329,9 +1329,9 @@ public class Game : MonoBehaviour
             var entityBorder = entity.CollisionBorderSize;
             AABB entityAABB = entity.BoundingBox.Expand(entityBorder, entityBorder, entityBorder);
 
-            if (entityAABB.IsVec3Inside(vec))
+            if (entityAABB.IsVec3Inside(origin))
             {
-                if (0.0D <= (double)distance)
+                if (0f <= distance)
                 {
                     target = entity;
                     distance = 0.0f;
@@ -1343,12 +1343,12 @@ public class Game : MonoBehaviour
 
                 // Skips misses (MaxValue) and hits no closer than the current best, so the closest
                 // entity wins.
-                if (!(result < float.MaxValue) || !(result < (double)distance))
+                if (!(result < float.MaxValue) || !(result < distance))
                 {
                     continue;
                 }
                 target = entity;
-                distance = (float)result;
+                distance = result;
             }
         }
         return target;
@@ -1388,8 +1388,8 @@ public class Game : MonoBehaviour
         Player.Model.ItemGo.BuildAnimation(true);
         // PerformActionOnBlock returning true means the block consumed the action (for example a
         // door or chest), and item placement is skipped.
-        bool flag = !Map.PerformActionOnBlock(buildDirection);
-        if (!flag)
+        bool canPlaceItem = !Map.PerformActionOnBlock(buildDirection);
+        if (!canPlaceItem)
         {
             return;
         }
