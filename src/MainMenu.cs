@@ -1059,9 +1059,9 @@ public class MainMenu : MonoBehaviour
   {
     if (!OptionsStorage.IsRated)
     {
-      int num = OptionsStorage.GamesStarted + 1;
-      OptionsStorage.GamesStarted = num;
-      if (num >= OptionsStorage.RateUsPeriod)
+      int gamesStarted = OptionsStorage.GamesStarted + 1;
+      OptionsStorage.GamesStarted = gamesStarted;
+      if (gamesStarted >= OptionsStorage.RateUsPeriod)
       {
         OptionsStorage.GamesStarted = 0;
         this.DialogWnd.Closed += new Action<DefaultWnd.Result>(this.RateUsClosed);
@@ -1192,16 +1192,15 @@ public class MainMenu : MonoBehaviour
     Multiplayer.Instance.CheckVersionOk += new Action(this.CheckVersionOk);
     Multiplayer.Instance.CheckVersionFail += new Action<sbyte, string>(this.CheckVersionFail);
     this.SetLoaderState(true, true, (Action) null, 0.4f);
-    Multiplayer instance = Multiplayer.Instance;
     // Connect uses a 2000 timeout; the version check is sent only on success, but ProcessEvents is
     // enabled either way so failures are still delivered.
-    bool flag = instance.Connect("game-server.example", (ushort) 12530, 2000);
-    instance.ProcessEvents = true;
+    bool connected = Multiplayer.Instance.Connect("game-server.example", (ushort) 12530, 2000);
+    Multiplayer.Instance.ProcessEvents = true;
     // A failed connect leaves the loader showing; recovery relies on the ConnectionLost or
     // LoginFail events subscribed above.
-    if (!flag)
+    if (!connected)
       return;
-    instance.CheckVersion("GooglePlay", (byte) 8);
+    Multiplayer.Instance.CheckVersion("GooglePlay", (byte) 8);
   }
 
   private void CheckVersionFail(sbyte errorId, string clientVersion)
