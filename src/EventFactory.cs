@@ -30,7 +30,7 @@ public class EventFactory
 	/// </summary>
 	public static ClientGameEvent Chat(int playerId, string msg)
 	{
-		var ev = new ClientGameEvent(10);
+		var ev = new ClientGameEvent(EventType.CHAT);
 		ev.SetPlayerId(playerId);
 		var bytes = new UTF8Encoding().GetBytes(msg);
 		ev.setData(bytes);

@@ -475,7 +475,7 @@ public class FileHelper : MonoBehaviour
     {
         // Flag 48 is '0' and 0 is the old form, both meaning a regular file; other types are only
         // logged.
-        if (entry.TarHeader.TypeFlag != 48 && entry.TarHeader.TypeFlag != 0)
+        if (entry.TarHeader.TypeFlag != TarHeader.LF_NORMAL && entry.TarHeader.TypeFlag != TarHeader.LF_OLDNORM)
             Debug.LogWarning("Entry type " + (char)entry.TarHeader.TypeFlag + " found!");
 
 		// A non-null message is logged as a warning; only plain entries count as progress.

@@ -1213,11 +1213,11 @@ public class MainMenu : MonoBehaviour
     {
       // -2 is a critical update: either button ends at the main menu. -1 is optional: cancel goes
       // on to log in. Other codes show nothing.
-      case -2:
+      case ResultCodes.CRITICAL_UPDATE_AVAILABLE:
         this.DialogWnd.Closed += new Action<DefaultWnd.Result>(this.CriticalUpdateGameOnClosed);
         this.DialogWnd.Show(updateAvailable, string.IsNullOrEmpty(clientVersion) ? LangResources.Messages.CriticalUpdateAvailable : clientVersion, download, cancel);
         break;
-      case -1:
+      case ResultCodes.UPDATE_AVAILABLE:
         this.DialogWnd.Closed += new Action<DefaultWnd.Result>(this.UpdateGameOnClosed);
         this.DialogWnd.Show(updateAvailable, string.IsNullOrEmpty(clientVersion) ? LangResources.Messages.UpdateAvailable : clientVersion, download, cancel);
         break;

@@ -402,25 +402,25 @@ public class Multiplayer : Client
         RoomsPacket roompack = e.GetRoomsPacket();
         switch (roompack.sortType)
         {
-            case 0:
+            case RoomlistRequest.ROOMLIST_SEARCH_RESULT:
                 _roomsSearch.AddRange(roompack.rooms);
                 _receivedRoomSearchPackets++;
                 if (_receivedRoomSearchPackets == roompack.packetCount || roompack.packetCount == 0)
                     _receivedRoomSearchPackets = 0;
                 break;
-            case 1:
+            case RoomlistRequest.ROOMLIST_TYPE_ACTIVE_PLAYERS:
                 _roomsByPlayerNumber.AddRange(roompack.rooms);
                 _receivedRoomByPlayerNumberPackets++;
                 if (_receivedRoomByPlayerNumberPackets == roompack.packetCount || roompack.packetCount == 0)
                     _receivedRoomByPlayerNumberPackets = 0;
                 break;
-            case 4:
+            case RoomlistRequest.ROOMLIST_TYPE_READONLY:
                 _roomsReadOnly.AddRange(roompack.rooms);
                 _receivedRoomReadOnlyPackets++;
                 if (_receivedRoomReadOnlyPackets == roompack.packetCount || roompack.packetCount == 0)
                     _receivedRoomReadOnlyPackets = 0;
                 break;
-            case 3:
+            case RoomlistRequest.ROOMLIST_TYPE_RATING:
                 _roomsByRating.AddRange(roompack.rooms);
                 _receivedRoomByRatingPackets++;
                 if (_receivedRoomByRatingPackets == roompack.packetCount || roompack.packetCount == 0)
@@ -690,17 +690,17 @@ public class Multiplayer : Client
     {
         switch (errorCode)
         {
-            case -3:
+            case ResultCodes.ERROR_BLACK_LIST_IN_IP:
                 return Errors.ErrorLoginIpBlacklisted;
-            case -4:
+            case ResultCodes.ERROR_BLACK_LIST_IN_DEVID:
                 return Errors.ErrorLoginDeviceIdBlacklisted;
-            case -5:
+            case ResultCodes.ERROR_BAD_WORD:
                 return Errors.ErrorLoginBadWord;
-            case -6:
+            case ResultCodes.ERROR_BAD_LOGIN_NAME:
                 return Errors.ErrorLoginTooLong;
-            case -7:
+            case ResultCodes.ERROR_BLACK_LIST_IN_NAME:
                 return Errors.ErrorLoginNameForbidden;
-            case -8:
+            case ResultCodes.ERROR_NULL_PLAYER_NAME:
                 return Errors.ErrorLoginNullPlayerName;
             case -100:
                 return Errors.ErrorConnection;
