@@ -220,9 +220,7 @@ public class Multiplayer : Client
             throw new InvalidOperationException();
         }
 
-        var actionTypeForPa = (int) actionType;
-
-        ClientGameEvent e = EventFactory.Action(PlayerId, (byte) actionTypeForPa);
+        ClientGameEvent e = EventFactory.Action(PlayerId, (byte) actionType);
         Send(e);
     }
 
@@ -518,7 +516,7 @@ public class Multiplayer : Client
                     }
                     else
                     {
-                        DoLoginFail(e.GetError(), ((LoginResponseEvent) e).Message);
+                        DoLoginFail(e.GetError(), ev.Message);
                     }
                 }
                 break;
@@ -632,7 +630,7 @@ public class Multiplayer : Client
         Login();
     }
 
-    private void OnReconnectionLoginOk(int i)
+    private void OnReconnectionLoginOk(int playerId)
     {
         _reconnecting = false;
         Logger.LogError(Logger.LogComponents.Network, "LoginOk -= OnReconnectionLoginOk");
@@ -641,7 +639,7 @@ public class Multiplayer : Client
         Logger.LogError(Logger.LogComponents.Network, "RoomJoined += OnReconnectionRoomJoined");
         RoomJoined += OnReconnectionRoomJoined;
 
-        PlayerId = i;
+        PlayerId = playerId;
         JoinRoom();
     }
 
