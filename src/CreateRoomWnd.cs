@@ -64,15 +64,15 @@ public class CreateRoomWnd : InputWnd
             }
         }
        
-        BoxCollider savedGames = SavedGamesList.transform.FindChild("Background").GetComponent<BoxCollider>();
-        Vector3 size = savedGames.size;
+        BoxCollider savedGamesCollider = SavedGamesList.transform.FindChild("Background").GetComponent<BoxCollider>();
+        Vector3 size = savedGamesCollider.size;
         // The control height is the cancel sprite height plus the anchor offset converted to local
         // units; dividing by the window scale undoes the tablet halving.
         float guiControlsHeight = SavedGamesCancelButton.GetComponentInChildren<UISprite>().height + SavedGamesCancelButton.GetComponent<UIAnchor>().relativeOffset.y*Tools.NGUIScreenResolution.y/transform.localScale.y;
         float screenHeight = Tools.NGUIScreenResolution.y / transform.localScale.y;
         // The list gets the screen height minus the controls, the label and two big margins.
         float height = screenHeight - guiControlsHeight - Label.height - Tools.BigMargin * 2;
-        savedGames.size = new Vector3(size.x, height , size.z);
+        savedGamesCollider.size = new Vector3(size.x, height , size.z);
         _savedGamesUIPanel = SavedGamesList.GetComponentInChildren<UIPanel>();
         float labelHeight = Label.height;
         // The clip region is centred below the panel origin and spans the full list height.

@@ -235,11 +235,11 @@ public class MultiplayerGame : MonoBehaviour
 		}
 	}
 
-	private void InstanceOnEnemyActioned(PlayerAction obj)
+	private void InstanceOnEnemyActioned(PlayerAction enemyAction)
 	{
 	  Enemy enemy;
-    if (Enemies.TryGetValue(obj.playerId, out enemy))
-			enemy.Action(obj.action);
+    if (Enemies.TryGetValue(enemyAction.playerId, out enemy))
+			enemy.Action(enemyAction.action);
 	}
 
 	private void InstanceOnEnemyMoved(MultiplayerCamera multiplayerCamera)
@@ -314,7 +314,7 @@ public class MultiplayerGame : MonoBehaviour
 		Multiplayer.Instance.SetBlock(cursorPos, blockId, prevBlockId, blockData, prevBlockData);
 	}
 
-	private void MultiplayerOnPopupMessage(string s)
+	private void MultiplayerOnPopupMessage(string message)
 	{
 		// Open menus are closed first so the server message window is on top and receives input.
 		if (GameMenuWnd.IsShowing)
@@ -323,7 +323,7 @@ public class MultiplayerGame : MonoBehaviour
 		if (PlayersListWnd.IsShowing)
 			_hud.PlayersListWnd.Close();
     
-    HUD.Instance.MessageWnd.Show(LangResources.Messages.Warning, s);
+    HUD.Instance.MessageWnd.Show(LangResources.Messages.Warning, message);
     HUD.Instance.MessageWnd.Closed += PopupWndOnClosed;
 		SetControlsState(false);
 		Player.Instance.SetStrafingAndForward(0f, 0f);
@@ -436,7 +436,7 @@ public class MultiplayerGame : MonoBehaviour
 		UserInput.Lock = true;
 	}
 
-	private void UserInputBuild(Ray obj)
+	private void UserInputBuild(Ray ray)
 	{
 		Multiplayer.Instance.ActionPerform(ActionType.Click);
 	}

@@ -146,8 +146,8 @@ public class NetworkWorker : MonoBehaviour
         try
         {
             // Only the first resolved address is tried.
-            string host2 = Dns.GetHostAddresses(_host)[0].ToString();
-            IAsyncResult connResult = socket.BeginConnect(host2, _port, null, null);
+            string address = Dns.GetHostAddresses(_host)[0].ToString();
+            IAsyncResult connResult = socket.BeginConnect(address, _port, null, null);
             // Connection waits at most 5 s whatever the timeout arguments say.
             connResult.AsyncWaitHandle.WaitOne(5000, true); //5 sec waiting
             if (!socket.Connected)
@@ -320,8 +320,8 @@ public class NetworkWorker : MonoBehaviour
                 OnConnectionLost(true);
             }
 
-            bool br = false;
-            while (!br)
+            bool needMoreData = false;
+            while (!needMoreData)
             {
                 // At most 10 events are parsed per frame to keep frames short.
                 for (int i = 0; i < 10; i++)
@@ -345,7 +345,7 @@ public class NetworkWorker : MonoBehaviour
                         }
                         else
                         {
-                            br = true;
+                            needMoreData = true;
                             break;
                         }
                     }
@@ -425,7 +425,7 @@ public class NetworkWorker : MonoBehaviour
                         }
                         else
                         {
-                            br = true;
+                            needMoreData = true;
                             break;
                         }
                     }

@@ -64,9 +64,9 @@ public class OptionWndItem : MonoBehaviour
         
         if(value is Skin)
         {
-            var obj = Value.GetComponent<PlayerIcon>();
+            var icon = Value.GetComponent<PlayerIcon>();
             // The cast through object and byte unboxes the generic value into Skin.
-            obj.Init((Skin)(byte)(object)value);
+            icon.Init((Skin)(byte)(object)value);
         }else if(value is string)
         {
             Value.GetComponent<UILabel>().text = value.ToString();
@@ -79,8 +79,8 @@ public class OptionWndItem : MonoBehaviour
         }
         else if (value is bool)
         {
-            var flag = Convert.ToBoolean(value);
-            Value.GetComponent<UILabel>().text = flag ? Language.Get("OptionWndItem_ENABLED") : Language.Get("OptionWndItem_DISABLED");
+            var isOn = Convert.ToBoolean(value);
+            Value.GetComponent<UILabel>().text = isOn ? Language.Get("OptionWndItem_ENABLED") : Language.Get("OptionWndItem_DISABLED");
         }
         else
         {

@@ -130,10 +130,10 @@ public class SkinListWnd : MonoBehaviour
 		OnClosed(Result.SelectSkin);
 	}
 
-	private void OnClosed(Result selectSkin)
+	private void OnClosed(Result result)
 	{
 		Audio.PlayButtonClick();
 		Action<Result> handler = Closed;
-		if (handler != null) handler(selectSkin);
+		if (handler != null) handler(result);
 	}
 }
