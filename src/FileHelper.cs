@@ -452,10 +452,10 @@ public class FileHelper : MonoBehaviour
         try
         {
             wresp = wr.GetResponse();
-            Stream stream2 = wresp.GetResponseStream();
-            StreamReader reader2 = new StreamReader(stream2);
-            string s = reader2.ReadToEnd();
-            Debug.Log(string.Format("File uploaded, server response is: {0}", s));
+            Stream responseStream = wresp.GetResponseStream();
+            StreamReader responseReader = new StreamReader(responseStream);
+            string response = responseReader.ReadToEnd();
+            Debug.Log(string.Format("File uploaded, server response is: {0}", response));
 			OnFileUploadOk();
         }
         catch (Exception)

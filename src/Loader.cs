@@ -9,12 +9,12 @@ public class Loader : MonoBehaviour
 	private const string AnimateName = "Animate";
 
 	public int SpriteCount = 12;
-	private UISprite _texture;
-	private int _x;
+	private UISprite _sprite;
+	private int _frame;
 
 	private void Awake()
 	{
-		_texture = transform.GetComponentInChildren<UISprite>();
+		_sprite = transform.GetComponentInChildren<UISprite>();
 	}
 
 	private void OnEnable()
@@ -57,9 +57,9 @@ public class Loader : MonoBehaviour
 		int stepDegree = 360/SpriteCount;
 		while (true)
 		{
-			_texture.transform.localRotation = Quaternion.Euler(0f, 0f, -((_x++)*stepDegree));
-			if (_x > SpriteCount - 1)
-				_x = 0;
+			_sprite.transform.localRotation = Quaternion.Euler(0f, 0f, -((_frame++)*stepDegree));
+			if (_frame > SpriteCount - 1)
+				_frame = 0;
 			yield return new WaitForSeconds(0.1f);
 		}
 	}
