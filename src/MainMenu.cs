@@ -68,9 +68,9 @@ public class MainMenu : MonoBehaviour
     {
       // Windows are created on first use and kept; Unity's null check also recreates one after it
       // is destroyed.
-      if ((UnityEngine.Object) this._singlePlayerWnd == (UnityEngine.Object) null)
+      if (this._singlePlayerWnd == null)
       {
-        this._singlePlayerWnd = (SinglePlayerWnd) UnityEngine.Object.Instantiate((UnityEngine.Object) this.SinglePlayerWndPrefab);
+        this._singlePlayerWnd = (SinglePlayerWnd) UnityEngine.Object.Instantiate(this.SinglePlayerWndPrefab);
         this._singlePlayerWnd.transform.parent = this.transform.parent;
         this._singlePlayerWnd.transform.localScale = Vector3.one;
         this._singlePlayerWnd.Closed += new Action<SinglePlayerWnd.Result>(this.SinglePlayerWndOnClosed);
@@ -83,7 +83,7 @@ public class MainMenu : MonoBehaviour
   {
     get
     {
-      if ((UnityEngine.Object) this._newGameWnd == (UnityEngine.Object) null)
+      if (this._newGameWnd == null)
       {
         this._newGameWnd = NGUITools.AddChild(this.transform.parent.gameObject, this.NewGameWndPrefab.gameObject).GetComponent<NewGameWnd>();
         this._newGameWnd.Closed += new Action<DefaultWnd.Result, string>(this.NewGameWndOnClosed);
@@ -96,7 +96,7 @@ public class MainMenu : MonoBehaviour
   {
     get
     {
-      if ((UnityEngine.Object) this._onlineHelpWnd != (UnityEngine.Object) null)
+      if (this._onlineHelpWnd != null)
         return this._onlineHelpWnd;
       this._onlineHelpWnd = NGUITools.AddChild(this.gameObject, this.OnlineHelpWndPrefab.gameObject).GetComponent<OnlineHelpWnd>();
       this._onlineHelpWnd.Closed += new Action(this.OnlineHelpWndOnClosed);
@@ -108,9 +108,9 @@ public class MainMenu : MonoBehaviour
   {
     get
     {
-      if ((UnityEngine.Object) this._multiPlayerWnd == (UnityEngine.Object) null)
+      if (this._multiPlayerWnd == null)
       {
-        this._multiPlayerWnd = (MultiPlayerWnd) UnityEngine.Object.Instantiate((UnityEngine.Object) this.MultiPlayerWndPrefab);
+        this._multiPlayerWnd = (MultiPlayerWnd) UnityEngine.Object.Instantiate(this.MultiPlayerWndPrefab);
         this._multiPlayerWnd.transform.parent = this.transform.parent;
         this._multiPlayerWnd.transform.localScale = Vector3.one;
         this._multiPlayerWnd.Closed += new Action<MultiPlayerWnd.Result>(this.MultiPlayerWndOnClosed);
@@ -124,7 +124,7 @@ public class MainMenu : MonoBehaviour
   {
     get
     {
-      if ((UnityEngine.Object) this._createRoomWnd == (UnityEngine.Object) null)
+      if (this._createRoomWnd == null)
       {
         this._createRoomWnd = NGUITools.AddChild(this.transform.parent.gameObject, this.CreateRoomWndPrefab.gameObject).GetComponent<CreateRoomWnd>();
         this._createRoomWnd.Closed += new Action<DefaultWnd.Result, string>(this.CreateRoomWndOnClosed);
@@ -137,9 +137,9 @@ public class MainMenu : MonoBehaviour
   {
     get
     {
-      if ((UnityEngine.Object) this._inputWnd == (UnityEngine.Object) null)
+      if (this._inputWnd == null)
       {
-        this._inputWnd = (InputWnd) UnityEngine.Object.Instantiate((UnityEngine.Object) this.InputWndPrefab);
+        this._inputWnd = (InputWnd) UnityEngine.Object.Instantiate(this.InputWndPrefab);
         this._inputWnd.transform.parent = this.transform.parent;
         this._inputWnd.transform.localScale = Vector3.one;
         // Local position is set to one, not zero, which puts the window a unit off the parent
@@ -154,7 +154,7 @@ public class MainMenu : MonoBehaviour
   {
     get
     {
-      if ((UnityEngine.Object) this._messageWnd == (UnityEngine.Object) null)
+      if (this._messageWnd == null)
         this._messageWnd = NGUITools.AddChild(this.gameObject, this.MessageWndPrefab.gameObject).GetComponent<MessageWnd>();
       return this._messageWnd;
     }
@@ -164,9 +164,9 @@ public class MainMenu : MonoBehaviour
   {
     get
     {
-      if ((UnityEngine.Object) this._dialogWnd == (UnityEngine.Object) null)
+      if (this._dialogWnd == null)
       {
-        this._dialogWnd = (DialogWnd) UnityEngine.Object.Instantiate((UnityEngine.Object) this.DialogWndPrefab);
+        this._dialogWnd = (DialogWnd) UnityEngine.Object.Instantiate(this.DialogWndPrefab);
         this._dialogWnd.transform.parent = this.transform.parent;
         this._dialogWnd.transform.localScale = Vector3.one;
       }
@@ -178,9 +178,9 @@ public class MainMenu : MonoBehaviour
   {
     get
     {
-      if ((UnityEngine.Object) this._searchWnd == (UnityEngine.Object) null)
+      if (this._searchWnd == null)
       {
-        this._searchWnd = (SearchWnd) UnityEngine.Object.Instantiate((UnityEngine.Object) this.SearchWndPrefab);
+        this._searchWnd = (SearchWnd) UnityEngine.Object.Instantiate(this.SearchWndPrefab);
         this._searchWnd.transform.parent = this.transform.parent;
         this._searchWnd.transform.localScale = Vector3.one;
         this._searchWnd.ItemSelected += new Action<RoomPack>(this.MultiPlayerWndOnRoomSelected);
@@ -194,9 +194,9 @@ public class MainMenu : MonoBehaviour
   {
     get
     {
-      if ((UnityEngine.Object) this._optionsWnd == (UnityEngine.Object) null)
+      if (this._optionsWnd == null)
       {
-        this._optionsWnd = (OptionsWnd) UnityEngine.Object.Instantiate((UnityEngine.Object) this.OptionsWndPrefab);
+        this._optionsWnd = (OptionsWnd) UnityEngine.Object.Instantiate(this.OptionsWndPrefab);
         this._optionsWnd.transform.parent = this.transform.parent;
         this._optionsWnd.transform.localScale = Vector3.one;
         this._optionsWnd.Closed += new Action(this.OptionsWndOnClosed);
@@ -211,7 +211,7 @@ public class MainMenu : MonoBehaviour
   {
     get
     {
-      if ((UnityEngine.Object) this._loader == (UnityEngine.Object) null)
+      if (this._loader == null)
         this._loader = NGUITools.AddChild(this.gameObject, this.LoaderPrefab.gameObject).GetComponent<Loader>();
       return this._loader;
     }
@@ -240,8 +240,8 @@ public class MainMenu : MonoBehaviour
     // Starts fully faded out, keeping the colours read from the tween as its two ends.
     this.SetFadeSpriteState(false, 0.4f, (Action) null);
     // The progress bar is created once and reused across scenes.
-    if ((UnityEngine.Object) ProgressBar.Instance == (UnityEngine.Object) null)
-      UnityEngine.Object.Instantiate((UnityEngine.Object) this.ProgressBarPrefab);
+    if (ProgressBar.Instance == null)
+      UnityEngine.Object.Instantiate(this.ProgressBarPrefab);
     this.SinglePlayerButton.Clicked += new Action(this.SinglePlayerButtonOnClick);
     this.MultiPlayerButton.Clicked += new Action(this.MultiPlayerButtonOnClick);
     this.OptionsButton.Clicked += new Action(this.OptionsButtonOnClick);
@@ -257,7 +257,7 @@ public class MainMenu : MonoBehaviour
     Globals.IsMultiplayerMode = false;
     OptionsStorage.LoadPlayerName();
     // Only one ad agent is created; it is found by name in later loads.
-    if ((UnityEngine.Object) GameObject.Find("MmediaAdAgent") == (UnityEngine.Object) null)
+    if (GameObject.Find("MmediaAdAgent") == null)
       UnityEngine.Object.Instantiate(Resources.Load("MmediaAdAgent"));
     MmediaAd.Instance().LoadInterstitialAd(false);
   }
@@ -270,9 +270,9 @@ public class MainMenu : MonoBehaviour
     this.MoreButton.Label.text = Language.Get("MainMenu_MORE");
     this._helpButton.Label.text = Language.Get("OptionsWnd_HELP");
     this._rateUsButton.Label.text = Language.Get("MainMenu_RATE");
-    this.VersionLabel.text = string.Format("{0} {1} ", (object) Language.Get("MainMenu_VERSION"), (object) "2.0");
+    this.VersionLabel.text = string.Format("{0} {1} ", Language.Get("MainMenu_VERSION"), "2.0");
     // ProgressBar may not exist yet at the first call from Awake, which runs before it is created.
-    if (!((UnityEngine.Object) ProgressBar.Instance != (UnityEngine.Object) null))
+    if (!(ProgressBar.Instance != null))
       return;
     ProgressBar.Instance.InitLocalization();
   }
@@ -310,7 +310,7 @@ public class MainMenu : MonoBehaviour
 
   private void OnDestroy()
   {
-    if ((UnityEngine.Object) this._multiPlayerWnd != (UnityEngine.Object) null)
+    if (this._multiPlayerWnd != null)
     {
       this._multiPlayerWnd.Closed -= new Action<MultiPlayerWnd.Result>(this.MultiPlayerWndOnClosed);
       this._multiPlayerWnd.RoomSelected -= new Action<RoomPack>(this.MultiPlayerWndOnRoomSelected);
@@ -354,13 +354,13 @@ public class MainMenu : MonoBehaviour
           Globals.WorldName = worldName;
           // The world path comes from its name, so the same name collides with an existing save
           // and prompts to overwrite.
-          this.SavedGame = new SavedGame(string.Format(Constants.SavePathMap, (object) OptionsStorage.PersistentDataPath, (object) worldName), worldName);
+          this.SavedGame = new SavedGame(string.Format(Constants.SavePathMap, OptionsStorage.PersistentDataPath, worldName), worldName);
           if (this.SavedGame.Exists)
           {
             // The single player window stays disabled until the overwrite dialog closes.
             this.SinglePlayerWnd.Enabled = false;
             this.DialogWnd.Closed += new Action<DefaultWnd.Result>(this.OverwriteRoomDialogWndClosed);
-            this.DialogWnd.Show(LangResources.Messages.OverwriteRoom, string.Format(LangResources.Messages.OverwriteRoomConfirm, (object) worldName));
+            this.DialogWnd.Show(LangResources.Messages.OverwriteRoom, string.Format(LangResources.Messages.OverwriteRoomConfirm, worldName));
             break;
           }
           else
@@ -444,7 +444,7 @@ public class MainMenu : MonoBehaviour
       case global::SinglePlayerWnd.Result.DeleteGame:
         this.SinglePlayerWnd.Enabled = false;
         this.DialogWnd.Closed += new Action<DefaultWnd.Result>(this.RemoveRoomDialogWndClosed);
-        this.DialogWnd.Show(Language.Get("MainMenu_DELETEWORLD"), string.Format(LangResources.Messages.DeleteRoomConfirm, (object) this.SinglePlayerWnd.SelectedItem.Text));
+        this.DialogWnd.Show(Language.Get("MainMenu_DELETEWORLD"), string.Format(LangResources.Messages.DeleteRoomConfirm, this.SinglePlayerWnd.SelectedItem.Text));
         break;
       case global::SinglePlayerWnd.Result.UploadOnline:
         this.SinglePlayerWnd.Enabled = false;
@@ -653,12 +653,12 @@ public class MainMenu : MonoBehaviour
   private IEnumerator CompressAndUploadMapCoroutine(string uploadToken)
   {
     this._progressBar.SetProgress(0, Language.Get("MainMenu_COMPRESSING"));
-    yield return (object) new WaitForEndOfFrame();
+    yield return new WaitForEndOfFrame();
     // Compression runs on the main thread; the end-of-frame waits let the bar show each stage
     // before the blocking work.
     FileInfo gzip = FileHelper.Instance.CompressMap(this.CreateRoomWnd.SelectedItem.GetValue<SavedGame>().Path);
     this._progressBar.SetProgress(5, Language.Get("MainMenu_UPLOADING"));
-    yield return (object) new WaitForEndOfFrame();
+    yield return new WaitForEndOfFrame();
     FileHelper.Instance.UploadMapfile(gzip, uploadToken);
   }
 
@@ -782,18 +782,18 @@ public class MainMenu : MonoBehaviour
     // Unsubscribes first so no more multiplayer events arrive while the windows are torn down.
     this.MultiplayerUnsubscribe();
     this.MultiPlayerWnd.Enabled = false;
-    if ((UnityEngine.Object) this._searchWnd != (UnityEngine.Object) null && this._searchWnd.enabled)
+    if (this._searchWnd != null && this._searchWnd.enabled)
       this._searchWnd.Hide();
-    if ((UnityEngine.Object) this._createRoomWnd != (UnityEngine.Object) null && this._createRoomWnd.enabled)
+    if (this._createRoomWnd != null && this._createRoomWnd.enabled)
       this._createRoomWnd.Hide();
     this.HideProgressBar();
-    if ((UnityEngine.Object) this._inputWnd != (UnityEngine.Object) null && this._inputWnd.enabled)
+    if (this._inputWnd != null && this._inputWnd.enabled)
     {
       this._inputWnd.Hide();
       this._inputWnd.Closed -= new Action<DefaultWnd.Result, string>(this.PlayerNameInputWndOnClosed);
       this._inputWnd.Closed -= new Action<DefaultWnd.Result, string>(this.OnPasswordWndOnClosed);
     }
-    if ((UnityEngine.Object) this._messageWnd != (UnityEngine.Object) null && this._messageWnd.enabled)
+    if (this._messageWnd != null && this._messageWnd.enabled)
     {
       // Only handler links are cleared here, not the window itself, because it is reused for the
       // connection error just below.
@@ -801,7 +801,7 @@ public class MainMenu : MonoBehaviour
       this._messageWnd.Closed -= new Action<DefaultWnd.Result>(this.CriticalUpdateGameOnClosed);
       this._messageWnd.Closed -= new Action<DefaultWnd.Result>(this.ErrorMessageWndOnClosed);
     }
-    if ((UnityEngine.Object) this._dialogWnd != (UnityEngine.Object) null && this._dialogWnd.enabled)
+    if (this._dialogWnd != null && this._dialogWnd.enabled)
     {
       this._dialogWnd.Hide();
       this._dialogWnd.Closed -= new Action<DefaultWnd.Result>(this.UpdateGameOnClosed);
@@ -845,7 +845,7 @@ public class MainMenu : MonoBehaviour
     if (this._loadingProgress < 50)
       this._loadingText = Language.Get("MainMenu_EXTRACTING") + "...";
     else
-      this._loadingText = string.Format("{0} {1}...", (object) Language.Get("MainMenu_LOADING"), (object) Globals.WorldName);
+      this._loadingText = string.Format("{0} {1}...", Language.Get("MainMenu_LOADING"), Globals.WorldName);
   }
 
   private void UpdateGameOnClosed(DefaultWnd.Result btn)
@@ -1067,7 +1067,7 @@ public class MainMenu : MonoBehaviour
         this.DialogWnd.Closed += new Action<DefaultWnd.Result>(this.RateUsClosed);
         // Hiding the main buttons is delayed 0.2 s, apparently so it lands after the dialog opens.
         this.DelayedStart((Action) (() => this.SetMainButtonsState(false)), 0.2f);
-        this.DialogWnd.Show(Language.Get("Game_REVIEWGAME"), string.Format(LangResources.Messages.RateUsMessage, (object) "Worldcraft 2", (object) "Google Play"), Language.Get("Game_REVIEWNOW"), Language.Get("Game_LATER"));
+        this.DialogWnd.Show(Language.Get("Game_REVIEWGAME"), string.Format(LangResources.Messages.RateUsMessage, "Worldcraft 2", "Google Play"), Language.Get("Game_REVIEWNOW"), Language.Get("Game_LATER"));
         return;
       }
     }
@@ -1117,8 +1117,8 @@ public class MainMenu : MonoBehaviour
     // Download completion assigns SavedGame asynchronously, so this polls every 0.1 s until the
     // decompressed map exists before loading the level.
     while (this.SavedGame == null)
-      yield return (object) new WaitForSeconds(0.1f);
-    yield return (object) new WaitForEndOfFrame();
+      yield return new WaitForSeconds(0.1f);
+    yield return new WaitForEndOfFrame();
     this._loadingText = Language.Get("MainMenu_LOADING") + " " + Globals.WorldName + "...";
     this.LoadGameLevel(true);
   }
@@ -1131,7 +1131,7 @@ public class MainMenu : MonoBehaviour
     while (true)
     {
       this._progressBar.SetProgress(this._loadingProgress, this._loadingText);
-      yield return (object) new WaitForSeconds(0.1f);
+      yield return new WaitForSeconds(0.1f);
     }
   }
 
@@ -1270,7 +1270,7 @@ public class MainMenu : MonoBehaviour
   {
     // Does nothing unless the bar exists and is showing; it also aborts any map download in
     // progress.
-    if (!((UnityEngine.Object) this._progressBar != (UnityEngine.Object) null) || !this._progressBar.Enabled)
+    if (!(this._progressBar != null) || !this._progressBar.Enabled)
       return;
     this._progressBar.Enabled = false;
     this._progressBar.Reset();
@@ -1291,19 +1291,19 @@ public class MainMenu : MonoBehaviour
     {
       // Range with ints excludes the maximum, so one of maps 1 to 9 is picked.
       int random = UnityEngine.Random.Range(1, 10);
-      SavedGame streamingAssetsGame = new SavedGame(string.Format("{0}/Maps/{1}/", (object) Application.streamingAssetsPath, (object) random), (string) null);
+      SavedGame streamingAssetsGame = new SavedGame(string.Format("{0}/Maps/{1}/", Application.streamingAssetsPath, random), (string) null);
       // A streaming assets path with a scheme, as inside an Android package, cannot be read with
       // file APIs, so the level and region files are fetched with WWW and written out; otherwise
       // they are copied directly.
       if (streamingAssetsGame.Path.GetFullName().Contains("://"))
       {
         WWW www = new WWW(streamingAssetsGame.LevelFile.GetFullName());
-        yield return (object) www;
+        yield return www;
         if (!this.SavedGame.LevelFile.Directory.Exists)
           this.SavedGame.LevelFile.Directory.Create();
         File.WriteAllBytes(this.SavedGame.LevelFile.FullName, www.bytes);
         www = new WWW(Path.Combine(streamingAssetsGame.RegionDirectory.GetFullName(), "r.0.0.mcr"));
-        yield return (object) www;
+        yield return www;
         if (!this.SavedGame.RegionDirectory.Exists)
           this.SavedGame.RegionDirectory.Create();
         File.WriteAllBytes(Path.Combine(this.SavedGame.RegionDirectory.FullName, "r.0.0.mcr"), www.bytes);
