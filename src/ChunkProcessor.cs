@@ -61,9 +61,9 @@ public class ChunkProcessor : FileBase
 
 		lock (_nbtLoadFileProcessor)
 		{
-			var gegions = GroupCoordsByRegion(coords);
-			var tasks = new List<Chunk>(gegions.Count);
-			foreach (var regionCoords in gegions)
+			var regions = GroupCoordsByRegion(coords);
+			var tasks = new List<Chunk>(regions.Count);
+			foreach (var regionCoords in regions)
 			{
 				Vector2i fileCoord = regionCoords.Key;
 				// The shared event keeps a load from overlapping a save: WaitOne takes it and resets it in
@@ -411,8 +411,8 @@ public class ChunkProcessor : FileBase
 			return;
 		lock (_nbtSaveFileProcessor)
 		{
-			Dictionary<Vector2i, Chunk[]> gegions = GroupChunksByRegion(chunks);
-			foreach (var regionCoords in gegions)
+			Dictionary<Vector2i, Chunk[]> regions = GroupChunksByRegion(chunks);
+			foreach (var regionCoords in regions)
 			{
 				Vector2i fileCoord = regionCoords.Key;
 				// This waits for an in-progress load or map-size read and takes the event in the same
