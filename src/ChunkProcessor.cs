@@ -62,7 +62,7 @@ public class ChunkProcessor : FileBase
 		lock (_nbtLoadFileProcessor)
 		{
 			var regions = GroupCoordsByRegion(coords);
-			var tasks = new List<Chunk>(regions.Count);
+			var loadedChunks = new List<Chunk>(regions.Count);
 			foreach (var regionCoords in regions)
 			{
 				Vector2i fileCoord = regionCoords.Key;
@@ -194,10 +194,10 @@ public class ChunkProcessor : FileBase
 												var count = tag.Query<NbtByte>("//Count").Value;
 												// Item ids are narrowed to a byte, so ids above 255
 												// wrap around.
-												var index = (byte) tag.Query<NbtShort>("//ItemId").Value;
-												var damaged = tag.Query<NbtShort>("//Damage").Value;
+												var itemId = (byte) tag.Query<NbtShort>("//ItemId").Value;
+												var damage = tag.Query<NbtShort>("//Damage").Value;
 												var createTime = tag.Query<NbtLong>("//CreateTime").Value;
-												var itemStack = new ItemStack(index, count, damaged);
+												var itemStack = new ItemStack(itemId, count, damage);
 												((DroppableItem) entity).Initialize(itemStack, false, createTime);
 											}
 										}
@@ -296,7 +296,7 @@ public class ChunkProcessor : FileBase
 						}
 						throw new InvalidOperationException(builder.ToString());
 					}
-					tasks.AddRange(chunksColumn);
+					loadedChunks.AddRange(chunksColumn);
 				}
 				finally
 				{
@@ -304,7 +304,7 @@ public class ChunkProcessor : FileBase
 				}
 			}
 
-			return tasks;
+			return loadedChunks;
 		}
 	}
 
@@ -659,8 +659,8 @@ public class ChunkProcessor : FileBase
 										// Slots are looked up by reference, so an ItemStack instance
 										// that appears in two slots gets the first slot's index for
 										// both.
-										int index1 = Array.IndexOf(furnaceEntity.Contents, cur);
-										itemTags.Add(CreateItemTag((byte) index1, cur));
+										int slotIndex = Array.IndexOf(furnaceEntity.Contents, cur);
+										itemTags.Add(CreateItemTag((byte) slotIndex, cur));
 									}
 									if (itemTags.Count > 0)
 									{
@@ -679,8 +679,8 @@ public class ChunkProcessor : FileBase
 										var cur = chestEntity[slot];
 										if (cur == null)
 											continue;
-										int index1 = Array.IndexOf(chestEntity.Contents, cur);
-										itemTags.Add(CreateItemTag((byte) index1, cur));
+										int slotIndex = Array.IndexOf(chestEntity.Contents, cur);
+										itemTags.Add(CreateItemTag((byte) slotIndex, cur));
 									}
 									if (itemTags.Count > 0)
 									{
@@ -714,14 +714,14 @@ public class ChunkProcessor : FileBase
 	private static NbtCompound CreateItemTag(byte index, ItemStack itemStack)
 	{
 		string tagName = string.Empty;
-		var entityTag2 = new NbtCompound(tagName, new List<NbtTag>
+		var itemTag = new NbtCompound(tagName, new List<NbtTag>
 		                                          	{
 		                                          		new NbtByte("Slot", index),
 		                                          		new NbtShort("id", (short) itemStack.ItemId),
 		                                          		new NbtShort("Damage", itemStack.ItemDurability),
 		                                          		new NbtByte("Count", itemStack.StackSize)
 		                                          	});
-		return entityTag2;
+		return itemTag;
 	}
 
 	private Dictionary<Vector2i, Chunk[]> GroupChunksByRegion(IEnumerable<Chunk> chunks)
