@@ -362,13 +362,12 @@ public class ChunkProcessor : FileBase
 					// Light is packed two values per byte, so the byte for block index i is i/2.
 					// Example: index 2309 reads byte 1154.
 					int dataIndex = index >> 1;
-					// Despite its name, this flag is true for odd indexes. Odd indexes take the
-					// high nibble and even ones the low nibble, and the save loop must keep the
-					// same pairing.
-					bool isDataEven = (index % 2) == 1;
+					// This flag is true for odd indexes. Odd indexes take the high nibble and
+					// even ones the low nibble, and the save loop must keep the same pairing.
+					bool isHighNibble = (index % 2) == 1;
 					byte skyLight = skyLights.Value[dataIndex];
 					byte blockLight = blockLights.Value[dataIndex];
-					if (isDataEven)
+					if (isHighNibble)
 					{
 						skyLight >>= 4;
 						blockLight >>= 4;
