@@ -294,13 +294,13 @@ public class MapOptimizer : MonoBehaviour
         oldLookBounds.GetVectorsIntoList(ref _chunkletBoundsList);
         for (int i = 0; i < _chunkletBoundsList.Count; i++)
         {
-            var chunklets = _chunkletBoundsList[i];
+            var chunkletPos = _chunkletBoundsList[i];
             total++;
-            if (_map.GetChunkletData(chunklets).IsSolid)
+            if (_map.GetChunkletData(chunkletPos).IsSolid)
                 solids++;
-            if (_map.GetChunkletData(chunklets).IsEmpty)
+            if (_map.GetChunkletData(chunkletPos).IsEmpty)
                 empties++;
-            if (_map.GetChunkletData(chunklets).IsSurroundedBySolids)
+            if (_map.GetChunkletData(chunkletPos).IsSurroundedBySolids)
                 surrBySolids++;
         }
 
@@ -469,8 +469,8 @@ public class MapOptimizer : MonoBehaviour
                 if (!lookBounds.Contains(surrounding))
                     continue;
 
-                var chuklet = _map.GetChunkletData(surrounding);
-                if (!IsInCameraFrustrum(chuklet.Bounds.Bounds))
+                var chunklet = _map.GetChunkletData(surrounding);
+                if (!IsInCameraFrustrum(chunklet.Bounds.Bounds))
                     continue;
 
                 yield return surrounding;
