@@ -781,13 +781,13 @@ public class MapOptimizer : MonoBehaviour
             for (int j = -i; j < i; j++)
             {
                 // Loop variables are copied so each queued lambda captures its own values.
-                int i1 = i;
-                int j1 = j;
-                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(i1, j1), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
-                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(-i1, -j1), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
+                int ring = i;
+                int offset = j;
+                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(ring, offset), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
+                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(-ring, -offset), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
 
-                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(j1, -i1), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
-                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(-j1, i1), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
+                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(offset, -ring), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
+                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(-offset, ring), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
             }
         }
     }
