@@ -632,7 +632,6 @@ public class MapOptimizer : MonoBehaviour
                 // Send to low thread unload chunks
                 ThreadProcessor.AddTask(() =>
                 {
-                    var count = 0;
                     if (!Globals.IsMultiplayerMode)
                         ChunkProvider.SaveChunks(resizeMap.Old);
                     for (int i = 0; i < resizeMap.Old.Count; i++)
@@ -641,7 +640,6 @@ public class MapOptimizer : MonoBehaviour
                         if (chunk != null)
                         {
                             chunk.Dispose();
-                            count++;
                         }
                     }
                 }, ThreadPriority.BelowNormal);
