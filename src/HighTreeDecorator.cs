@@ -70,8 +70,8 @@ public class HighTreeDecorator : IDecorator
 	    for (int currY = blockY; currY <= blockY + trunkLength; currY++)
 	    {
 	        BlockData newBlock = new BlockData(_trunk) { SkyLight = 1, BlockLight = 1 };
-	        Vector3i chunkChords = Chunk.ToLocalPosition(blockX, currY, blockZ);
-	        _blocks[chunkChords.z + (chunkChords.y << 4) + (chunkChords.x << 11)] = newBlock;
+	        Vector3i trunkPos = Chunk.ToLocalPosition(blockX, currY, blockZ);
+	        _blocks[trunkPos.z + (trunkPos.y << 4) + (trunkPos.x << 11)] = newBlock;
 	    }
 
 	    BlockData block = new BlockData(_leaves) { SkyLight = 1, BlockLight = 1 };
@@ -94,19 +94,19 @@ public class HighTreeDecorator : IDecorator
 
 	private void CreateSquareLeaves(int blockX, int blockY, int blockZ, int radius, int trunkLength)
 	{
-		int trig = 0;
+		int layerCount = 0;
 		// Leaves fill downward from just under the top to a third of the trunk height; radius
 		// shrinks every third layer in the lower part and grows in the upper part.
 		for (int y = blockY + trunkLength - 1; y > blockY + (trunkLength / 3); --y)
 		{
-			var tmpY = y << 4;
+			var arrayY = y << 4;
 		    for (int x = blockX - radius; x <= blockX + radius; x++)
 		    {
-		        var tempX = x << 11;
+		        var arrayX = x << 11;
 		        for (int z = blockZ - radius; z <= blockZ + radius; z++)
 		        {
-                    Vector3i localPos_ = Chunk.ToLocalPosition(x, 0, z);
-                    int index = z + tmpY + tempX;
+                    Vector3i columnPos = Chunk.ToLocalPosition(x, 0, z);
+                    int index = z + arrayY + arrayX;
 		        	// Existing blocks, including the trunk, are never overwritten.
 		        	if (_blocks[index].IsEmpty == false)
 		        	{
@@ -116,31 +116,31 @@ public class HighTreeDecorator : IDecorator
 		            BlockData block = new BlockData(_leaves) { SkyLight = 1, BlockLight = 1 };
 		            _blocks[index] = block;
 
-					int tmpZ_ = _heights[localPos_.x][localPos_.z];
-					if (y >= tmpZ_)
+					int columnHeight = _heights[columnPos.x][columnPos.z];
+					if (y >= columnHeight)
 					{
-						tempX = localPos_.x << 11;
-		                for (int h = tmpZ_; h < y; h++)
+						arrayX = columnPos.x << 11;
+		                for (int h = columnHeight; h < y; h++)
 		                {
 		                    // Blocks under a new highest leaf lose sky light, then the height map
 		                    // moves up.
-		                    _blocks[(localPos_.z + (h << 4) + tempX)].SkyLight = 0;
+		                    _blocks[(columnPos.z + (h << 4) + arrayX)].SkyLight = 0;
 		                }
 
-		                _heights[localPos_.x][localPos_.z] = (byte) (y + 1);
+		                _heights[columnPos.x][columnPos.z] = (byte) (y + 1);
 		            }
 		        }	
 		    }
 			if (y < blockY + ((2 * trunkLength) / 3))
 			{
-				if(++trig%3 == 0)
+				if(++layerCount%3 == 0)
 				{
 					--radius;
 				}
 			}
 			else
 			{
-				if (++trig % 3 == 0)
+				if (++layerCount % 3 == 0)
 				{
 					++radius;
 				}
@@ -154,8 +154,8 @@ public class HighTreeDecorator : IDecorator
 	/// </summary>
 	private bool SpaceAboveIsEmpty(int blockX, int blockY, int blockZ, int depthAround, int widthAround, int heightAbove)
 	{
-        BlockData bd = GetBlock(blockX, blockY - 1, blockZ);
-        if (bd.Id == 0 || BiomeGenBase.BiomeList[_biomes[blockX][blockZ]].TopBlock.Id != bd.Id)
+        BlockData ground = GetBlock(blockX, blockY - 1, blockZ);
+        if (ground.Id == 0 || BiomeGenBase.BiomeList[_biomes[blockX][blockZ]].TopBlock.Id != ground.Id)
 		{
 			return false;
 		}
@@ -164,10 +164,10 @@ public class HighTreeDecorator : IDecorator
 		{
 			for (int x = blockX - widthAround; x <= blockX + widthAround; x++)
 			{
-				var xPl = x << 11;
+				var arrayX = x << 11;
 				for (int y = blockY + 1; y < blockY + heightAbove; y++)
 				{
-					var blockData = _blocks[z + (y << 4) + xPl];
+					var blockData = _blocks[z + (y << 4) + arrayX];
 					if (!blockData.IsEmpty && blockData.Block != _leaves && blockData.Block != _trunk)
 					{
 						return false;
