@@ -33,17 +33,17 @@ public class FlatTerrainGenerator : ITerrainGenerationMethod
 
 	    for (int x = 0; x < Chunk.SizeX; x++)
 	    {
-	        int xPl = x << 11;
+	        int arrayX = x << 11;
 	        for (int z = 0; z < Chunk.SizeZ; z++)
 	        {
 		        bool hasTop = true;
-		        chunkContent.Blocks[z + xPl] = new BlockData(_bedrock) {SkyLight = 1};
+		        chunkContent.Blocks[z + arrayX] = new BlockData(_bedrock) {SkyLight = 1};
 
-		        var zPlusXPl = z + xPl;
+		        var columnIndex = z + arrayX;
 		        // Air above the ground, up to 127, gets full light.
 		        for (int y = 127; y > GroundHeight; y--)
 		        {
-			        chunkContent.Blocks[zPlusXPl + (y << 4)].Light = 31;
+			        chunkContent.Blocks[columnIndex + (y << 4)].Light = 31;
 		        }
 
 				for (int y = GroundHeight; y > 0; y--)
@@ -60,7 +60,7 @@ public class FlatTerrainGenerator : ITerrainGenerationMethod
 						// The height map stores the first layer above the grass: 49 + 1 = 50.
 						chunkContent.HeightMap[x][z] = GroundHeight + 1;
 					}
-					chunkContent.Blocks[zPlusXPl + (y << 4)] = new BlockData(availableBlock)
+					chunkContent.Blocks[columnIndex + (y << 4)] = new BlockData(availableBlock)
 					{
 						SkyLight = (hasTop ? (byte)15 : (byte)1),
 						BlockLight = 1
