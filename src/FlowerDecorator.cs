@@ -21,11 +21,11 @@ public class FlowerDecorator : IDecorator
             return;
         }
 
-		BlockData otherBlock = blocks[z + ((y - 1) << 4) + (x << 11)];
+		BlockData ground = blocks[z + ((y - 1) << 4) + (x << 11)];
 	    BiomeGenBase biome = BiomeGenBase.BiomeList[biomes[x][z]];
-		Block newBlock = biome.TopBlock;
+		Block topBlock = biome.TopBlock;
 
-	    if (otherBlock.Id == newBlock.Id)
+	    if (ground.Id == topBlock.Id)
 	    {
 	        blocks[z + (y << 4) + (x << 11)] = new BlockData(_flower)
 	        {
