@@ -20,58 +20,58 @@ public class WorldGenMinable : IDecorator
 	{
         // A random angle in [0, pi) sets the direction of the vein; the ends lie numberOfBlocks/8
         // either side of x+8, z+8.
-        float f = (float)random.NextDouble() * 3.1415927f;
-	    var sin = Mathf.Sin(f)*_numberOfBlocks/8.0F;
-	    float d = x + 8 + sin;
-	    float d1 = x + 8 - sin;
+        float angle = (float)random.NextDouble() * 3.1415927f;
+	    var sin = Mathf.Sin(angle)*_numberOfBlocks/8.0F;
+	    float startX = x + 8 + sin;
+	    float endX = x + 8 - sin;
 		
-        var cos = Mathf.Cos(f)*_numberOfBlocks/8.0F;
-        float d2 = z + 8 + cos;
-        float d3 = z + 8 - cos;
+        var cos = Mathf.Cos(angle)*_numberOfBlocks/8.0F;
+        float startZ = z + 8 + cos;
+        float endZ = z + 8 - cos;
         // Each end height is y-2, y-1 or y.
-        float d4 = y + random.Next(3) - 2;
-        float d5 = y + random.Next(3) - 2;
+        float startY = y + random.Next(3) - 2;
+        float endY = y + random.Next(3) - 2;
 
-	    for (int k = 0; k <= _numberOfBlocks; k++)
+	    for (int step = 0; step <= _numberOfBlocks; step++)
 	    {
-	        float d13 = d + (d1 - d)*k/_numberOfBlocks;
-	        float d14 = d4 + (d5 - d4)*k/_numberOfBlocks;
-	        float d15 = d2 + (d3 - d2)*k/_numberOfBlocks;
-	        float d16 = (float) random.NextDouble()*_numberOfBlocks/16.0F;
+	        float centerX = startX + (endX - startX)*step/_numberOfBlocks;
+	        float centerY = startY + (endY - startY)*step/_numberOfBlocks;
+	        float centerZ = startZ + (endZ - startZ)*step/_numberOfBlocks;
+	        float spread = (float) random.NextDouble()*_numberOfBlocks/16.0F;
 	        // Radius swells towards the middle of the line; the sine is 0 at both ends and 1
 	        // halfway.
-	        float d17 = ((Mathf.Sin(k*Mathf.PI/_numberOfBlocks) + 1.0F)*d16 + 1.0F)/2.0F;
+	        float radius = ((Mathf.Sin(step*Mathf.PI/_numberOfBlocks) + 1.0F)*spread + 1.0F)/2.0F;
 			
-            int startX = Mathf.FloorToInt(d13 - d17);
-	        // startY is at least 1, so layer 0 is never touched.
-	        int startY = Mathf.Max(Mathf.FloorToInt(d14 - d17), 1);
-	        int startZ = Mathf.FloorToInt(d15 - d17);
-            int endX = Mathf.FloorToInt(d13 + d17);
-	        int endY = Mathf.FloorToInt(d14 + d17);
-		    int endZ = Mathf.FloorToInt(d15 + d17);
+            int minX = Mathf.FloorToInt(centerX - radius);
+	        // minY is at least 1, so layer 0 is never touched.
+	        int minY = Mathf.Max(Mathf.FloorToInt(centerY - radius), 1);
+	        int minZ = Mathf.FloorToInt(centerZ - radius);
+            int maxX = Mathf.FloorToInt(centerX + radius);
+	        int maxY = Mathf.FloorToInt(centerY + radius);
+		    int maxZ = Mathf.FloorToInt(centerZ + radius);
 
-	        for (int l = startX; l <= endX; l++)
+	        for (int blockX = minX; blockX <= maxX; blockX++)
 	        {
-	            float tmpX = (l + 0.5F - d13)/d17;
+	            float tmpX = (blockX + 0.5F - centerX)/radius;
 	            tmpX *= tmpX;
 	            if (tmpX < 1.0F)
 	            {
-	                for (int k1 = startZ; k1 <= endZ; k1++)
+	                for (int blockZ = minZ; blockZ <= maxZ; blockZ++)
 	                {
-	                    float tmpZ = (k1 + 0.5F - d15) / d17;
+	                    float tmpZ = (blockZ + 0.5F - centerZ) / radius;
 	                    tmpZ *= tmpZ;
 	                    if (tmpX + tmpZ < 1.0F)
 	                    {
-	                        for (int l1 = startY; l1 <= endY; l1++)
+	                        for (int blockY = minY; blockY <= maxY; blockY++)
 	                        {
-	                            Vector3i inChunkPos = Chunk.ToLocalPosition(l, l1, k1);
+	                            Vector3i inChunkPos = Chunk.ToLocalPosition(blockX, blockY, blockZ);
 	                            // Blocks at or above the column height minus one are skipped, so
 	                            // veins stay below the surface.
-	                            if (l1 >= heights[inChunkPos.x][inChunkPos.z] - 1)
+	                            if (blockY >= heights[inChunkPos.x][inChunkPos.z] - 1)
 	                            {
 	                                continue;
 	                            }
-	                            float tmpY = (l1 + 0.5F - d14)/d17;
+	                            float tmpY = (blockY + 0.5F - centerY)/radius;
 	                            tmpY *= tmpY;
 
 	                            // Flat index: z in the low 4 bits, y times 16, x times 2048.
