@@ -38,15 +38,15 @@ public class StandardTerrainMediumCaves : ITerrainGenerationMethod
         int blockZ = chunkPos.Z<<4;
         int offset = blockX + noiseBlockOffset;
         // 128/16 + 1 = 9 layers, covering y = 0 to 128 inclusive.
-        int squares = Mathf.CeilToInt(128/PivotPointsFrequency) + 1;
-        float[][] ar = new float[squares][];
+        int layers = Mathf.CeilToInt(128/PivotPointsFrequency) + 1;
+        float[][] cornerNoise = new float[layers][];
 
-        for (int i = 0; i < squares; i++)
+        for (int i = 0; i < layers; i++)
         {
             float globalY = i*PivotPointsFrequency*NoiseYScale;
             // Each layer stores the noise at the chunk's four corner columns, ordered (x0,z0),
             // (x0,z15), (x15,z0), (x15,z15). The interpolation below depends on this order.
-            ar[i] = new[]
+            cornerNoise[i] = new[]
             {
                 PerlinSimplexNoise.noise(
                     offset*NoiseXZScale, blockZ*NoiseXZScale, globalY),
@@ -70,8 +70,8 @@ public class StandardTerrainMediumCaves : ITerrainGenerationMethod
                 int blockBasisZ = blockZ + z;
                 // Height Map
                 int globalBlockX = blockBasisX + noiseBlockOffset;
-                float constY = PerlinSimplexNoise.noise(globalBlockX/80f, blockBasisZ/80f);
-                float randomHeight = constY*16;
+                float surfaceNoise = PerlinSimplexNoise.noise(globalBlockX/80f, blockBasisZ/80f);
+                float randomHeight = surfaceNoise*16;
                 // The surface noise is scaled by 16 around a base of 62, so heights stay near 46
                 // to 78.
                 byte height = (byte)(randomHeight + 62);
@@ -105,10 +105,10 @@ public class StandardTerrainMediumCaves : ITerrainGenerationMethod
                     int cubeY1 = cubeY + 1;
                     // Interpolates along x between corner pairs, first on the lower pivot layer
                     // and then on the upper one.
-                    float val1 = ar[cubeY][0] - x*(ar[cubeY][0] - ar[cubeY][0 + 2])*Fftn;
-                    float val2 = ar[cubeY1][0] - x*(ar[cubeY1][0] - ar[cubeY1][0 + 2])*Fftn;
-                    float val3 = ar[cubeY][1] - x*(ar[cubeY][1] - ar[cubeY][1 + 2])*Fftn;
-                    float val4 = ar[cubeY1][1] - x*(ar[cubeY1][1] - ar[cubeY1][1 + 2])*Fftn;
+                    float val1 = cornerNoise[cubeY][0] - x*(cornerNoise[cubeY][0] - cornerNoise[cubeY][0 + 2])*Fftn;
+                    float val2 = cornerNoise[cubeY1][0] - x*(cornerNoise[cubeY1][0] - cornerNoise[cubeY1][0 + 2])*Fftn;
+                    float val3 = cornerNoise[cubeY][1] - x*(cornerNoise[cubeY][1] - cornerNoise[cubeY][1 + 2])*Fftn;
+                    float val4 = cornerNoise[cubeY1][1] - x*(cornerNoise[cubeY1][1] - cornerNoise[cubeY1][1 + 2])*Fftn;
 
                     // Then interpolates along z.
                     float val5 = val1 - z*(val1 - val3)*Fftn;
@@ -118,13 +118,13 @@ public class StandardTerrainMediumCaves : ITerrainGenerationMethod
                     int y2 = cubeY1*PivotPointsFrequency;
                     // Then blends between layers y1 and y2 by distance. For example, at i = 20, y1
                     // = 16 and y2 = 32, the weights are 12/16 on val5 and 4/16 on val6.
-                    float val7 = (y2 - i)*val5 + (i - y1)*val6;
-                    val7 /= (y2 - y1);
+                    float density = (y2 - i)*val5 + (i - y1)*val6;
+                    density /= (y2 - y1);
 
                     Block block = null;
                     // Density below 0.5 is solid and anything else stays air, which is what leaves
                     // caves.
-                    if (val7 < 0.5)
+                    if (density < 0.5)
                     {
                         if (!shouldBeGrass)
                         {
@@ -157,8 +157,8 @@ public class StandardTerrainMediumCaves : ITerrainGenerationMethod
 
     private float GetBlockNoise(int blockX, int blockY)
     {
-        float constY = PerlinSimplexNoise.noise(blockX/80f, blockY/80f);
-        float randomHeightA = constY*16;
+        float surfaceNoise = PerlinSimplexNoise.noise(blockX/80f, blockY/80f);
+        float randomHeightA = surfaceNoise*16;
         return randomHeightA + 62;
     }
 }
@@ -276,8 +276,8 @@ public class StandardTerrainMethodNoCaves : ITerrainGenerationMethod
 
     private float GetBlockNoise(int blockX, int blockY)
     {
-        float constY = PerlinSimplexNoise.noise(blockX/80f, blockY/80f);
-        float randomHeightA = constY*16;
+        float surfaceNoise = PerlinSimplexNoise.noise(blockX/80f, blockY/80f);
+        float randomHeightA = surfaceNoise*16;
         return randomHeightA + 62;
     }
 }
