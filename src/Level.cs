@@ -694,7 +694,7 @@ public class Level : FileBase
 
     /// <summary>
     /// BuildVersion has the form "&lt;version&gt;_&lt;platform&gt;", for example "1.6_u". A value
-    /// without an underscore makes array[1] throw. An empty or null value gives the default version
+    /// without an underscore makes parts[1] throw. An empty or null value gives the default version
     /// 1.0 with platform "u".
     /// </summary>
     public VersionPlatform GetVersionPlatform()
@@ -702,12 +702,12 @@ public class Level : FileBase
         var versionPlatform = new VersionPlatform("1.0", "u");
         if (!string.IsNullOrEmpty(BuildVersion))
         {
-            var array = this.BuildVersion.Split(new char[]
+            var parts = this.BuildVersion.Split(new char[]
                 {
                     '_'
                 });
 
-            versionPlatform.Set(array[0], array[1]);
+            versionPlatform.Set(parts[0], parts[1]);
         }
         return versionPlatform;
     }
