@@ -253,7 +253,7 @@ public class Level : FileBase
             // Load gravity
             if (file.Contains("//Data/Player/OnGround"))
             {
-                IsGravity = file.Query<NbtByte>("//Data/Player/OnGround").Value == (byte)1;
+                IsGravity = file.Query<NbtByte>("//Data/Player/OnGround").Value == 1;
             }
 
             // Only newer saves carry a meaningful game mode. Older "u" saves are always loaded as
@@ -301,7 +301,7 @@ public class Level : FileBase
                     // index 2. The slot == index test then selects the main inventory for slots
                     // below 100. Any slot of 136 or more, or any armour slot of 104 or more,
                     // overruns its array and throws.
-                    var index = (int)(slot < 100 ? slot : slot - 100);
+                    var index = slot < 100 ? slot : slot - 100;
 
                     var destArray = slot == index ? MainInventory : ArmorInventory;
                     
@@ -620,7 +620,7 @@ public class Level : FileBase
 
                 // Armour slots are written as 100 + index, matching the offset that Load strips
                 // off.
-                inventoryTags.Add(CreateInventoryItem((byte)(((byte)100)+i), itemStack, -1));
+                inventoryTags.Add(CreateInventoryItem((byte)(100 + i), itemStack, -1));
             }
         }
         
