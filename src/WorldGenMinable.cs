@@ -20,7 +20,7 @@ public class WorldGenMinable : IDecorator
 	{
         // A random angle in [0, pi) sets the direction of the vein; the ends lie numberOfBlocks/8
         // either side of x+8, z+8.
-        float angle = (float)random.NextDouble() * 3.1415927f;
+        float angle = (float)random.NextDouble() * Mathf.PI;
 	    var sin = Mathf.Sin(angle)*_numberOfBlocks/8.0F;
 	    float startX = x + 8 + sin;
 	    float endX = x + 8 - sin;
