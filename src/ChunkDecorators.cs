@@ -268,8 +268,7 @@ public class StandardTerrainMethodNoCaves : ITerrainGenerationMethod
 
         for (int i = height - 1; i > 0; i--)
         {
-            Block block = _stone;
-            var blockData = new BlockData(block, (byte)0, 1, 1) {SkyLight = 15, BlockLight = 1};
+            var blockData = new BlockData(_stone, (byte)0, 1, 1) {SkyLight = 15, BlockLight = 1};
             blocks[z, i, x] = blockData;
         }
     }

@@ -555,8 +555,7 @@ public class ChunkProcessor : FileBase
 								             		new NbtFloat(string.Empty, entity.Motion.y),
 								             		new NbtFloat(string.Empty, entity.Motion.z)
 								             	};
-								string tagName = string.Empty;
-								var entityTag = new NbtCompound(tagName, new List<NbtTag>
+								var entityTag = new NbtCompound(string.Empty, new List<NbtTag>
 								                                         	{
 								                                         		new NbtString("id", entity.Id),
 								                                         		new NbtList("Pos", posTags, NbtTagType.TAG_Double),
@@ -631,8 +630,7 @@ public class ChunkProcessor : FileBase
 								var tileEntity = chunk.TileEntities[index];
 								Vector3i worldPos = Chunk.ToWorldPosition(chunk.Position, tileEntity.X, tileEntity.Y,
 								                                          tileEntity.Z);
-								string tagName = string.Empty;
-								var entityTag = new NbtCompound(tagName, new List<NbtTag>
+								var entityTag = new NbtCompound(string.Empty, new List<NbtTag>
 								                                         	{
 								                                         		new NbtString("id", tileEntity.Id),
 								                                         		new NbtInt("x", worldPos.x),
@@ -712,8 +710,7 @@ public class ChunkProcessor : FileBase
 
 	private static NbtCompound CreateItemTag(byte index, ItemStack itemStack)
 	{
-		string tagName = string.Empty;
-		var itemTag = new NbtCompound(tagName, new List<NbtTag>
+		var itemTag = new NbtCompound(string.Empty, new List<NbtTag>
 		                                          	{
 		                                          		new NbtByte("Slot", index),
 		                                          		new NbtShort("id", (short) itemStack.ItemId),

@@ -660,14 +660,12 @@ public class Level : FileBase
 
     private static NbtCompound CreateActiveEffectsItem(PotionEffect potionEffect)
     {
-        NbtCompound result;
         var tags = new List<NbtTag>();
         tags.Add(new NbtByte("Id", potionEffect.PotionId));
         tags.Add(new NbtInt("Duration", potionEffect.Duration));
         tags.Add(new NbtByte("Amplifier", potionEffect.Amplifier));
         
-        result = new NbtCompound(string.Empty, tags);
-        return result;
+        return new NbtCompound(string.Empty, tags);
     }
 
     /// <summary>
