@@ -38,7 +38,7 @@ public class StandardTerrainMediumCaves : ITerrainGenerationMethod
         int blockZ = chunkPos.Z<<4;
         int offset = blockX + noiseBlockOffset;
         // 128/16 + 1 = 9 layers, covering y = 0 to 128 inclusive.
-        int layers = Mathf.CeilToInt(128/PivotPointsFrequency) + 1;
+        int layers = Mathf.CeilToInt(Chunk.SizeY/PivotPointsFrequency) + 1;
         float[][] cornerNoise = new float[layers][];
 
         for (int i = 0; i < layers; i++)
@@ -181,13 +181,13 @@ public class StandardTerrainMethodNoCaves : ITerrainGenerationMethod
     public void GenerateTerrain(Vector2i chunkPos, int noiseBlockOffset, Assets.Scripts.Map.Map.ChunkContent chunkContent)
     {
         _blocks = chunkContent.Blocks;
-        int blockX = chunkPos.X*16;
-        int blockZ = chunkPos.Z*16;
-        for (int x = 0; x < 16; x++)
+        int blockX = chunkPos.X*Chunk.SizeX;
+        int blockZ = chunkPos.Z*Chunk.SizeZ;
+        for (int x = 0; x < Chunk.SizeX; x++)
         {
             int globalX = blockX + x + noiseBlockOffset;
             int arrayX = x<<11;
-            for (int z = 0; z < 16; z++)
+            for (int z = 0; z < Chunk.SizeZ; z++)
             {
                 // Height Map
                 int globalZ = blockZ + z;

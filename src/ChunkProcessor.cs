@@ -104,9 +104,9 @@ public class ChunkProcessor : FileBase
 						if (chunk.Value.Contains("//Level/Biomes"))
 						{
 							byte[] biomes = chunk.Value.Query<NbtByteArray>("//Level/Biomes").Value;
-							for (int x = 0; x < 16; x++)
+							for (int x = 0; x < Chunk.SizeX; x++)
 							{
-								for (int z = 0; z < 16; z++)
+								for (int z = 0; z < Chunk.SizeZ; z++)
 								{
 									int index = x * 16 + z;
 									res.Biomes[x][z] = biomes[index];
@@ -115,9 +115,9 @@ public class ChunkProcessor : FileBase
 						}
 						else
 						{
-							for (int x = 0; x < 16; x++)
+							for (int x = 0; x < Chunk.SizeX; x++)
 							{
-								for (int z = 0; z < 16; z++)
+								for (int z = 0; z < Chunk.SizeZ; z++)
 								{
 									res.Biomes[x][z] = BiomeGenBase.Plains.BiomeId;
 								}
@@ -322,12 +322,12 @@ public class ChunkProcessor : FileBase
 	{
 		var chunkContent = Assets.Scripts.Map.Map.ChunkContent.Create();
 		bool needsResave = false;
-		for (byte y = 0; y < 128; ++y)
+		for (byte y = 0; y < Chunk.SizeY; ++y)
 		{
-			for (byte bx = 0; bx < 16; ++bx)
+			for (byte bx = 0; bx < Chunk.SizeX; ++bx)
 			{
 				int iXY = y + bx*128*16;
-				for (byte bz = 0; bz < 16; ++bz)
+				for (byte bz = 0; bz < Chunk.SizeZ; ++bz)
 				{
 					int index = iXY + bz*128;
 					// Source blocks are stored column-major, y fastest: index = y + bz*128 +
@@ -428,15 +428,15 @@ public class ChunkProcessor : FileBase
 
 					foreach (var chunk in regionCoords.Value)
 					{
-						var blocks = new byte[16*16*128];
-						var datas = new byte[16*16*128];
-						var skyLight = new byte[16*16*128/2];
-						var blockLight = new byte[16*16*128/2];
-						for (byte y = 0; y < 128; ++y)
+						var blocks = new byte[Chunk.SizeX*Chunk.SizeZ*Chunk.SizeY];
+						var datas = new byte[Chunk.SizeX*Chunk.SizeZ*Chunk.SizeY];
+						var skyLight = new byte[Chunk.SizeX*Chunk.SizeZ*Chunk.SizeY/2];
+						var blockLight = new byte[Chunk.SizeX*Chunk.SizeZ*Chunk.SizeY/2];
+						for (byte y = 0; y < Chunk.SizeY; ++y)
 						{
-							for (byte x = 0; x < 16; ++x)
+							for (byte x = 0; x < Chunk.SizeX; ++x)
 							{
-								for (byte z = 0; z < 16; ++z)
+								for (byte z = 0; z < Chunk.SizeZ; ++z)
 								{
 									BlockData blockRec = chunk.GetBlock(x, y, z);
 									Block block = blockRec.Block;
@@ -467,9 +467,9 @@ public class ChunkProcessor : FileBase
 						byte lc = (byte)(chunk.LightCalculated ? 1 : 0); 
 						var biomes = new byte[256];
 						int index2 = 0;
-						for (int x = 0; x < 16; x++)
+						for (int x = 0; x < Chunk.SizeX; x++)
 						{
-							for (int z = 0; z < 16; z++)
+							for (int z = 0; z < Chunk.SizeZ; z++)
 							{
 								biomes[index2++] = chunk.Biomes[x][z];
 							}
