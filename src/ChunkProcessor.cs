@@ -230,7 +230,7 @@ public class ChunkProcessor : FileBase
 										if (tag.Contains<NbtCompound>("//Items"))
 										{
 											var furnaceEntity =
-												(FurnaceTileEntity) BlockSet.Instance[61].CreateTileEntity(null, 0);
+												(FurnaceTileEntity) BlockSet.Instance[(int) Assets.Scripts.Enums.Material.Furnace].CreateTileEntity(null, 0);
 											furnaceEntity.FurnaceBurnTime = tag.Query<NbtShort>("//BurnTime").Value;
 											furnaceEntity.FurnaceCookTime = tag.Query<NbtShort>("//CookTime").Value;
 											// The current fuel duration is not stored, so it is
@@ -252,7 +252,7 @@ public class ChunkProcessor : FileBase
 										if (tag.Contains<NbtCompound>("//Items"))
 										{
 											var entity =
-												(ChestTileEntity) BlockSet.Instance[54].CreateTileEntity(null, 0);
+												(ChestTileEntity) BlockSet.Instance[(int) Assets.Scripts.Enums.Material.Chest].CreateTileEntity(null, 0);
 											foreach (NbtTag itemTag in tag.Query<NbtCompound>("//Items").Tags)
 											{
 												byte slot = itemTag.Query<NbtByte>("//Slot").Value;
@@ -342,7 +342,7 @@ public class ChunkProcessor : FileBase
 					// The bottom layer is always forced to id 7, whatever the file holds. This
 					// runs before the remapping and unknown-id checks, so those never alter it.
 					if (y == 0)
-						id = 7;
+						id = (byte) MC.Notchian.WorldBlockType.Bedrock;
 					// Ids 66 and 64 are rewritten to 65 and 62. Marking the chunk as changed makes
 					// the repaired ids get written back on the next save.
 					switch (id)

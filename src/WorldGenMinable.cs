@@ -80,7 +80,7 @@ public class WorldGenMinable : IDecorator
 
                                 // Only solid blocks inside the ellipsoid are replaced; id 0 and id
                                 // 7 are kept.
-                                if (tmpX + tmpY + tmpZ < 1.0F && currBlock.Id != 0 && currBlock.Id != 7)
+                                if (tmpX + tmpY + tmpZ < 1.0F && currBlock.Id != 0 && currBlock.Id != (byte)WorldBlockType.Bedrock)
 	                            {
 	                                blocks[index] = new BlockData(_minableBlockId);
 	                            }
