@@ -155,11 +155,11 @@ public class StandardTerrainMediumCaves : ITerrainGenerationMethod
 
     public List<ProbabilityItemF<IDecorator>> Decorations { get; set; }
 
-    private float GetBlockNoise(int blockX, int blockY)
+    private float GetBlockNoise(int blockX, int blockZ)
     {
-        float surfaceNoise = PerlinSimplexNoise.noise(blockX/80f, blockY/80f);
-        float randomHeightA = surfaceNoise*16;
-        return randomHeightA + 62;
+        float surfaceNoise = PerlinSimplexNoise.noise(blockX/80f, blockZ/80f);
+        float randomHeight = surfaceNoise*16;
+        return randomHeight + 62;
     }
 }
 
@@ -273,11 +273,11 @@ public class StandardTerrainMethodNoCaves : ITerrainGenerationMethod
         }
     }
 
-    private float GetBlockNoise(int blockX, int blockY)
+    private float GetBlockNoise(int blockX, int blockZ)
     {
-        float surfaceNoise = PerlinSimplexNoise.noise(blockX/80f, blockY/80f);
-        float randomHeightA = surfaceNoise*16;
-        return randomHeightA + 62;
+        float surfaceNoise = PerlinSimplexNoise.noise(blockX/80f, blockZ/80f);
+        float randomHeight = surfaceNoise*16;
+        return randomHeight + 62;
     }
 }
 
