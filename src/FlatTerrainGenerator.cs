@@ -36,7 +36,7 @@ public class FlatTerrainGenerator : ITerrainGenerationMethod
 	        int arrayX = x << 11;
 	        for (int z = 0; z < Chunk.SizeZ; z++)
 	        {
-		        bool hasTop = true;
+		        bool aboveTop = true;
 		        chunkContent.Blocks[z + arrayX] = new BlockData(_bedrock) {SkyLight = 1};
 
 		        var columnIndex = z + arrayX;
@@ -55,14 +55,14 @@ public class FlatTerrainGenerator : ITerrainGenerationMethod
                     }
 					else
 					{
-                        hasTop = false;
+                        aboveTop = false;
                         availableBlock = _dirtWithGrass;
 						// The height map stores the first layer above the grass: 49 + 1 = 50.
 						chunkContent.HeightMap[x][z] = GroundHeight + 1;
 					}
 					chunkContent.Blocks[columnIndex + (y << 4)] = new BlockData(availableBlock)
 					{
-						SkyLight = (hasTop ? (byte)15 : (byte)1),
+						SkyLight = (aboveTop ? (byte)15 : (byte)1),
 						BlockLight = 1
 					};
 				}
@@ -77,7 +77,7 @@ public class FlatTerrainGenerator : ITerrainGenerationMethod
 		if (blocks == null) { throw new ArgumentNullException("blocks"); }
 		if (heights == null) { throw new ArgumentNullException("heights"); }
 
-		bool hasTop = true;
+		bool aboveTop = true;
 		blocks[z, 0, x] = new BlockData(_bedrock) { SkyLight = 1 };
 
 		for (int y = 63; y > 0; y--)
@@ -93,13 +93,13 @@ public class FlatTerrainGenerator : ITerrainGenerationMethod
 			}
 			else
 			{
-				hasTop = false;
+				aboveTop = false;
 				availableBlock = _dirtWithGrass;
 				heights[x, z] = 63;
 			}
 			blocks[z, y, x] = new BlockData(availableBlock)
 			{
-				SkyLight = hasTop ? (byte)15 : (byte)1,
+				SkyLight = aboveTop ? (byte)15 : (byte)1,
 				BlockLight = 1
 			};
 		}
