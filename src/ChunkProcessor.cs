@@ -464,7 +464,7 @@ public class ChunkProcessor : FileBase
 							}
 						}
 						var cp = chunk.Position;
-						byte lc = (byte)(chunk.LightCalculated ? 1 : 0); 
+						byte lightCalculated = (byte)(chunk.LightCalculated ? 1 : 0); 
 						var biomes = new byte[256];
 						int index2 = 0;
 						for (int x = 0; x < Chunk.SizeX; x++)
@@ -491,11 +491,11 @@ public class ChunkProcessor : FileBase
 							}
 							if (rootTag.Contains("//Level/LightCalculated"))
 							{
-								rootTag.Query<NbtByte>("//Level/LightCalculated").Value = lc;
+								rootTag.Query<NbtByte>("//Level/LightCalculated").Value = lightCalculated;
 							}
 							else
 							{
-								rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtByte("LightCalculated", lc));
+								rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtByte("LightCalculated", lightCalculated));
 							}
 							if (!rootTag.Contains<NbtList>("//Level/Entities"))
 								rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtList("Entities", new List<NbtTag>(), NbtTagType.TAG_Compound));
@@ -522,7 +522,7 @@ public class ChunkProcessor : FileBase
 							                                                  		new NbtByteArray("SkyLight", skyLight),
 							                                                  		new NbtByteArray("BlockLight", blockLight),
 							                                                  		new NbtByteArray("Data", datas),
-																					new NbtByte("LightCalculated", lc),
+																					new NbtByte("LightCalculated", lightCalculated),
 							                                                  		new NbtList("Entities", new List<NbtTag>(), NbtTagType.TAG_Compound),
 							                                                  		new NbtList("TileEntities", new List<NbtTag>(),
 							                                                  		            NbtTagType.TAG_Compound),
