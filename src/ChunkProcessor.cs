@@ -61,9 +61,9 @@ public class ChunkProcessor : FileBase
 
 		lock (_nbtLoadFileProcessor)
 		{
-			var gegions = GroupCoordsByRegion(coords);
-			var tasks = new List<Chunk>(gegions.Count);
-			foreach (var regionCoords in gegions)
+			var regions = GroupCoordsByRegion(coords);
+			var loadedChunks = new List<Chunk>(regions.Count);
+			foreach (var regionCoords in regions)
 			{
 				Vector2i fileCoord = regionCoords.Key;
 				// The shared event keeps a load from overlapping a save: WaitOne takes it and resets it in
@@ -104,9 +104,9 @@ public class ChunkProcessor : FileBase
 						if (chunk.Value.Contains("//Level/Biomes"))
 						{
 							byte[] biomes = chunk.Value.Query<NbtByteArray>("//Level/Biomes").Value;
-							for (int x = 0; x < 16; x++)
+							for (int x = 0; x < Chunk.SizeX; x++)
 							{
-								for (int z = 0; z < 16; z++)
+								for (int z = 0; z < Chunk.SizeZ; z++)
 								{
 									int index = x * 16 + z;
 									res.Biomes[x][z] = biomes[index];
@@ -115,9 +115,9 @@ public class ChunkProcessor : FileBase
 						}
 						else
 						{
-							for (int x = 0; x < 16; x++)
+							for (int x = 0; x < Chunk.SizeX; x++)
 							{
-								for (int z = 0; z < 16; z++)
+								for (int z = 0; z < Chunk.SizeZ; z++)
 								{
 									res.Biomes[x][z] = BiomeGenBase.Plains.BiomeId;
 								}
@@ -194,10 +194,10 @@ public class ChunkProcessor : FileBase
 												var count = tag.Query<NbtByte>("//Count").Value;
 												// Item ids are narrowed to a byte, so ids above 255
 												// wrap around.
-												var index = (byte) tag.Query<NbtShort>("//ItemId").Value;
-												var damaged = tag.Query<NbtShort>("//Damage").Value;
+												var itemId = (byte) tag.Query<NbtShort>("//ItemId").Value;
+												var damage = tag.Query<NbtShort>("//Damage").Value;
 												var createTime = tag.Query<NbtLong>("//CreateTime").Value;
-												var itemStack = new ItemStack(index, count, damaged);
+												var itemStack = new ItemStack(itemId, count, damage);
 												((DroppableItem) entity).Initialize(itemStack, false, createTime);
 											}
 										}
@@ -230,7 +230,7 @@ public class ChunkProcessor : FileBase
 										if (tag.Contains<NbtCompound>("//Items"))
 										{
 											var furnaceEntity =
-												(FurnaceTileEntity) BlockSet.Instance[61].CreateTileEntity(null, 0);
+												(FurnaceTileEntity) BlockSet.Instance[(int) Assets.Scripts.Enums.Material.Furnace].CreateTileEntity(null, 0);
 											furnaceEntity.FurnaceBurnTime = tag.Query<NbtShort>("//BurnTime").Value;
 											furnaceEntity.FurnaceCookTime = tag.Query<NbtShort>("//CookTime").Value;
 											// The current fuel duration is not stored, so it is
@@ -252,7 +252,7 @@ public class ChunkProcessor : FileBase
 										if (tag.Contains<NbtCompound>("//Items"))
 										{
 											var entity =
-												(ChestTileEntity) BlockSet.Instance[54].CreateTileEntity(null, 0);
+												(ChestTileEntity) BlockSet.Instance[(int) Assets.Scripts.Enums.Material.Chest].CreateTileEntity(null, 0);
 											foreach (NbtTag itemTag in tag.Query<NbtCompound>("//Items").Tags)
 											{
 												byte slot = itemTag.Query<NbtByte>("//Slot").Value;
@@ -296,7 +296,7 @@ public class ChunkProcessor : FileBase
 						}
 						throw new InvalidOperationException(builder.ToString());
 					}
-					tasks.AddRange(chunksColumn);
+					loadedChunks.AddRange(chunksColumn);
 				}
 				finally
 				{
@@ -304,7 +304,7 @@ public class ChunkProcessor : FileBase
 				}
 			}
 
-			return tasks;
+			return loadedChunks;
 		}
 	}
 
@@ -322,12 +322,12 @@ public class ChunkProcessor : FileBase
 	{
 		var chunkContent = Assets.Scripts.Map.Map.ChunkContent.Create();
 		bool needsResave = false;
-		for (byte y = 0; y < 128; ++y)
+		for (byte y = 0; y < Chunk.SizeY; ++y)
 		{
-			for (byte bx = 0; bx < 16; ++bx)
+			for (byte bx = 0; bx < Chunk.SizeX; ++bx)
 			{
 				int iXY = y + bx*128*16;
-				for (byte bz = 0; bz < 16; ++bz)
+				for (byte bz = 0; bz < Chunk.SizeZ; ++bz)
 				{
 					int index = iXY + bz*128;
 					// Source blocks are stored column-major, y fastest: index = y + bz*128 +
@@ -342,7 +342,7 @@ public class ChunkProcessor : FileBase
 					// The bottom layer is always forced to id 7, whatever the file holds. This
 					// runs before the remapping and unknown-id checks, so those never alter it.
 					if (y == 0)
-						id = 7;
+						id = (byte) MC.Notchian.WorldBlockType.Bedrock;
 					// Ids 66 and 64 are rewritten to 65 and 62. Marking the chunk as changed makes
 					// the repaired ids get written back on the next save.
 					switch (id)
@@ -362,13 +362,12 @@ public class ChunkProcessor : FileBase
 					// Light is packed two values per byte, so the byte for block index i is i/2.
 					// Example: index 2309 reads byte 1154.
 					int dataIndex = index >> 1;
-					// Despite its name, this flag is true for odd indexes. Odd indexes take the
-					// high nibble and even ones the low nibble, and the save loop must keep the
-					// same pairing.
-					bool isDataEven = (index % 2) == 1;
+					// This flag is true for odd indexes. Odd indexes take the high nibble and
+					// even ones the low nibble, and the save loop must keep the same pairing.
+					bool isHighNibble = (index % 2) == 1;
 					byte skyLight = skyLights.Value[dataIndex];
 					byte blockLight = blockLights.Value[dataIndex];
-					if (isDataEven)
+					if (isHighNibble)
 					{
 						skyLight >>= 4;
 						blockLight >>= 4;
@@ -411,8 +410,8 @@ public class ChunkProcessor : FileBase
 			return;
 		lock (_nbtSaveFileProcessor)
 		{
-			Dictionary<Vector2i, Chunk[]> gegions = GroupChunksByRegion(chunks);
-			foreach (var regionCoords in gegions)
+			Dictionary<Vector2i, Chunk[]> regions = GroupChunksByRegion(chunks);
+			foreach (var regionCoords in regions)
 			{
 				Vector2i fileCoord = regionCoords.Key;
 				// This waits for an in-progress load or map-size read and takes the event in the same
@@ -429,15 +428,15 @@ public class ChunkProcessor : FileBase
 
 					foreach (var chunk in regionCoords.Value)
 					{
-						var blocks = new byte[16*16*128];
-						var datas = new byte[16*16*128];
-						var skyLight = new byte[16*16*128/2];
-						var blockLight = new byte[16*16*128/2];
-						for (byte y = 0; y < 128; ++y)
+						var blocks = new byte[Chunk.SizeX*Chunk.SizeZ*Chunk.SizeY];
+						var datas = new byte[Chunk.SizeX*Chunk.SizeZ*Chunk.SizeY];
+						var skyLight = new byte[Chunk.SizeX*Chunk.SizeZ*Chunk.SizeY/2];
+						var blockLight = new byte[Chunk.SizeX*Chunk.SizeZ*Chunk.SizeY/2];
+						for (byte y = 0; y < Chunk.SizeY; ++y)
 						{
-							for (byte x = 0; x < 16; ++x)
+							for (byte x = 0; x < Chunk.SizeX; ++x)
 							{
-								for (byte z = 0; z < 16; ++z)
+								for (byte z = 0; z < Chunk.SizeZ; ++z)
 								{
 									BlockData blockRec = chunk.GetBlock(x, y, z);
 									Block block = blockRec.Block;
@@ -465,12 +464,12 @@ public class ChunkProcessor : FileBase
 							}
 						}
 						var cp = chunk.Position;
-						byte lc = (byte)(chunk.LightCalculated ? 1 : 0); 
+						byte lightCalculated = (byte)(chunk.LightCalculated ? 1 : 0); 
 						var biomes = new byte[256];
 						int index2 = 0;
-						for (int x = 0; x < 16; x++)
+						for (int x = 0; x < Chunk.SizeX; x++)
 						{
-							for (int z = 0; z < 16; z++)
+							for (int z = 0; z < Chunk.SizeZ; z++)
 							{
 								biomes[index2++] = chunk.Biomes[x][z];
 							}
@@ -492,11 +491,11 @@ public class ChunkProcessor : FileBase
 							}
 							if (rootTag.Contains("//Level/LightCalculated"))
 							{
-								rootTag.Query<NbtByte>("//Level/LightCalculated").Value = lc;
+								rootTag.Query<NbtByte>("//Level/LightCalculated").Value = lightCalculated;
 							}
 							else
 							{
-								rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtByte("LightCalculated", lc));
+								rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtByte("LightCalculated", lightCalculated));
 							}
 							if (!rootTag.Contains<NbtList>("//Level/Entities"))
 								rootTag.Query<NbtCompound>("//Level").Tags.Add(new NbtList("Entities", new List<NbtTag>(), NbtTagType.TAG_Compound));
@@ -523,7 +522,7 @@ public class ChunkProcessor : FileBase
 							                                                  		new NbtByteArray("SkyLight", skyLight),
 							                                                  		new NbtByteArray("BlockLight", blockLight),
 							                                                  		new NbtByteArray("Data", datas),
-																					new NbtByte("LightCalculated", lc),
+																					new NbtByte("LightCalculated", lightCalculated),
 							                                                  		new NbtList("Entities", new List<NbtTag>(), NbtTagType.TAG_Compound),
 							                                                  		new NbtList("TileEntities", new List<NbtTag>(),
 							                                                  		            NbtTagType.TAG_Compound),
@@ -556,8 +555,7 @@ public class ChunkProcessor : FileBase
 								             		new NbtFloat(string.Empty, entity.Motion.y),
 								             		new NbtFloat(string.Empty, entity.Motion.z)
 								             	};
-								string tagName = string.Empty;
-								var entityTag = new NbtCompound(tagName, new List<NbtTag>
+								var entityTag = new NbtCompound(string.Empty, new List<NbtTag>
 								                                         	{
 								                                         		new NbtString("id", entity.Id),
 								                                         		new NbtList("Pos", posTags, NbtTagType.TAG_Double),
@@ -632,8 +630,7 @@ public class ChunkProcessor : FileBase
 								var tileEntity = chunk.TileEntities[index];
 								Vector3i worldPos = Chunk.ToWorldPosition(chunk.Position, tileEntity.X, tileEntity.Y,
 								                                          tileEntity.Z);
-								string tagName = string.Empty;
-								var entityTag = new NbtCompound(tagName, new List<NbtTag>
+								var entityTag = new NbtCompound(string.Empty, new List<NbtTag>
 								                                         	{
 								                                         		new NbtString("id", tileEntity.Id),
 								                                         		new NbtInt("x", worldPos.x),
@@ -659,8 +656,8 @@ public class ChunkProcessor : FileBase
 										// Slots are looked up by reference, so an ItemStack instance
 										// that appears in two slots gets the first slot's index for
 										// both.
-										int index1 = Array.IndexOf(furnaceEntity.Contents, cur);
-										itemTags.Add(CreateItemTag((byte) index1, cur));
+										int slotIndex = Array.IndexOf(furnaceEntity.Contents, cur);
+										itemTags.Add(CreateItemTag((byte) slotIndex, cur));
 									}
 									if (itemTags.Count > 0)
 									{
@@ -679,8 +676,8 @@ public class ChunkProcessor : FileBase
 										var cur = chestEntity[slot];
 										if (cur == null)
 											continue;
-										int index1 = Array.IndexOf(chestEntity.Contents, cur);
-										itemTags.Add(CreateItemTag((byte) index1, cur));
+										int slotIndex = Array.IndexOf(chestEntity.Contents, cur);
+										itemTags.Add(CreateItemTag((byte) slotIndex, cur));
 									}
 									if (itemTags.Count > 0)
 									{
@@ -713,15 +710,14 @@ public class ChunkProcessor : FileBase
 
 	private static NbtCompound CreateItemTag(byte index, ItemStack itemStack)
 	{
-		string tagName = string.Empty;
-		var entityTag2 = new NbtCompound(tagName, new List<NbtTag>
+		var itemTag = new NbtCompound(string.Empty, new List<NbtTag>
 		                                          	{
 		                                          		new NbtByte("Slot", index),
 		                                          		new NbtShort("id", (short) itemStack.ItemId),
 		                                          		new NbtShort("Damage", itemStack.ItemDurability),
 		                                          		new NbtByte("Count", itemStack.StackSize)
 		                                          	});
-		return entityTag2;
+		return itemTag;
 	}
 
 	private Dictionary<Vector2i, Chunk[]> GroupChunksByRegion(IEnumerable<Chunk> chunks)

@@ -253,7 +253,7 @@ public class Level : FileBase
             // Load gravity
             if (file.Contains("//Data/Player/OnGround"))
             {
-                IsGravity = file.Query<NbtByte>("//Data/Player/OnGround").Value == (byte)1;
+                IsGravity = file.Query<NbtByte>("//Data/Player/OnGround").Value == 1;
             }
 
             // Only newer saves carry a meaningful game mode. Older "u" saves are always loaded as
@@ -301,7 +301,7 @@ public class Level : FileBase
                     // index 2. The slot == index test then selects the main inventory for slots
                     // below 100. Any slot of 136 or more, or any armour slot of 104 or more,
                     // overruns its array and throws.
-                    var index = (int)(slot < 100 ? slot : slot - 100);
+                    var index = slot < 100 ? slot : slot - 100;
 
                     var destArray = slot == index ? MainInventory : ArmorInventory;
                     
@@ -620,7 +620,7 @@ public class Level : FileBase
 
                 // Armour slots are written as 100 + index, matching the offset that Load strips
                 // off.
-                inventoryTags.Add(CreateInventoryItem((byte)(((byte)100)+i), itemStack, -1));
+                inventoryTags.Add(CreateInventoryItem((byte)(100 + i), itemStack, -1));
             }
         }
         
@@ -660,14 +660,12 @@ public class Level : FileBase
 
     private static NbtCompound CreateActiveEffectsItem(PotionEffect potionEffect)
     {
-        NbtCompound result;
         var tags = new List<NbtTag>();
         tags.Add(new NbtByte("Id", potionEffect.PotionId));
         tags.Add(new NbtInt("Duration", potionEffect.Duration));
         tags.Add(new NbtByte("Amplifier", potionEffect.Amplifier));
         
-        result = new NbtCompound(string.Empty, tags);
-        return result;
+        return new NbtCompound(string.Empty, tags);
     }
 
     /// <summary>
@@ -694,7 +692,7 @@ public class Level : FileBase
 
     /// <summary>
     /// BuildVersion has the form "&lt;version&gt;_&lt;platform&gt;", for example "1.6_u". A value
-    /// without an underscore makes array[1] throw. An empty or null value gives the default version
+    /// without an underscore makes parts[1] throw. An empty or null value gives the default version
     /// 1.0 with platform "u".
     /// </summary>
     public VersionPlatform GetVersionPlatform()
@@ -702,12 +700,12 @@ public class Level : FileBase
         var versionPlatform = new VersionPlatform("1.0", "u");
         if (!string.IsNullOrEmpty(BuildVersion))
         {
-            var array = this.BuildVersion.Split(new char[]
+            var parts = this.BuildVersion.Split(new char[]
                 {
                     '_'
                 });
 
-            versionPlatform.Set(array[0], array[1]);
+            versionPlatform.Set(parts[0], parts[1]);
         }
         return versionPlatform;
     }

@@ -294,13 +294,13 @@ public class MapOptimizer : MonoBehaviour
         oldLookBounds.GetVectorsIntoList(ref _chunkletBoundsList);
         for (int i = 0; i < _chunkletBoundsList.Count; i++)
         {
-            var chunklets = _chunkletBoundsList[i];
+            var chunkletPos = _chunkletBoundsList[i];
             total++;
-            if (_map.GetChunkletData(chunklets).IsSolid)
+            if (_map.GetChunkletData(chunkletPos).IsSolid)
                 solids++;
-            if (_map.GetChunkletData(chunklets).IsEmpty)
+            if (_map.GetChunkletData(chunkletPos).IsEmpty)
                 empties++;
-            if (_map.GetChunkletData(chunklets).IsSurroundedBySolids)
+            if (_map.GetChunkletData(chunkletPos).IsSurroundedBySolids)
                 surrBySolids++;
         }
 
@@ -469,8 +469,8 @@ public class MapOptimizer : MonoBehaviour
                 if (!lookBounds.Contains(surrounding))
                     continue;
 
-                var chuklet = _map.GetChunkletData(surrounding);
-                if (!IsInCameraFrustrum(chuklet.Bounds.Bounds))
+                var chunklet = _map.GetChunkletData(surrounding);
+                if (!IsInCameraFrustrum(chunklet.Bounds.Bounds))
                     continue;
 
                 yield return surrounding;
@@ -632,7 +632,6 @@ public class MapOptimizer : MonoBehaviour
                 // Send to low thread unload chunks
                 ThreadProcessor.AddTask(() =>
                 {
-                    var count = 0;
                     if (!Globals.IsMultiplayerMode)
                         ChunkProvider.SaveChunks(resizeMap.Old);
                     for (int i = 0; i < resizeMap.Old.Count; i++)
@@ -641,7 +640,6 @@ public class MapOptimizer : MonoBehaviour
                         if (chunk != null)
                         {
                             chunk.Dispose();
-                            count++;
                         }
                     }
                 }, ThreadPriority.BelowNormal);
@@ -781,13 +779,13 @@ public class MapOptimizer : MonoBehaviour
             for (int j = -i; j < i; j++)
             {
                 // Loop variables are copied so each queued lambda captures its own values.
-                int i1 = i;
-                int j1 = j;
-                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(i1, j1), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
-                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(-i1, -j1), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
+                int ring = i;
+                int offset = j;
+                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(ring, offset), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
+                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(-ring, -offset), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
 
-                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(j1, -i1), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
-                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(-j1, i1), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
+                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(offset, -ring), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
+                ThreadProcessor.AddTask(() => LightComputer.ComputeLightForChunk(chunkPos + new Vector2i(-offset, ring), Chunklet.DirtyStatus.LightDirty), ThreadPriority.Low);
             }
         }
     }
