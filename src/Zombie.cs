@@ -11,10 +11,9 @@ public class Zombie : EntityMob
 
 	protected override void AwakeInternal()
 	{
-		var zombie = this;
 		var idle = new List<IAnimation>();
 		idle.Add(new ComplexIdleAnimation("Idle"));
-		zombie._idleAnimations = idle;
+		_idleAnimations = idle;
 		var attack = new List<IAnimation>();
 		attack.Add(new AttackSimpleAnimation());
 		AttackAnimation = attack;
