@@ -37,9 +37,9 @@ public class Chick : Chicken
     /// </summary>
     private void OnMobGrows()
     {
-        var grownOcelot = MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Chicken"), Position);
-        grownOcelot.Rotation = Rotation;
-        grownOcelot.Motion = Motion;
+        var adult = MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Chicken"), Position);
+        adult.Rotation = Rotation;
+        adult.Motion = Motion;
         Dispose();
     }
 

@@ -47,9 +47,9 @@ public class Foal : Horse
     /// </summary>
     private void OnMobGrows()
     {
-        var grownOcelot = MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Horse"), Position);
-        grownOcelot.Rotation = Rotation;
-        grownOcelot.Motion = Motion;
+        var adult = MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Horse"), Position);
+        adult.Rotation = Rotation;
+        adult.Motion = Motion;
         Dispose();
     }
 

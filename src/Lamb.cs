@@ -68,9 +68,9 @@ public class Lamb : Sheep
     /// </summary>
     private void OnMobGrows()
     {
-        var grownOcelot = MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Sheep"), Position);
-        grownOcelot.Rotation = Rotation;
-        grownOcelot.Motion = Motion;
+        var adult = MobGenerator.ForceSpawnMob(EntityList.Instance.GetMobPrefabById("Sheep"), Position);
+        adult.Rotation = Rotation;
+        adult.Motion = Motion;
         Dispose();
     }
 
