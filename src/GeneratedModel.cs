@@ -55,8 +55,8 @@ public class GeneratedModel : ModelBase
         var newLighting = new Color32[BaseLighting.Length];
         for (int i = 0; i < newLighting.Length; i++)
         {
-            var exponent = (byte)(BaseLighting[i].r * ratio);
-            newLighting[i] = new Color32(exponent, exponent, exponent, 255);
+            var brightness = (byte)(BaseLighting[i].r * ratio);
+            newLighting[i] = new Color32(brightness, brightness, brightness, 255);
         }
 
         MeshFilter.sharedMesh.colors32 = newLighting;
