@@ -92,12 +92,12 @@ public class ParticleGenerator : MonoBehaviour
 	{
 		// RemoveParticle only queues the removal, so the dictionary is not changed while this loop
 		// walks it.
-		foreach (var particlesChunk in _particles)
+		foreach (var entry in _particles)
 		{
 			bool allParticlesDead = true;
-			for (int i = 0; i < particlesChunk.Value.ParticleSystems.Length; i++)
+			for (int i = 0; i < entry.Value.ParticleSystems.Length; i++)
 			{
-				var particleSystem = particlesChunk.Value.ParticleSystems[i];
+				var particleSystem = entry.Value.ParticleSystems[i];
 				if (particleSystem.IsAlive(true))
 				{
 					allParticlesDead = false;
@@ -106,7 +106,7 @@ public class ParticleGenerator : MonoBehaviour
 			}
 			if (allParticlesDead)
 			{
-				RemoveParticle(particlesChunk.Key);
+				RemoveParticle(entry.Key);
 			}
 		}
 	}
@@ -143,8 +143,8 @@ public class ParticleGenerator : MonoBehaviour
 			for (int i = 1; i < particle.ParticleSystems.Length; i++)
 			{
 				delay += (float)_rnd.NextDouble();
-				var tempSy = particle.ParticleSystems[i];
-				this.DelayedStart(() => tempSy.Emit(_rnd.Next(3, 5)), delay);
+				var particleSystem = particle.ParticleSystems[i];
+				this.DelayedStart(() => particleSystem.Emit(_rnd.Next(3, 5)), delay);
 			}
 		}
 	}
