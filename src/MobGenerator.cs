@@ -314,8 +314,7 @@ public class MobGenerator : IDisposable
 	/// </summary>
 	public static Mob ForceSpawnMob(Mob mob, Vector3 position)
 	{
-		Mob mobPrefab = mob;
-		if (mobPrefab == null)
+		if (mob == null)
 		{
 			return null;
 		}
