@@ -9,7 +9,6 @@ using UnityEngine;
 public abstract class Entity : MonoBehaviour
 {
     public const float TickTime = 0.05f;
-    private const int MapHeight = 128;
     private static readonly Vector3 HalfUp = new Vector3(0f, 0.5f, 0f);
 
     public Vector3 Motion;
@@ -453,7 +452,7 @@ public abstract class Entity : MonoBehaviour
                 for (int z = Mathf.FloorToInt(region.MinZ + 0.5f); z <= Mathf.FloorToInt(region.MaxZ + 0.5f); z++)
                 {
                     var position = new Vector3i(-ux, y, z);
-                    BlockData data = y < 0 ? BlockData.Stub : y >= MapHeight ? default(BlockData) : Map.GetBlockData(position);
+                    BlockData data = y < 0 ? BlockData.Stub : y >= Chunk.SizeY ? default(BlockData) : Map.GetBlockData(position);
                     if (data.IsStub)
                     {
                         boxes.Add(new AABB(ux - 0.5f, y - 0.5f, z - 0.5f, ux + 0.5f, y + 0.5f, z + 0.5f));

@@ -221,8 +221,8 @@ public class MobGenerator : IDisposable
 		for (int i = 0; i < Mathf.Clamp(groupCount + 1, 0, GetAvailableGenerationAmount(type)); i++)
 		{
 			// Local column inside the 16x16 chunk.
-			int x = rnd.Next(0, 16);
-			int z = rnd.Next(0, 16);
+			int x = rnd.Next(0, Chunk.SizeX);
+			int z = rnd.Next(0, Chunk.SizeZ);
 
 			int y = GetSpawnHeight(chunk, rnd, x, z);
 
