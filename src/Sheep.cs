@@ -28,7 +28,7 @@ public class Sheep : AnimalEntity
         Tasks.AddTask(0, new EntityAiSwimming(this));
         Tasks.AddTask(1, new EntityAiPanic(this, 0.58f));
         Tasks.AddTask(2, new EntityAiMate(this, 0.23f));
-        Tasks.AddTask(3, new EntityAiTempt(this, 0.25f, 155, false));
+        Tasks.AddTask(3, new EntityAiTempt(this, 0.25f, LuringItemId, false));
         Tasks.AddTask(5, new EntityAiEatGrass(this));
         Tasks.AddTask(6, new EntityAiWander(this, 0.23f));
         Tasks.AddTask(7, new EntityAiWatchClosest(this, typeof (Player), 6.0f));

@@ -27,7 +27,7 @@ public class Turkey : AnimalEntity
         Tasks.AddTask(0, new EntityAiSwimming(this));
         Tasks.AddTask(1, new EntityAiPanic(this, 0.48f));
         Tasks.AddTask(2, new EntityAiMate(this, 0.2f));
-        Tasks.AddTask(3, new EntityAiTempt(this, 0.25f, 153, false));
+        Tasks.AddTask(3, new EntityAiTempt(this, 0.25f, LuringItemId, false));
         Tasks.AddTask(6, new EntityAiWander(this, 0.2f));
         Tasks.AddTask(7, new EntityAiWatchClosest(this, typeof (Player), 6.0f));
         Tasks.AddTask(8, new EntityAiLookIdle(this));
