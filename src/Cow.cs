@@ -47,7 +47,7 @@ public class Cow : AnimalEntity
 	{
 		List<ItemStack> loot = new List<ItemStack>
 		                       {
-		                           new ItemStack(69, (byte)NGUITools.RandomRange(1, 3))
+		                           new ItemStack(69, NGUITools.RandomRange(1, 3))
 		                       };
 
 		int chanceToDrop = NGUITools.RandomRange(0, 2);

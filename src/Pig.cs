@@ -40,7 +40,7 @@ public class Pig : AnimalEntity
         var itemstacks = new List<ItemStack>();
         // Drops 1 or 2 of item 68, depending on whether NGUITools.RandomRange includes its upper
         // bound.
-        itemstacks.Add(new ItemStack((byte)68, (byte)NGUITools.RandomRange(1, 3)));
+        itemstacks.Add(new ItemStack(68, NGUITools.RandomRange(1, 3)));
 
         return itemstacks;
     }

@@ -41,7 +41,7 @@ public class Sheep : AnimalEntity
         // Only an unshorn sheep drops one wool (item 35) on death.
         if (!IsSheared)
         {
-            itemstacks.Add(new ItemStack((byte)35, (byte)1));
+            itemstacks.Add(new ItemStack(35, 1));
         }
 
         return itemstacks;
@@ -93,7 +93,7 @@ public class Sheep : AnimalEntity
     public override List<ItemStack> GetResources()
     {
         var list = new List<ItemStack>();
-        list.Add(new ItemStack((byte) 35, (byte) NGUITools.RandomRange(1, 3)));
+        list.Add(new ItemStack(35, NGUITools.RandomRange(1, 3)));
         return list;
     }
 

@@ -46,7 +46,7 @@ public class Turkey : AnimalEntity
     public override List<ItemStack> GetLoot()
     {
         // Always drops exactly one item 161.
-        return new List<ItemStack>() {new ItemStack((byte) 161, (byte) 1)};
+        return new List<ItemStack>() {new ItemStack(161, 1)};
     }
 
     public override AgeableEntity CreateChild(AgeableEntity ageableEntity)
