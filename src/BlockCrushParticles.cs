@@ -22,7 +22,7 @@ public class BlockCrushParticles : MonoBehaviour
             return;
         }
         var particles = (ParticleSystem)Instantiate(Particles, Vector3i.Map2UnityPosition(position), Quaternion.identity);
-        float brightness = Mathf.Clamp01(light / 15f);
+        float brightness = Mathf.Clamp01(light / LightComputer.MaxLight);
         particles.name = item.Name;
         particles.startColor = new Color(brightness, brightness, brightness);
         particles.Emit(ParticleCount);

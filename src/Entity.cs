@@ -320,7 +320,7 @@ public abstract class Entity : MonoBehaviour
         }
         BlockData data = Map.GetBlockData(Position3i);
         int light = Mathf.Max(data.SkyLight + SunLightController.CurrentLightLevelOffset, data.BlockLight);
-        Model.SetLight((byte)Mathf.Clamp(light, 1, 15));
+        Model.SetLight((byte)Mathf.Clamp(light, 1, LightComputer.MaxLight));
     }
 
     /// <summary>

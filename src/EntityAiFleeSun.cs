@@ -23,7 +23,7 @@ public class EntityAiFleeSun : EntityAiBase
         {
             return false;
         }
-        Vector3i? shelter = RandomPositionGenerator.FindRandomTarget(_mob, 10, 3, p => !Entity.Map.GetBlockData(p).IsObstacle && Entity.Map.GetBlockData(p).SkyLight < 15);
+        Vector3i? shelter = RandomPositionGenerator.FindRandomTarget(_mob, 10, 3, p => !Entity.Map.GetBlockData(p).IsObstacle && Entity.Map.GetBlockData(p).SkyLight < LightComputer.MaxLight);
         if (shelter == null)
         {
             return false;

@@ -130,7 +130,7 @@ public abstract class LivingEntity : Entity
     /// </summary>
     public bool IsInSunlight
     {
-        get { return TimeController.Instance != null && TimeController.Instance.IsDaytime && Map.GetBlockData(Position3i).SkyLight == 15; }
+        get { return TimeController.Instance != null && TimeController.Instance.IsDaytime && Map.GetBlockData(Position3i).SkyLight == LightComputer.MaxLight; }
     }
 
     protected virtual bool CanDespawn

@@ -129,13 +129,13 @@ namespace Assets.Scripts.Settings
 
         private PathEntity RemoveSunnyPath(PathEntity path)
         {
-            if (Entity.Map.GetBlockData(_mob.Position3i).SkyLight == 15)
+            if (Entity.Map.GetBlockData(_mob.Position3i).SkyLight == LightComputer.MaxLight)
             {
                 return path;
             }
             for (int i = 0; i < path.Length; i++)
             {
-                if (Entity.Map.GetBlockData(path.GetPoint(i).Position).SkyLight == 15)
+                if (Entity.Map.GetBlockData(path.GetPoint(i).Position).SkyLight == LightComputer.MaxLight)
                 {
                     return path.Truncate(i);
                 }
