@@ -10,8 +10,8 @@ namespace Assets.Scripts.Tools
         /// </summary>
         public static T GetRandomItem<T>(this IEnumerable<T> items)
         {
-            T[] array = items as T[] ?? items.ToArray();
-            return array.Length == 0 ? default(T) : array[UnityEngine.Random.Range(0, array.Length)];
+            T[] all = items as T[] ?? items.ToArray();
+            return all.Length == 0 ? default(T) : all[UnityEngine.Random.Range(0, all.Length)];
         }
     }
 }
