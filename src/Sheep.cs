@@ -28,7 +28,7 @@ public class Sheep : AnimalEntity
         Tasks.AddTask(0, new EntityAiSwimming(this));
         Tasks.AddTask(1, new EntityAiPanic(this, 0.58f));
         Tasks.AddTask(2, new EntityAiMate(this, 0.23f));
-        Tasks.AddTask(3, new EntityAiTempt(this, 0.25f, 155, false));
+        Tasks.AddTask(3, new EntityAiTempt(this, 0.25f, LuringItemId, false));
         Tasks.AddTask(5, new EntityAiEatGrass(this));
         Tasks.AddTask(6, new EntityAiWander(this, 0.23f));
         Tasks.AddTask(7, new EntityAiWatchClosest(this, typeof (Player), 6.0f));
@@ -41,7 +41,7 @@ public class Sheep : AnimalEntity
         // Only an unshorn sheep drops one wool (item 35) on death.
         if (!IsSheared)
         {
-            itemstacks.Add(new ItemStack((byte)35, (byte)1));
+            itemstacks.Add(new ItemStack(35, 1));
         }
 
         return itemstacks;
@@ -93,7 +93,7 @@ public class Sheep : AnimalEntity
     public override List<ItemStack> GetResources()
     {
         var list = new List<ItemStack>();
-        list.Add(new ItemStack((byte) 35, (byte) NGUITools.RandomRange(1, 3)));
+        list.Add(new ItemStack(35, NGUITools.RandomRange(1, 3)));
         return list;
     }
 
