@@ -238,7 +238,7 @@ public class MainMenu : MonoBehaviour
     this._fadeTo = this.FadeSprite.to;
     this._fadeFrom = this.FadeSprite.from;
     // Starts fully faded out, keeping the colours read from the tween as its two ends.
-    this.SetFadeSpriteState(false, 0.4f, (Action) null);
+    this.SetFadeSpriteState(false, 0.4f, null);
     // The progress bar is created once and reused across scenes.
     if (ProgressBar.Instance == null)
       UnityEngine.Object.Instantiate(this.ProgressBarPrefab);
@@ -344,7 +344,7 @@ public class MainMenu : MonoBehaviour
         {
           this.MessageWnd.Closed += new Action<DefaultWnd.Result>(this.NotAllowedNewWorldNameMessageWndOnClosed);
           // This message is shown after 0.1 s, unlike the other two checks.
-          this.DelayedStart((Action) (() => this.MessageWnd.Show(LangResources.Errors.Error, LangResources.Messages.SpecialCharacter)), 0.1f);
+          this.DelayedStart(() => this.MessageWnd.Show(LangResources.Errors.Error, LangResources.Messages.SpecialCharacter), 0.1f);
           break;
         }
         else
@@ -390,7 +390,7 @@ public class MainMenu : MonoBehaviour
   private void NotAllowedSearchWorldNameMessageWndOnClosed(DefaultWnd.Result result)
   {
     this.MessageWnd.Closed -= new Action<DefaultWnd.Result>(this.NotAllowedSearchWorldNameMessageWndOnClosed);
-    this.SearchWnd.Show(LangResources.Windows.Search, (string) null, Language.Get("MainMenu_ROOMNAME"), false, LangResources.Windows.Search, LangResources.Windows.Cancel, 16, UIInput.KeyboardType.Default, false, true, true, false, false);
+    this.SearchWnd.Show(LangResources.Windows.Search, null, Language.Get("MainMenu_ROOMNAME"), false, LangResources.Windows.Search, LangResources.Windows.Cancel, 16, UIInput.KeyboardType.Default, false, true, true, false, false);
     this.SearchWnd.ClearLists();
   }
 
@@ -417,10 +417,10 @@ public class MainMenu : MonoBehaviour
   {
     Audio.PlayButtonClick();
     this.SetMainButtonsState(false);
-    this.SetFadeSpriteState(true, 0.4f, (Action) null);
+    this.SetFadeSpriteState(true, 0.4f, null);
     // Opening single player goes through the rating prompt first; the window opens once it is
     // dismissed or skipped.
-    this._rateUsNextAction = (Action) (() => this.SinglePlayerWnd.Enabled = true);
+    this._rateUsNextAction = () => this.SinglePlayerWnd.Enabled = true;
     this.RateUs();
   }
 
@@ -439,7 +439,7 @@ public class MainMenu : MonoBehaviour
         this.SavedGame = this.SinglePlayerWnd.SelectedItem.GetValue<SavedGame>();
         Globals.MapType = MapType.Saved;
         this._progressBar.SetProgress(0, Language.Get("MainMenu_LOADING") + "...");
-        this.SetFadeSpriteState(true, 1f, (Action) (() => this.LoadGameLevel(false)));
+        this.SetFadeSpriteState(true, 1f, () => this.LoadGameLevel(false));
         break;
       case global::SinglePlayerWnd.Result.DeleteGame:
         this.SinglePlayerWnd.Enabled = false;
@@ -470,25 +470,25 @@ public class MainMenu : MonoBehaviour
     this.SetMainButtonsState(false);
     // With no stored name the player must enter one before connecting; otherwise the server
     // connection starts at once.
-    this._rateUsNextAction = (Action) (() =>
+    this._rateUsNextAction = () =>
     {
       if (string.IsNullOrEmpty(OptionsStorage.PlayerName))
       {
-        this.SetFadeSpriteState(true, 0.4f, (Action) null);
+        this.SetFadeSpriteState(true, 0.4f, null);
         this.InputWnd.Input.label.text = LangResources.Messages.EnterNameInput;
-        this.InputWnd.Show(LangResources.Messages.EnterNameLabel, LangResources.Messages.EnterNameMessage, (string) null, false, LangResources.Windows.Ok, LangResources.Windows.Cancel, 16, UIInput.KeyboardType.Default, false, true, false, false, false);
+        this.InputWnd.Show(LangResources.Messages.EnterNameLabel, LangResources.Messages.EnterNameMessage, null, false, LangResources.Windows.Ok, LangResources.Windows.Cancel, 16, UIInput.KeyboardType.Default, false, true, false, false, false);
         this.InputWnd.Closed += new Action<DefaultWnd.Result, string>(this.PlayerNameInputWndOnClosed);
       }
       else
         this.ShowMultiplayerWindow();
-    });
+    };
     this.RateUs();
   }
 
   private void NotAllowedPlayerNameMessageWndOnClosed(DefaultWnd.Result result)
   {
     this.MessageWnd.Closed -= new Action<DefaultWnd.Result>(this.NotAllowedPlayerNameMessageWndOnClosed);
-    this.InputWnd.Show(LangResources.Messages.EnterNameLabel, LangResources.Messages.EnterNameMessage, (string) null, false, LangResources.Windows.Ok, LangResources.Windows.Cancel, 16, UIInput.KeyboardType.Default, false, true, false, false, false);
+    this.InputWnd.Show(LangResources.Messages.EnterNameLabel, LangResources.Messages.EnterNameMessage, null, false, LangResources.Windows.Ok, LangResources.Windows.Cancel, 16, UIInput.KeyboardType.Default, false, true, false, false, false);
     this.InputWnd.Closed += new Action<DefaultWnd.Result, string>(this.PlayerNameInputWndOnClosed);
   }
 
@@ -530,7 +530,7 @@ public class MainMenu : MonoBehaviour
   {
     // The loader hides on the first list response, which shows that the login succeeded.
     if (this.Loader.Enabled)
-      this.SetLoaderState(false, false, (Action) null, 0.4f);
+      this.SetLoaderState(false, false, null, 0.4f);
     switch (roomType)
     {
       case RoomType.RoomsByPlayerNumber:
@@ -560,7 +560,7 @@ public class MainMenu : MonoBehaviour
         this.ShowMainMenu();
         break;
       case global::MultiPlayerWnd.Result.Search:
-        this.SearchWnd.Show(LangResources.Windows.Search, (string) null, Language.Get("MainMenu_ROOMNAME"), false, LangResources.Windows.Search, LangResources.Windows.Cancel, 16, UIInput.KeyboardType.Default, false, true, true, false, false);
+        this.SearchWnd.Show(LangResources.Windows.Search, null, Language.Get("MainMenu_ROOMNAME"), false, LangResources.Windows.Search, LangResources.Windows.Cancel, 16, UIInput.KeyboardType.Default, false, true, true, false, false);
         this.SearchWnd.ClearLists();
         break;
       case global::MultiPlayerWnd.Result.Upload:
@@ -624,7 +624,7 @@ public class MainMenu : MonoBehaviour
         }
         else
         {
-          this.SetLoaderState(true, true, (Action) null, 1f);
+          this.SetLoaderState(true, true, null, 1f);
           Multiplayer.Instance.CreateRoom(roomName, this.CreateRoomWnd.Password, this.CreateRoomWnd.IsReadOnly);
           Globals.WorldName = roomName;
           break;
@@ -644,7 +644,7 @@ public class MainMenu : MonoBehaviour
   {
     FileHelper.Instance.FileUploadOk += new Action(this.FileHelperOnFileUploadOk);
     FileHelper.Instance.FileUploadFail += new Action(this.FileHelperOnFileUploadFail);
-    this.SetLoaderState(false, false, (Action) null, 0.4f);
+    this.SetLoaderState(false, false, null, 0.4f);
     // Ping stops during compression and upload, which block the main thread.
     Multiplayer.Instance.StopPing();
     this.StartCoroutine(this.CompressAndUploadMapCoroutine(uploadToken));
@@ -672,7 +672,7 @@ public class MainMenu : MonoBehaviour
     SavedGame savedGame = this.CreateRoomWnd.SelectedItem.GetValue<SavedGame>();
     savedGame.GameName = this.CreateRoomWnd.SelectedItem.Text;
     this.SavedGame = savedGame;
-    this.SetLoaderState(false, false, (Action) null, 0.4f);
+    this.SetLoaderState(false, false, null, 0.4f);
     this.LoadGameLevel(true);
   }
 
@@ -699,7 +699,7 @@ public class MainMenu : MonoBehaviour
         {
           this.SearchWnd.Hide();
           this.MessageWnd.Closed += new Action<DefaultWnd.Result>(this.NotAllowedSearchWorldNameMessageWndOnClosed);
-          this.DelayedStart((Action) (() => this.MessageWnd.Show(LangResources.Errors.Error, LangResources.Messages.SpecialCharacter)), 0.1f);
+          this.DelayedStart(() => this.MessageWnd.Show(LangResources.Errors.Error, LangResources.Messages.SpecialCharacter), 0.1f);
           break;
         }
         else
@@ -724,7 +724,7 @@ public class MainMenu : MonoBehaviour
     if (roomPack.HasPassword)
     {
       // Password entry always opens empty and masked; the room is joined only after OK.
-      this.InputWnd.Show(LangResources.Messages.EnterPassword, (string) null, string.Empty, false, LangResources.Windows.Ok, LangResources.Windows.Cancel, 16, UIInput.KeyboardType.Default, true, false, true, false, false);
+      this.InputWnd.Show(LangResources.Messages.EnterPassword, null, string.Empty, false, LangResources.Windows.Ok, LangResources.Windows.Cancel, 16, UIInput.KeyboardType.Default, true, false, true, false, false);
       this.InputWnd.Closed += new Action<DefaultWnd.Result, string>(this.OnPasswordWndOnClosed);
     }
     else
@@ -737,7 +737,7 @@ public class MainMenu : MonoBehaviour
     switch (result)
     {
       case DefaultWnd.Result.LeftButton:
-        this.SetLoaderState(true, true, (Action) null, 1f);
+        this.SetLoaderState(true, true, null, 1f);
         this._roomPack.Password = password;
         this.JoinRoom();
         break;
@@ -758,7 +758,7 @@ public class MainMenu : MonoBehaviour
       return;
     Globals.WorldName = this._roomPack.Name;
     this.SavedGame = (SavedGame) null;
-    this.SetLoaderState(false, false, (Action) null, 0.4f);
+    this.SetLoaderState(false, false, null, 0.4f);
     // The completion and progress handlers are attached after the download is requested, so they
     // rely on the download reporting after this method returns.
     FileHelper.Instance.DownLoadMapFile(this._roomPack.Id);
@@ -808,7 +808,7 @@ public class MainMenu : MonoBehaviour
       this._dialogWnd.Closed -= new Action<DefaultWnd.Result>(this.CriticalUpdateGameOnClosed);
     }
     if (this.Loader.Enabled)
-      this.SetLoaderState(false, false, (Action) null, 0.4f);
+      this.SetLoaderState(false, false, null, 0.4f);
     // The connection lost message closes through ConnectionLostWndOnClosed, which returns to the
     // main buttons.
     this.MessageWnd.Show(LangResources.Errors.Error, LangResources.Errors.ErrorConnection);
@@ -883,7 +883,7 @@ public class MainMenu : MonoBehaviour
     this.MultiplayerUnsubscribe();
     this.SetMainButtonsState(true);
     this.MultiPlayerWnd.Enabled = false;
-    this.SetLoaderState(false, false, (Action) null, 0.4f);
+    this.SetLoaderState(false, false, null, 0.4f);
     // Stops every coroutine, including progress display and map loading, so returning to the menu
     // abandons any download in flight.
     this.StopAllCoroutines();
@@ -892,7 +892,7 @@ public class MainMenu : MonoBehaviour
   private void MultiplayerOnCreateRoomFailed(sbyte errorCode)
   {
     if (this.Loader.Enabled)
-      this.SetLoaderState(false, false, (Action) null, 0.4f);
+      this.SetLoaderState(false, false, null, 0.4f);
     this.MessageWnd.Show(LangResources.Errors.Error, Multiplayer.GetErrorCreateRoomMessage(errorCode));
     this.MessageWnd.Closed += new Action<DefaultWnd.Result>(this.CreateRoomFailedErrorMessageWndOnClosed);
   }
@@ -903,14 +903,14 @@ public class MainMenu : MonoBehaviour
     // A failed login disconnects so the next attempt starts with a fresh connection.
     Multiplayer.Instance.Disconnect();
     if (this.Loader.Enabled)
-      this.SetLoaderState(false, false, (Action) null, 0.4f);
+      this.SetLoaderState(false, false, null, 0.4f);
     this.MessageWnd.Show(LangResources.Errors.Error, string.IsNullOrEmpty(message) ? Multiplayer.GetErrorLoginMessage(errorCode) : message);
     this.MessageWnd.Closed += new Action<DefaultWnd.Result>(this.LoginErrorMessageWndOnClosed);
   }
 
   private void MultiplayerOnJoinRoomFail(sbyte errorCode, string message)
   {
-    this.SetLoaderState(false, false, (Action) null, 0.4f);
+    this.SetLoaderState(false, false, null, 0.4f);
     this.MessageWnd.Show(LangResources.Errors.Error, string.IsNullOrEmpty(message) ? Multiplayer.GetErrorJoinRoomMessage(errorCode) : message);
     this.MessageWnd.Closed += new Action<DefaultWnd.Result>(this.ErrorMessageWndOnClosed);
   }
@@ -928,8 +928,8 @@ public class MainMenu : MonoBehaviour
   {
     this.MessageWnd.Closed -= new Action<DefaultWnd.Result>(this.ErrorMessageWndOnClosed);
     this._loadingProgress = 0;
-    this.SetLoaderState(false, false, (Action) null, 0.4f);
-    this.SetFadeSpriteState(true, 0.4f, (Action) null);
+    this.SetLoaderState(false, false, null, 0.4f);
+    this.SetFadeSpriteState(true, 0.4f, null);
     this.MultiPlayerWnd.Enabled = true;
   }
 
@@ -937,8 +937,8 @@ public class MainMenu : MonoBehaviour
   {
     this.MessageWnd.Closed -= new Action<DefaultWnd.Result>(this.CreateRoomFailedErrorMessageWndOnClosed);
     this._loadingProgress = 0;
-    this.SetLoaderState(false, false, (Action) null, 0.4f);
-    this.SetFadeSpriteState(true, 0.4f, (Action) null);
+    this.SetLoaderState(false, false, null, 0.4f);
+    this.SetFadeSpriteState(true, 0.4f, null);
     this.ShowCreateRoomWnd();
     // Reopening after a failed create restores the room name typed before.
     this.CreateRoomWnd.SetPrevText();
@@ -954,7 +954,7 @@ public class MainMenu : MonoBehaviour
   {
     this.MessageWnd.Closed -= new Action<DefaultWnd.Result>(this.ConnectionLostWndOnClosed);
     this._loadingProgress = 0;
-    this.SetLoaderState(false, false, (Action) null, 0.4f);
+    this.SetLoaderState(false, false, null, 0.4f);
     this.SetMainButtonsState(true);
     OptionsStorage.LoadPlayerName();
   }
@@ -962,7 +962,7 @@ public class MainMenu : MonoBehaviour
   private void MultiplayerOnLoginOk(int playerId)
   {
     if (this.Loader.Enabled)
-      this.SetLoaderState(false, false, (Action) null, 0.4f);
+      this.SetLoaderState(false, false, null, 0.4f);
     // When the player reached multiplayer through upload from single player, login leads straight
     // to the upload window.
     if (CreateRoomWnd.SelectedItemGame == null)
@@ -983,7 +983,7 @@ public class MainMenu : MonoBehaviour
   {
     Audio.PlayButtonClick();
     this.SetMainButtonsState(false);
-    this.SetFadeSpriteState(true, 0.6f, (Action) null);
+    this.SetFadeSpriteState(true, 0.6f, null);
     this.OptionsWnd.Enabled = true;
   }
 
@@ -1008,7 +1008,7 @@ public class MainMenu : MonoBehaviour
   {
     Audio.PlayButtonClick();
     this.SetMainButtonsState(false);
-    this.SetFadeSpriteState(true, 0.6f, (Action) null);
+    this.SetFadeSpriteState(true, 0.6f, null);
     this.OnlineHelpWnd.Enabled = true;
   }
 
@@ -1029,7 +1029,7 @@ public class MainMenu : MonoBehaviour
   private void ShowQuitDialog()
   {
     this.SetMainButtonsState(false);
-    this.DialogWnd.Show(Language.Get("MainMenu_WANTEXIT"), (string) null, Language.Get("Common_YES"), Language.Get("Common_NO"));
+    this.DialogWnd.Show(Language.Get("MainMenu_WANTEXIT"), null, Language.Get("Common_YES"), Language.Get("Common_NO"));
     this.DialogWnd.Closed += new Action<DefaultWnd.Result>(this.QuitDialogWndOnClosed);
   }
 
@@ -1066,7 +1066,7 @@ public class MainMenu : MonoBehaviour
         OptionsStorage.GamesStarted = 0;
         this.DialogWnd.Closed += new Action<DefaultWnd.Result>(this.RateUsClosed);
         // Hiding the main buttons is delayed 0.2 s, apparently so it lands after the dialog opens.
-        this.DelayedStart((Action) (() => this.SetMainButtonsState(false)), 0.2f);
+        this.DelayedStart(() => this.SetMainButtonsState(false), 0.2f);
         this.DialogWnd.Show(Language.Get("Game_REVIEWGAME"), string.Format(LangResources.Messages.RateUsMessage, "Worldcraft 2", "Google Play"), Language.Get("Game_REVIEWNOW"), Language.Get("Game_LATER"));
         return;
       }
@@ -1105,7 +1105,7 @@ public class MainMenu : MonoBehaviour
     this.LogoSprite.gameObject.SetActive(state);
     this.VersionLabel.gameObject.SetActive(state);
     if (state)
-      this.SetFadeSpriteState(false, 0.4f, (Action) null);
+      this.SetFadeSpriteState(false, 0.4f, null);
     if (state)
       PlayerInput.Instance.EscapePressed += new Action(this.EscapeButtonOnClick);
     else
@@ -1139,7 +1139,7 @@ public class MainMenu : MonoBehaviour
   {
     this.Loader.Enabled = state;
     if (withFade)
-      this.SetFadeSpriteState(state, alpha, (Action) null);
+      this.SetFadeSpriteState(state, alpha, null);
     if (action == null)
       return;
     // The action runs 0.1 s after the fade duration, so it starts once the fade has ended.
@@ -1171,7 +1171,7 @@ public class MainMenu : MonoBehaviour
       return;
     // Any callback also triggers a progress reset to 5 after 0.3 s, and the action itself fires
     // 0.1 s after the fade finishes.
-    this.DelayedStart((Action) (() => this._progressBar.SetProgress(5, (string) null)), 0.3f);
+    this.DelayedStart(() => this._progressBar.SetProgress(5, null), 0.3f);
     this.DelayedStart(action, this.FadeSprite.duration + 0.1f);
   }
 
@@ -1191,16 +1191,16 @@ public class MainMenu : MonoBehaviour
     Multiplayer.Instance.ConnectionLost += new Action(this.MultiplayerOnConnectionLost);
     Multiplayer.Instance.CheckVersionOk += new Action(this.CheckVersionOk);
     Multiplayer.Instance.CheckVersionFail += new Action<sbyte, string>(this.CheckVersionFail);
-    this.SetLoaderState(true, true, (Action) null, 0.4f);
+    this.SetLoaderState(true, true, null, 0.4f);
     // Connect uses a 2000 timeout; the version check is sent only on success, but ProcessEvents is
     // enabled either way so failures are still delivered.
-    bool connected = Multiplayer.Instance.Connect("game-server.example", (ushort) 12530, 2000);
+    bool connected = Multiplayer.Instance.Connect("game-server.example", 12530, 2000);
     Multiplayer.Instance.ProcessEvents = true;
     // A failed connect leaves the loader showing; recovery relies on the ConnectionLost or
     // LoginFail events subscribed above.
     if (!connected)
       return;
-    Multiplayer.Instance.CheckVersion("GooglePlay", (byte) 8);
+    Multiplayer.Instance.CheckVersion("GooglePlay", 8);
   }
 
   private void CheckVersionFail(sbyte errorId, string clientVersion)
@@ -1231,7 +1231,7 @@ public class MainMenu : MonoBehaviour
 
   private void JoinRoom()
   {
-    this.SetLoaderState(true, true, (Action) null, 1f);
+    this.SetLoaderState(true, true, null, 1f);
     Multiplayer.Instance.JoinRoom(this._roomPack.Name, this._roomPack.Password);
   }
 
@@ -1241,9 +1241,9 @@ public class MainMenu : MonoBehaviour
     this.StopCoroutine("ShowProgress");
     Globals.SavedGame = this.SavedGame;
     Globals.IsMultiplayerMode = isMultiplayer;
-    this._progressBar.SetProgress(this._progressBar.Progress + 10, (string) null);
+    this._progressBar.SetProgress(this._progressBar.Progress + 10, null);
     // The scene switch waits one end of frame so the progress update above can draw first.
-    this.DelayedStart((Action) (() => Application.LoadLevelAsync("Empty")), (YieldInstruction) new WaitForEndOfFrame());
+    this.DelayedStart(() => Application.LoadLevelAsync("Empty"), new WaitForEndOfFrame());
   }
 
   private void MultiplayerUnsubscribe()
@@ -1291,7 +1291,7 @@ public class MainMenu : MonoBehaviour
     {
       // Range with ints excludes the maximum, so one of maps 1 to 9 is picked.
       int random = UnityEngine.Random.Range(1, 10);
-      SavedGame streamingAssetsGame = new SavedGame(string.Format("{0}/Maps/{1}/", Application.streamingAssetsPath, random), (string) null);
+      SavedGame streamingAssetsGame = new SavedGame(string.Format("{0}/Maps/{1}/", Application.streamingAssetsPath, random), null);
       // A streaming assets path with a scheme, as inside an Android package, cannot be read with
       // file APIs, so the level and region files are fetched with WWW and written out; otherwise
       // they are copied directly.
@@ -1318,6 +1318,6 @@ public class MainMenu : MonoBehaviour
       this.SavedGame.Init();
     }
     this._progressBar.SetProgress(0, Language.Get("MainMenu_LOADING") + "...");
-    this.SetFadeSpriteState(true, 1f, (Action) (() => this.LoadGameLevel(false)));
+    this.SetFadeSpriteState(true, 1f, () => this.LoadGameLevel(false));
   }
 }
