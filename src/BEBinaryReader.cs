@@ -23,7 +23,7 @@ public class BEBinaryReader : BinaryReader
 	public override short ReadInt16()
 	{
 		var bytes = new byte[sizeof(short)];
-		var read = Read(bytes, 0, sizeof(short));
+		Read(bytes, 0, sizeof(short));
 		var temp = bytes[0];
 		bytes[0] = bytes[1];
 		bytes[1] = temp;
@@ -34,7 +34,7 @@ public class BEBinaryReader : BinaryReader
 	public override ushort ReadUInt16()
 	{
 		var bytes = new byte[sizeof(ushort)];
-		var read = Read(bytes, 0, sizeof(ushort));
+		Read(bytes, 0, sizeof(ushort));
 		var temp = bytes[0];
 		bytes[0] = bytes[1];
 		bytes[1] = temp;
@@ -45,7 +45,7 @@ public class BEBinaryReader : BinaryReader
 	public override int ReadInt32()
 	{
 		var bytes = new byte[sizeof(int)];
-		var read = Read(bytes, 0, sizeof(int));
+		Read(bytes, 0, sizeof(int));
 		var temp = bytes[0];
 		bytes[0] = bytes[3];
 		bytes[3] = temp;
@@ -59,7 +59,7 @@ public class BEBinaryReader : BinaryReader
 	public override uint ReadUInt32()
 	{
 		var bytes = new byte[sizeof(uint)];
-		var read = Read(bytes, 0, sizeof(uint));
+		Read(bytes, 0, sizeof(uint));
 
 		var temp = bytes[0];
 		bytes[0] = bytes[3];
@@ -74,7 +74,7 @@ public class BEBinaryReader : BinaryReader
 	public override long ReadInt64()
 	{
 		var bytes = new byte[sizeof(long)];
-		var read = Read(bytes, 0, sizeof(long));
+		Read(bytes, 0, sizeof(long));
 
 		Array.Reverse(bytes);
 
@@ -84,7 +84,7 @@ public class BEBinaryReader : BinaryReader
 	public override ulong ReadUInt64()
 	{
 		var bytes = new byte[sizeof(ulong)];
-		var read = Read(bytes, 0, sizeof(ulong));
+		Read(bytes, 0, sizeof(ulong));
 
 		Array.Reverse(bytes);
 
@@ -94,7 +94,7 @@ public class BEBinaryReader : BinaryReader
 	public override float ReadSingle()
 	{
 		var bytes = new byte[sizeof(float)];
-		var read = Read(bytes, 0, sizeof(float));
+		Read(bytes, 0, sizeof(float));
 
 		var temp = bytes[0];
 		bytes[0] = bytes[3];
@@ -109,7 +109,7 @@ public class BEBinaryReader : BinaryReader
 	public override double ReadDouble()
 	{
 		var bytes = new byte[sizeof(double)];
-		var read = Read(bytes, 0, sizeof(double));
+		Read(bytes, 0, sizeof(double));
 
 		Array.Reverse(bytes);
 
