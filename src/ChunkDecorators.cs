@@ -19,7 +19,7 @@ public class StandardTerrainMediumCaves : ITerrainGenerationMethod
     /// <summary>
     /// Roughly 1/15, so a local coordinate of 15 reaches the far corner sample exactly.
     /// </summary>
-    public const float Fftn = 0.0666666666f;
+    public const float OneFifteenth = 0.0666666666f;
     private readonly Block _bedrock;
 
     private readonly Block _stone;
@@ -105,14 +105,14 @@ public class StandardTerrainMediumCaves : ITerrainGenerationMethod
                     int cubeY1 = cubeY + 1;
                     // Interpolates along x between corner pairs, first on the lower pivot layer
                     // and then on the upper one.
-                    float val1 = cornerNoise[cubeY][0] - x*(cornerNoise[cubeY][0] - cornerNoise[cubeY][0 + 2])*Fftn;
-                    float val2 = cornerNoise[cubeY1][0] - x*(cornerNoise[cubeY1][0] - cornerNoise[cubeY1][0 + 2])*Fftn;
-                    float val3 = cornerNoise[cubeY][1] - x*(cornerNoise[cubeY][1] - cornerNoise[cubeY][1 + 2])*Fftn;
-                    float val4 = cornerNoise[cubeY1][1] - x*(cornerNoise[cubeY1][1] - cornerNoise[cubeY1][1 + 2])*Fftn;
+                    float val1 = cornerNoise[cubeY][0] - x*(cornerNoise[cubeY][0] - cornerNoise[cubeY][0 + 2])*OneFifteenth;
+                    float val2 = cornerNoise[cubeY1][0] - x*(cornerNoise[cubeY1][0] - cornerNoise[cubeY1][0 + 2])*OneFifteenth;
+                    float val3 = cornerNoise[cubeY][1] - x*(cornerNoise[cubeY][1] - cornerNoise[cubeY][1 + 2])*OneFifteenth;
+                    float val4 = cornerNoise[cubeY1][1] - x*(cornerNoise[cubeY1][1] - cornerNoise[cubeY1][1 + 2])*OneFifteenth;
 
                     // Then interpolates along z.
-                    float val5 = val1 - z*(val1 - val3)*Fftn;
-                    float val6 = val2 - z*(val2 - val4)*Fftn;
+                    float val5 = val1 - z*(val1 - val3)*OneFifteenth;
+                    float val6 = val2 - z*(val2 - val4)*OneFifteenth;
 
                     int y1 = cubeY*PivotPointsFrequency;
                     int y2 = cubeY1*PivotPointsFrequency;

@@ -1,16 +1,16 @@
 public static class Interpolation
 {
 	/// <summary>
-	/// Fftn is about 1/15.
+	/// About 1/15.
 	/// </summary>
-	public const float Fftn = 0.06666667f;
+	public const float OneFifteenth = 0.06666667f;
 
 	/// <summary>
 	/// Linear step over 15 cells: x = 0 gives q00, x = 15 gives q01.
 	/// </summary>
 	public static float Lerp15(int x, float q00, float q01)
 	{
-		return q00 - x * (q00 - q01) * Fftn; // 1/15.0f
+		return q00 - x * (q00 - q01) * OneFifteenth; // 1/15.0f
 	}
 
 	public static float Lerp(int x, int x1, int x2, float q00, float q01)
