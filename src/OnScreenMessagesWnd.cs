@@ -78,8 +78,8 @@ public class OnScreenMessagesWnd : OnScreenMessagesWndBase
         base.SetEnabled(value);
         foreach (var msg in MessageInUse.Values)
         {
-            // Each delayed callback caches its own message. The
-            // timer runs on the message, so hiding or recycling the message stops it.
+            // Each delayed callback caches its own message. The timer runs on the message, so hiding
+            // or recycling the message stops it.
             msg.Enabled = value;
             if (value)
                 msg.DelayedStart(() => CacheChatMessage(msg), _showTimeInSecs);
