@@ -582,7 +582,7 @@ public class MainMenu : MonoBehaviour
   {
     List<SavedGame> savedGames = FileHelper.Instance.GetSavedGames(true);
     // A room chosen earlier, whose join failed or was cancelled, is no longer the player's choice.
-    this._roomPack = (RoomPack) null;
+    this._roomPack = null;
     this.MultiPlayerWnd.Enabled = false;
     // Uploading needs at least one local save; otherwise the player is told to create one in
     // single player first.
@@ -757,7 +757,7 @@ public class MainMenu : MonoBehaviour
     if (this._roomPack == null)
       return;
     Globals.WorldName = this._roomPack.Name;
-    this.SavedGame = (SavedGame) null;
+    this.SavedGame = null;
     this.SetLoaderState(false, false, null, 0.4f);
     // The completion and progress handlers are attached after the download is requested, so they
     // rely on the download reporting after this method returns.
@@ -1250,7 +1250,7 @@ public class MainMenu : MonoBehaviour
   {
     // Clears the pending upload choice so a later login shows the room list instead of the upload
     // window.
-    CreateRoomWnd.SelectedItemGame = (SavedGame) null;
+    CreateRoomWnd.SelectedItemGame = null;
     // Multiplayer may be gone while the scene is torn down, so unsubscribing is skipped then.
     if (Multiplayer.Instance == null)
       return;
